@@ -1,0 +1,7 @@
+namespace GarroVia.Core.Models.Navigation
+{
+    public class TabParameter
+    {
+        public int TabIndex { get; set; }
+    }
+}

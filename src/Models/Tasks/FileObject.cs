@@ -1,0 +1,11 @@
+namespace GarroVia.Core.Models.Tasks
+{
+    /// <summary>
+    /// Holds a file name together with the URL it can be fetched from.
+    /// </summary>
+    public class FileObject
+    {
+        public string FileName { get; set; }
+        public string Url { get; set; }
+    }
+}

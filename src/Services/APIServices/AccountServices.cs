@@ -1,0 +1,58 @@
+using Microsoft.AppCenter.Crashes;
+using GarroVia.Core.Common;
+using GarroVia.Core.Helpers.Exceptions;
+using GarroVia.Core.Models.APIModels;
+using GarroVia.Core.Models.Vehicle;
+using GarroVia.Core.Services.APIServices.Interfaces;
+using GarroVia.Core.Services.RequestProvider;
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace GarroVia.Core.Services.APIServices
+{
+    public class AccountServices : IAccountService
+    {
+        private readonly IRequestProvider _requestProvider;
+
+        /// <summary>
+        /// This cache holds the first non-empty user list and lasts as long as this service
+        /// instance.
+        /// </summary>
+        private List<User> Users;
+
+        public AccountServices(IRequestProvider requestProvider)
+        {
+            _requestProvider = requestProvider;
+        }
+
+        public async Task<ResponseObject<List<User>>> GetUsers(int? page, int? pageSize, string token)
+        {
+            ResponseObject<List<User>> response = new ResponseObject<List<User>>();
+            try
+            {
+                // When the cache has users, page and pageSize are ignored and no request is made.
+                if (Users != null && Users.Count > 0)
+                {
+                    response.Data = Users;
+                }
+                else
+                {
+                    response.Data = await _requestProvider.GetAsync<List<User>>(GlobalSetting.Instance.AccountEndpoint + $"/users/{page}/{pageSize}", token);
+                    // An empty result is stored but fails the Count check, so the next call
+                    // fetches again.
+                    Users = response.Data;
+                }
+
+                response.IsSuccess = true;
+                response.Message = "Users result";
+            }
+            catch (Exception ex)
+            {
+                response.Message = ex.Message;
+            }
+
+            return response;
+        }
+    }
+}

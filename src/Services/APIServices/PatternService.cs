@@ -1,0 +1,90 @@
+using GarroVia.Core.Common;
+using GarroVia.Core.Models.APIModels;
+using GarroVia.Core.Services.APIServices.Interfaces;
+using GarroVia.Core.Services.RequestProvider;
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Threading.Tasks;
+
+namespace GarroVia.Core.Services.APIServices
+{
+    public class PatternService : IPatternService
+    {
+        private readonly IRequestProvider _requestProvider;
+
+        /// <summary>
+        /// Set on the first successful fetch and never invalidated. Later calls ignore the token
+        /// and return this list.
+        /// </summary>
+        public List<Pattern> PatternsCache { get; set; }
+
+        public PatternService(IRequestProvider requestProvider)
+        {
+            _requestProvider = requestProvider;
+        }
+
+        public async Task<ResponseObject<Pattern>> AddPattern(Pattern Pattern)
+        {
+            var response = new ResponseObject<Pattern>();
+
+            try
+            {
+                // Posted without a token. The new pattern is not added to PatternsCache, so cached
+                // lists stay stale.
+                var result = await _requestProvider.PostAsync<Pattern>($"{GlobalSetting.Instance.PatternsEndpoint}", Pattern);
+
+                response.Data = result;
+                response.IsSuccess = true;
+                response.Message = "Pattern added.";
+            }
+            catch (System.Exception ex)
+            {
+                response.Message = ex.Message;
+            }
+
+            return response;
+        }
+
+        public async Task<ResponseObject<ObservableCollection<Pattern>>> GetPatterns(string token)
+        {
+            var response = new ResponseObject<ObservableCollection<Pattern>>();
+
+            try
+            {
+                if (PatternsCache != null)
+                {
+                    // A fresh collection is built on each call to protect the cached list itself.
+                    // The Pattern objects are shared.
+                    response.Data = new ObservableCollection<Pattern>(PatternsCache);
+
+                    response.IsSuccess = true;
+
+                    // Reports the count of the cached list. No server call happens on this path.
+                    response.Message = $"{PatternsCache.Count} Patterns found.";
+
+                    return response;
+                }
+
+                var result = await _requestProvider.GetAsync<List<Pattern>>(GlobalSetting.Instance.PatternsEndpoint, token);
+
+                // Stored before wrapping. A null result is cached, then throws below, and is
+                // retried on the next call.
+                this.PatternsCache = result;
+
+                response.Data = new ObservableCollection<Pattern>(result);
+
+                response.IsSuccess = true;
+
+                // Example: 8 patterns give "8 Patterns found.".
+                response.Message = $"{result.Count} Patterns found.";
+            }
+            catch (System.Exception ex)
+            {
+                response.Message = ex.Message;
+            }
+
+            return response;
+        }
+    }
+}

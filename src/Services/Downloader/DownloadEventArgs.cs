@@ -1,0 +1,17 @@
+using System;
+
+namespace GarroVia.Core.Services.Downloader
+{
+    /// <summary>
+    /// Carries whether the downloaded file was saved.
+    /// </summary>
+    public class DownloadEventArgs : EventArgs
+    {
+        public bool FileSaved;
+
+        public DownloadEventArgs(bool fileSaved)
+        {
+            FileSaved = fileSaved;
+        }
+    }
+}
