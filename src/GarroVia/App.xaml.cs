@@ -1,8 +1,6 @@
-using GarroVia.Converters;
-using GarroVia.Core.Extensions;
+using GarroVia.Core;
 using GarroVia.Core.Models.APIModels;
 using GarroVia.Core.Services.APIServices.Interfaces;
-using GarroVia.Core.Services.Http;
 using GarroVia.Core.Services.Settings;
 using GarroVia.Core.ViewModels;
 using GarroVia.Core.ViewModels.Base;
@@ -45,6 +43,7 @@ namespace GarroVia
         private void InitApp()
         {
             _settingsService = ViewModelLocator.Resolve<ISettingsService>();
+            GlobalSetting.Instance.BaseEndpoint = _settingsService.UrlBase;
 
             // Dependencies are swapped to the real services only when mocks are off.
             if(!_settingsService.UseMocks)

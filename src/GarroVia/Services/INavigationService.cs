@@ -20,12 +20,12 @@ namespace GarroVia.Services
         Task NavigateToAsync<TViewModel>(object parameter) where TViewModel : ViewModelBase;
         Task RemoveLastFromBackStackAsync();
         Task RemoveBackStackAsync();
-        Task OpenModalAsync<TViewModel>(bool animate) where TViewModel : ViewModelBase;
-        Task OpenModalAsync<TViewModel>(object parameter, bool animate) where TViewModel : ViewModelBase;
+        Task OpenModalAsync<TViewModel>(bool animate = true) where TViewModel : ViewModelBase;
+        Task OpenModalAsync<TViewModel>(object parameter, bool animate = true) where TViewModel : ViewModelBase;
         /// <summary>
         /// Unlike the other navigation calls, PopModal returns a Page.
         /// </summary>
-        Task<Page> PopModal(bool animate);
+        Task<Page> PopModal(bool animate = true);
         ViewModelBase CurrentPageViewModel { get; }
     }
 }
