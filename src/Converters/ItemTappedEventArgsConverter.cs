@@ -1,0 +1,13 @@
+using System;
+using System.Globalization;
+using Xamarin.Forms;
+
+namespace GarroVia.Core.Converters
+{
+    public class ItemTappedEventArgsConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture) => (value as ItemTappedEventArgs)?.Item;
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => throw new NotSupportedException();
+    }
+}

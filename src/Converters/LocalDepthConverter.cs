@@ -1,0 +1,21 @@
+using GarroVia.Core.Helpers;
+using GarroVia.Core.Services.Settings;
+using System;
+using System.Globalization;
+using Xamarin.Forms;
+
+namespace GarroVia.Core.Converters
+{
+    public class LocalDepthConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            if (value == null)
+                return null;
+            var unit = SettingsService.Instance.Settings.TreadDepth;
+            return $"{LocalizationHelper.ToLocalDepth(System.Convert.ToDouble(value), unit):0.#} {LocalizationHelper.GetDepthUnitOfMeassure(unit)}";
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => throw new NotSupportedException();
+    }
+}

@@ -1,0 +1,28 @@
+using GarroVia.Core.Helpers;
+using GarroVia.Core.Models.Vehicle;
+using GarroVia.Core.Services.Settings;
+using System;
+using System.Globalization;
+using Xamarin.Forms;
+
+namespace GarroVia.Core.Converters
+{
+    /// <summary>
+    /// An odometer reading with its metric: a distance in the user's unit, or work hours.
+    /// </summary>
+    public class LocalDistanceConverter : IMultiValueConverter
+    {
+        public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
+        {
+            if (values == null || values.Length < 2 || !(values[0] is IConvertible))
+                return null;
+            var reading = System.Convert.ToDouble(values[0]);
+            if (values[1] is OdometerMetric metric && metric == OdometerMetric.WorkHours)
+                return $"{reading:0.#} h";
+            var unit = SettingsService.Instance.Settings.Distance;
+            return $"{LocalizationHelper.ToLocalDistance(reading, unit):0.#} {LocalizationHelper.GetDistanceAbbr(unit)}";
+        }
+
+        public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture) => throw new NotSupportedException();
+    }
+}
