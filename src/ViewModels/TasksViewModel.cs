@@ -315,7 +315,7 @@ namespace GarroVia.Core.ViewModels
             // reuse it, and AssignedTo keeps whatever value it already has.
             if (Users == null) 
             { 
-                var res = await _accountService.GetUsers(accessToken: accessToken);
+                var res = await _accountService.GetUsers(null, null, accessToken); // mend: GetUsers(page, pageSize, token) has no accessToken parameter
 
                 if (res.IsSuccess)
                 {

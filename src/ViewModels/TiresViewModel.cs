@@ -398,7 +398,7 @@ namespace GarroVia.Core.ViewModels
             if (Vehicles == null)
             {
                 var result = await _vehicleService.GetVehiclesOverviewAsync(
-                _settingsService.AuthAccessToken, isActive: true);
+                _settingsService.AuthAccessToken, active: true); // mend: parameter is named active
 
                 if (result.IsSuccess)
                 {
@@ -540,20 +540,21 @@ namespace GarroVia.Core.ViewModels
 
             try
             {
+                // mend: named arguments renamed to ITyreService's parameter names
                 var result = await _tyreService.GetTyresOverview(
                     _settingsService.AuthAccessToken,
                    page: page,
                    pageSize: pageSize,
-                   term: SearchText,
-                   makeId: SelectedMake?.Id,
+                   search: SearchText,
+                   casingId: SelectedMake?.Id,
                    patternId: SelectedPattern?.Id,
                    sizeId: SelectedSize?.Id,
                    vehicleId: SelectedVehicle?.Id,
-                   isActive: SelectedActiveOption.Value,
+                   active: SelectedActiveOption.Value,
                    siteId: SelectedSite?.Id,
-                   location: SelectedLocationOption.Value,
-                   assetInspected: SelectedInspectionOption.Value,
-                   token: cts.Token);
+                   locationType: SelectedLocationOption.Value,
+                   inspected: SelectedInspectionOption.Value,
+                   cancellationToken: cts.Token);
 
                 if (result.IsSuccess)
                 {
