@@ -1,0 +1,120 @@
+// Stands in for the app's backend: sites, site types and stock takes (lines, not-loaded tyres, submit).
+using System.Text.Json.Nodes;
+
+namespace GarroVia.Api;
+
+public static partial class ApiServer
+{
+    const string Refresh = " Refreshing your stocktake...";
+
+    static void MapSites(RouteGroupBuilder api, Store s)
+    {
+        api.MapGet("/sitetypes", () => s.SiteTypes);
+        api.MapPost("/sites/search", async (HttpRequest r) =>
+        {
+            var q = await Body(r);
+            string search = q.Str("Search"); int? type = q.I("SiteTypeId"); bool? active = q.B("Active"), inspected = q.B("Inspected"); var ex = q.Ints("Exclude") ?? [];
+            var l = s.Sites.Where(x => (search == null || Has(x.Name, search) || Has(x.Description, search)) && (type == null || x.SiteTypeId == type)
+                && (active == null || x.IsActive == active) && (inspected == null || Store.Recent(x.LastStockTakeDate) == inspected) && !ex.Contains(x.Id));
+            l = Sort(l, q.En<SortOrders>("SortOrder"), x => x.Id, ("Name", x => x.Name), ("Type", x => Store.Get(s.SiteTypes, x.SiteTypeId)?.Name), ("LastInspected", x => x.LastStockTakeDate));
+            return Page(l.Select(s.SiteDto), q.I("Page"), q.I("PageSize"));
+        });
+        api.MapGet("/sites/{id:int}", (int id) => Store.Get(s.Sites, id) is Site x ? Results.Json(s.SiteDto(x)) : Bad("Site not found.", 404));
+
+        var st = api.MapGroup("/stocktakes");
+        Stocktake Find(Guid id) => s.Stocktakes.FirstOrDefault(x => x.Id == id);
+        IResult Change(Guid id, Func<Stocktake, string> act)
+        {
+            if (Find(id) is not Stocktake x) return Fail("Stocktake not found.");
+            if (x.Status != StockTakeStatus.InProgress) return Fail("This stocktake is no longer in progress." + Refresh);
+            return act(x) is string err ? Fail(err) : Ok(s.StocktakeDto(x));
+        }
+        ToAdd Entry(JsonObject q, Stocktake x) => new()
+        {
+            TyreId = q.I("TyreId"), IsActive = q.B("IsActive") ?? true, OriginalTreadDepth = q.D("OriginalTreadDepth") ?? 0, PatternId = q.I("PatternId") ?? 0, Serial = q.Str("Serial"),
+            SizeId = q.I("SizeId") ?? 0, Start = q.T("Start") ?? DateTime.UtcNow, SiteId = x.SiteId, Note = q.S("Note"), PurchaseCost = q.D("PurchaseCost") ?? 0
+        };
+        ToAdd Listed(Stocktake x, string serial) => x.TyresToAdd.FirstOrDefault(e => string.Equals(e.Serial, serial, StringComparison.OrdinalIgnoreCase));
+
+        st.MapPost("/site/{siteId:int}", (HttpContext c, int siteId) =>
+        {
+            if (Store.Get(s.Sites, siteId) == null) return Fail("Site not found.");
+            if (s.ActiveStocktake(siteId) != null) return Fail("This site already has a stocktake in progress.");
+            var x = new Stocktake { Id = Guid.NewGuid(), SiteId = siteId, Status = StockTakeStatus.InProgress, CreatedDate = DateTime.UtcNow, CreatedBy = Me(c).Id };
+            s.Stocktakes.Add(x);
+            return Ok(s.StocktakeDto(x), "Stocktake started");
+        });
+        st.MapGet("/site/{siteId:int}/active", (int siteId) => Ok(s.ActiveStocktake(siteId) is Stocktake x ? s.StocktakeDto(x) : null));
+        st.MapGet("/site/{siteId:int}/latest", (int siteId) =>
+            Ok(s.Stocktakes.Where(x => x.SiteId == siteId && x.Status == StockTakeStatus.Completed).OrderBy(x => x.SubmittedDate).LastOrDefault() is Stocktake x ? s.StocktakeDto(x) : null));
+        st.MapGet("/search", (int? page, int? pageSize, int? siteId, StockTakeStatus? status) =>
+        {
+            var l = s.Stocktakes.Where(x => (siteId == null || x.SiteId == siteId) && (status == null || x.Status == status)).OrderByDescending(x => x.CreatedDate).Select(s.StocktakeDto);
+            return page > 0 && pageSize > 0 ? l.Skip((int)Math.Min(int.MaxValue, (page.Value - 1L) * pageSize.Value)).Take(pageSize.Value) : l;
+        });
+        st.MapGet("/{id:guid}", (Guid id) => Find(id) is Stocktake x ? Ok(s.StocktakeDto(x)) : Fail("Stocktake not found."));
+        st.MapPut("/{id:guid}/lines", async (HttpContext c, Guid id) =>
+        {
+            var q = await Body(c.Request);
+            return Change(id, x =>
+            {
+                if (Store.Get(s.Tyres, q.I("TyreId")) is not Tyre t) return "Tyre not found.";
+                if (x.Lines.Any(l => l.TyreId == t.Id)) return $"Tyre {t.Serial} is already checked." + Refresh;
+                x.Lines.Add(new Line { TyreId = t.Id, TyreLifeId = q.I("TyreLifeId") ?? Store.Cur(t).Id, Checked = true, IncorrectLocation = q.B("IncorrectLocation") ?? false, CreatedBy = Me(c).Id, CreatedDate = DateTime.UtcNow });
+                return null;
+            });
+        });
+        st.MapDelete("/{id:guid}/lines/{tyreId:int}", (Guid id, int tyreId) =>
+            Change(id, x => x.Lines.RemoveAll(l => l.TyreId == tyreId) > 0 ? null : "This tyre is not checked." + Refresh));
+        st.MapPut("/{id:guid}/tyres", async (HttpContext c, Guid id) =>
+        {
+            var q = await Body(c.Request);
+            return Change(id, x =>
+            {
+                var e = Entry(q, x);
+                if (e.Serial == null) return "A serial number is required.";
+                if (Listed(x, e.Serial) != null) return $"Serial {e.Serial} is already on this stocktake's not-loaded list.";
+                if (s.Tyres.Any(t => t.Serial.Equals(e.Serial, StringComparison.OrdinalIgnoreCase))) return $"A tyre with serial {e.Serial} already exists; add it as invalid stock instead.";
+                if (Store.Get(s.Patterns, e.PatternId) == null) return "Choose a pattern.";
+                if (Store.Get(s.Sizes, e.SizeId) == null) return "Choose a size.";
+                e.TyreId = null;
+                x.TyresToAdd.Add(e);
+                return null;
+            });
+        });
+        st.MapPost("/{id:guid}/tyres/create", async (HttpContext c, Guid id) =>
+        {
+            var q = await Body(c.Request);
+            return Change(id, x =>
+            {
+                var e = Listed(x, q.Str("Serial"));
+                if (e == null || e.TyreId != null) return "This tyre is no longer waiting to be loaded." + Refresh;
+                q["SiteId"] = x.SiteId;
+                if (NewTyre(s, Me(c), q, out var t) is string err) return err;
+                e.TyreId = t.Id;
+                x.Lines.Add(new Line { TyreId = t.Id, TyreLifeId = Store.Cur(t).Id, Checked = true, CreatedBy = Me(c).Id, CreatedDate = DateTime.UtcNow });
+                return null;
+            });
+        });
+        st.MapPut("/{id:guid}/tyres/remove", async (HttpContext c, Guid id) =>
+        {
+            var q = await Body(c.Request);
+            return Change(id, x => x.TyresToAdd.Remove(Listed(x, q.Str("Serial"))) ? null : "This tyre is no longer on the not-loaded list." + Refresh);
+        });
+        st.MapDelete("/{id:guid}", (Guid id) =>
+        {
+            if (Find(id) is not Stocktake x) return Fail("Stocktake not found.");
+            if (x.Status == StockTakeStatus.Completed) return Fail("A submitted stocktake cannot be deleted.");
+            s.Stocktakes.Remove(x);
+            return Ok(s.StocktakeDto(x), "Stocktake deleted");
+        });
+        st.MapPost("/{id:guid}/submit", (HttpContext c, Guid id) => Change(id, x =>
+        {
+            foreach (var t in s.TyresAt(x.SiteId).Where(t => x.Lines.All(l => l.TyreId != t.Id)).ToList())
+                x.Lines.Add(new Line { TyreId = t.Id, TyreLifeId = Store.Cur(t).Id, CreatedBy = Me(c).Id, CreatedDate = DateTime.UtcNow });
+            (x.Status, x.SubmittedDate, x.SubmittedBy) = (StockTakeStatus.Completed, DateTime.UtcNow, Me(c).Id);
+            Store.Get(s.Sites, x.SiteId).LastStockTakeDate = x.SubmittedDate;
+            return null;
+        }));
+    }
+}

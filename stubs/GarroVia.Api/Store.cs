@@ -1,0 +1,305 @@
+// Stands in for the app's backend data: the in-memory store, filled from data.json, and the shapes it answers with.
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using System.Text.Json.Serialization;
+
+namespace GarroVia.Api;
+
+public enum LocationType { TyrePosition, Site, None, Spare }
+public enum LocationTypeFilter { TyrePosition, Site, None, SiteAndNoneAndSpares, Spare }
+public enum MountType { Mounting, Inspecting, RemovingToSite, Rotating, MovingToSite, RemovingToSpare, MovingToSpare }
+public enum StockTakeStatus { InProgress, AwaitingApproval, Rejected, Completed }
+public enum Priority { High, Normal, Low }
+public enum TaskState { NotStarted, InProgress, Reassigned, Completed, Cancelled }
+public enum TaskOutcome { SaveAndKeep, Reassign, Complete, Cancel, Claim }
+public enum OdometerMetric { Distance, WorkHours }
+public enum SortOrders { NameAsc, NameDesc, RegistrationAsc, RegistrationDesc, FleetAsc, FleetDesc, LastInspectedAsc, LastInspectedDesc, TypeAsc, TypeDesc, SerialAsc, SerialDesc, LifeAsc, LifeDesc, CasingAsc, CasingDesc, PatternAsc, PatternDesc, SizeAsc, SizeDesc }
+
+public interface IId { int Id { get; } }
+public class Named : IId { public int Id { get; set; } public string Name { get; set; } }
+public class Pattern : Named { public int MakeId { get; set; } }
+public class Failure : Named { public int FailureTypeId { get; set; } }
+public class AxleType : Named { public string Layout { get; set; } public string IconUrl { get; set; } public bool TiresRounded { get; set; } }
+public class VehicleCategory { public Guid Id { get; set; } public string Name { get; set; } public string Image { get; set; } public bool AllowManualDeviceInput { get; set; } }
+public class User
+{
+    public string Id { get; set; } public string UserName { get; set; } public string Password { get; set; }
+    public string FullName { get; set; } public string Email { get; set; } public string Phone { get; set; }
+    public string JobTitle { get; set; } public int CompanyId { get; set; }
+    public List<string> Permissions { get; set; } = []; public JsonObject Settings { get; set; }
+}
+public class Vehicle : IId
+{
+    public int Id { get; set; } public string Name { get; set; } public string Registration { get; set; } public string FleetNumber { get; set; }
+    public int? FleetId { get; set; } public Guid? VehicleCategoryId { get; set; } public bool IsActive { get; set; } = true;
+    public OdometerMetric OdometerMetric { get; set; } public List<Axle> Axles { get; set; } = [];
+}
+public class Axle { public int Id { get; set; } public int AxleTypeId { get; set; } public int SizeId { get; set; } public double RecommendedPressure { get; set; } public List<TirePosition> Positions { get; set; } = []; }
+public class TirePosition { public int Id { get; set; } public int Index { get; set; } public int Position { get; set; } }
+public class Site : IId
+{
+    public int Id { get; set; } public string Name { get; set; } public string Description { get; set; } public string FormattedAddress { get; set; }
+    public int SiteTypeId { get; set; } public bool IsActive { get; set; } = true; public DateTime? LastStockTakeDate { get; set; }
+}
+public class Life { public int Id { get; set; } public int PatternId { get; set; } public DateTime Start { get; set; } public double OriginalTreadDepth { get; set; } public double PurchaseCost { get; set; } }
+public class Loc { public int Id { get; set; } public LocationType Type { get; set; } public int? SiteId { get; set; } public int? VehicleId { get; set; } public int? TyrePositionId { get; set; } }
+public class Tyre : IId
+{
+    public int Id { get; set; } public string Serial { get; set; } public bool IsActive { get; set; } = true; public int SizeId { get; set; } public string Note { get; set; }
+    public List<Life> Lives { get; set; } = []; public Loc Location { get; set; }
+    public int? FailureId { get; set; } public bool Buffed { get; set; } public bool Rejected { get; set; } public string Comments { get; set; } public string ScrapImage { get; set; }
+    public string CreatedBy { get; set; } public DateTime CreatedDate { get; set; } public string UpdatedBy { get; set; } public DateTime? UpdatedDate { get; set; }
+}
+public class Inspection : IId
+{
+    public int Id { get; set; } public int TyreId { get; set; } public int TyreLifeId { get; set; } public int? LocationId { get; set; } public int? VehicleId { get; set; }
+    public DateTime Date { get; set; } public int? Odometer { get; set; } public double? TreadInner { get; set; } public double? TreadCenter { get; set; } public double? TreadOuter { get; set; } public double? Preasure { get; set; }
+    public string CreatedBy { get; set; }
+}
+public class ObsAction { public int Id { get; set; } public int ActionId { get; set; } }
+public class Observation : Named { public bool IsActive { get; set; } = true; public bool Notifyable { get; set; } public int TypeId { get; set; } public List<ObsAction> Actions { get; set; } = []; }
+public class TyreObservation : IId
+{
+    public int Id { get; set; } public int TyreId { get; set; } public int TyreLifeId { get; set; } public int? LocationId { get; set; } public int? InspectionId { get; set; }
+    public int ObservationActionId { get; set; } public bool Resolved { get; set; } public DateTime CreatedDate { get; set; } public string CreatedBy { get; set; }
+    public DateTime? ResolvedDate { get; set; } public string ResolvedBy { get; set; }
+}
+public class Line { public int TyreId { get; set; } public int TyreLifeId { get; set; } public bool Checked { get; set; } public bool IncorrectLocation { get; set; } public string CreatedBy { get; set; } public DateTime CreatedDate { get; set; } }
+public class ToAdd
+{
+    public int? TyreId { get; set; } public bool IsActive { get; set; } = true; public double OriginalTreadDepth { get; set; } public int PatternId { get; set; } public string Serial { get; set; }
+    public int SizeId { get; set; } public DateTime Start { get; set; } public int SiteId { get; set; } public string Note { get; set; } public double PurchaseCost { get; set; }
+}
+public class Stocktake
+{
+    public Guid Id { get; set; } public int SiteId { get; set; } public StockTakeStatus Status { get; set; } public DateTime CreatedDate { get; set; } public string CreatedBy { get; set; }
+    public DateTime? SubmittedDate { get; set; } public string SubmittedBy { get; set; } public List<Line> Lines { get; set; } = []; public List<ToAdd> TyresToAdd { get; set; } = [];
+}
+public class TaskItem : IId
+{
+    public int Id { get; set; } public Guid ProcessId { get; set; } public string Title { get; set; } public string Notes { get; set; } public Priority Priority { get; set; } = Priority.Normal;
+    public DateTime? StartDate { get; set; } public DateTime? DueDate { get; set; } public bool IsActive { get; set; } = true; public TaskState TaskStatus { get; set; }
+    public string AssignedToId { get; set; } public string CreatedBy { get; set; } public DateTime CreatedDate { get; set; } public string UpdatedBy { get; set; } public DateTime? UpdatedDate { get; set; }
+    public int? TyreId { get; set; } public int? VehicleId { get; set; } public int? TyreObservationId { get; set; } public string AttachmentsJSON { get; set; }
+    public TaskItem Copy() => (TaskItem)MemberwiseClone();
+}
+public class ProcessLog
+{
+    public int Id { get; set; } public Guid ProcessId { get; set; } public int TaskId { get; set; } public DateTime CreatedDate { get; set; } public string CreatedBy { get; set; }
+    public string AssignedToId { get; set; } public TaskOutcome? TaskOutcome { get; set; } public string Comment { get; set; }
+    public string TaskOutcomeValue => Store.Words(TaskOutcome?.ToString() ?? "Created");
+}
+public class NotificationToken { public int Id { get; set; } public string UserId { get; set; } public string Token { get; set; } public string DeviceId { get; set; } public string DeviceName { get; set; } }
+public class StoredFile { public Guid LocationId { get; set; } public string Name { get; set; } public byte[] Content { get; set; } }
+
+public class Store
+{
+    public const int InspectedDays = 30;
+    public DateTime DataDate { get; set; }
+    public List<User> Users { get; set; } = [];
+    public List<Named> Fleets { get; set; } = [];
+    public List<Named> SiteTypes { get; set; } = [];
+    public List<Named> Makes { get; set; } = [];
+    public List<Named> Sizes { get; set; } = [];
+    public List<Named> FailureTypes { get; set; } = [];
+    public List<Named> Actions { get; set; } = [];
+    public List<Named> ObservationTypes { get; set; } = [];
+    public List<Pattern> Patterns { get; set; } = [];
+    public List<Failure> Failures { get; set; } = [];
+    public List<AxleType> AxleTypes { get; set; } = [];
+    public List<VehicleCategory> VehicleCategories { get; set; } = [];
+    public List<Vehicle> Vehicles { get; set; } = [];
+    public List<Site> Sites { get; set; } = [];
+    public List<Tyre> Tyres { get; set; } = [];
+    public List<Inspection> Inspections { get; set; } = [];
+    public List<Observation> Observations { get; set; } = [];
+    public List<TyreObservation> TyreObservations { get; set; } = [];
+    public List<Stocktake> Stocktakes { get; set; } = [];
+    public List<TaskItem> Tasks { get; set; } = [];
+    public List<ProcessLog> ProcessLogs { get; set; } = [];
+    public List<NotificationToken> NotificationTokens { get; set; } = [];
+    public List<JsonObject> Contacts { get; set; } = [];
+    public List<JsonObject> UserLocations { get; set; } = [];
+    public List<StoredFile> Files { get; set; } = [];
+    [JsonIgnore] public Dictionary<string, User> AccessTokens { get; } = [];
+    [JsonIgnore] public Dictionary<string, User> RefreshTokens { get; } = [];
+    int _next;
+
+    public int NextId() => ++_next;
+
+    public static Store Load(string path)
+    {
+        var o = new JsonSerializerOptions(JsonSerializerDefaults.Web) { Converters = { new JsonStringEnumConverter() } };
+        var s = JsonSerializer.Deserialize<Store>(File.ReadAllText(path), o);
+        Shift(s, DateTime.UtcNow.Date - s.DataDate.Date);
+        s._next = 1000;
+        return s;
+    }
+
+    // The data file's dates are written as of DataDate; they move so that "recent" stays recent.
+    static void Shift(object o, TimeSpan d)
+    {
+        if (o is System.Collections.IList l) { foreach (var x in l) Shift(x, d); return; }
+        if (o == null || o.GetType().Namespace != typeof(Store).Namespace) return;
+        foreach (var p in o.GetType().GetProperties().Where(p => p.CanWrite && p.GetIndexParameters().Length == 0))
+            if (p.GetValue(o) is DateTime t && t != default) p.SetValue(o, DateTime.SpecifyKind(t + d, DateTimeKind.Utc)); else Shift(p.GetValue(o), d);
+    }
+
+    #region Lookups
+    public static T Get<T>(List<T> l, int? id) where T : IId => l.FirstOrDefault(x => x.Id == id);
+    public User UserById(string id) => Users.FirstOrDefault(u => string.Equals(u.Id, id, StringComparison.OrdinalIgnoreCase));
+    public static string Words(string s) => System.Text.RegularExpressions.Regex.Replace(s, "(?<=[a-z])(?=[A-Z])", " ");
+    public static string Display(User u) => u == null ? null : u.FullName ?? u.UserName;
+    public static Life Cur(Tyre t) => t.Lives[^1];
+    public static string LifeName(Tyre t, Life l) { var i = t.Lives.IndexOf(l); return i == 0 ? "New" : $"Recap {i}"; }
+    public Named MakeOf(Life l) => Get(Makes, Get(Patterns, l.PatternId)?.MakeId);
+    public Tyre TyreByLife(int lifeId) => Tyres.FirstOrDefault(t => t.Lives.Any(l => l.Id == lifeId));
+    public Inspection LastInspection(Tyre t) => Inspections.Where(i => i.TyreLifeId == Cur(t).Id).OrderBy(i => i.Date).ThenBy(i => i.Id).LastOrDefault();
+    public static bool Recent(DateTime? d) => d > DateTime.UtcNow.AddDays(-InspectedDays);
+    public (Vehicle v, Axle a, TirePosition p) FindPos(int? posId) =>
+        Vehicles.SelectMany(v => v.Axles.SelectMany(a => a.Positions.Where(p => p.Id == posId).Select(p => (v, a, p)))).FirstOrDefault();
+    public Tyre Occupant(int posId) => Tyres.FirstOrDefault(t => t.IsActive && t.Location?.Type == LocationType.TyrePosition && t.Location.TyrePositionId == posId);
+    public DateTime? LastInspected(Vehicle v) => Inspections.Where(i => i.VehicleId == v.Id).Max(i => (DateTime?)i.Date);
+    public int? Odometer(Vehicle v) => Inspections.Where(i => i.VehicleId == v.Id && i.Odometer != null).OrderBy(i => i.Date).LastOrDefault()?.Odometer;
+    public Stocktake ActiveStocktake(int siteId) => Stocktakes.FirstOrDefault(s => s.SiteId == siteId && s.Status != StockTakeStatus.Completed);
+    public IEnumerable<Tyre> TyresAt(int siteId) => Tyres.Where(t => t.IsActive && t.Location?.Type == LocationType.Site && t.Location.SiteId == siteId);
+    public string ProcessCreator(Guid p) => Tasks.Where(t => t.ProcessId == p).OrderBy(t => t.Id).FirstOrDefault()?.CreatedBy;
+    public TaskItem LatestTask(Guid p) => Tasks.Where(t => t.ProcessId == p).OrderBy(t => t.Id).LastOrDefault();
+
+    public string LocationText(Loc l)
+    {
+        var v = Get(Vehicles, l?.VehicleId);
+        return l?.Type switch
+        {
+            LocationType.TyrePosition => $"{v?.Name} ({v?.Registration}) #{FindPos(l.TyrePositionId).p?.Position}",
+            LocationType.Spare => $"Spare on {v?.Name} ({v?.Registration})",
+            LocationType.Site => Get(Sites, l.SiteId)?.Name,
+            _ => "None"
+        };
+    }
+    #endregion
+
+    #region Answer shapes
+    public object UserDto(User u) => new { u.Id, u.UserName, u.FullName, u.Email, u.Phone, u.JobTitle, DisplayName = Display(u) };
+    public object SiteDto(Site s) => s == null ? null : new { s.Id, s.Name, s.Description, s.FormattedAddress, s.SiteTypeId, SiteType = Get(SiteTypes, s.SiteTypeId), s.IsActive, s.LastStockTakeDate };
+    public object PatternDto(Pattern p) => p == null ? null : new { p.Id, p.Name, p.MakeId, Make = Get(Makes, p.MakeId) };
+    public object ObsActionDto(int id, bool withObservation = false)
+    {
+        var o = Observations.FirstOrDefault(o => o.Actions.Any(a => a.Id == id));
+        var a = o?.Actions.First(a => a.Id == id);
+        return a == null ? null : new { a.Id, ObservationId = o.Id, a.ActionId, Action = Get(Actions, a.ActionId), Observation = withObservation ? ObservationDto(o, false) : null };
+    }
+    public object ObservationDto(Observation o, bool actions = true)
+    {
+        var list = actions ? o.Actions.Select(a => ObsActionDto(a.Id)).ToList() : null;
+        return new { o.Id, o.Name, o.IsActive, o.Notifyable, ObservationTypeId = o.TypeId, Type = Get(ObservationTypes, o.TypeId), AvailableActions = list, ObservationActions = list };
+    }
+
+    public object VehicleOverview(Vehicle v) => new
+    {
+        v.Id, v.Name, v.Registration, v.FleetNumber, v.FleetId, FleetText = Get(Fleets, v.FleetId)?.Name, v.IsActive, v.VehicleCategoryId,
+        Image = VehicleCategories.FirstOrDefault(c => c.Id == v.VehicleCategoryId)?.Image, v.OdometerMetric, O_LastInspection = LastInspected(v), O_Odometer = Odometer(v)
+    };
+
+    public object VehicleDto(Vehicle v)
+    {
+        return new
+        {
+            v.Id, v.Name, v.Registration, v.FleetNumber, v.FleetId, FleetText = Get(Fleets, v.FleetId)?.Name, v.IsActive, v.VehicleCategoryId,
+            VehicleCategory = VehicleCategories.FirstOrDefault(c => c.Id == v.VehicleCategoryId), v.OdometerMetric, O_LastInspection = LastInspected(v), O_Odometer = Odometer(v),
+            Axles = v.Axles.Select(a => new
+            {
+                a.Id, VehicleId = v.Id, a.SizeId, a.RecommendedPressure, a.AxleTypeId, AxleType = Get(AxleTypes, a.AxleTypeId), Vehicle = new { v.Id, v.Name, v.Registration },
+                TirePositions = a.Positions.Select(p => new { p.Id, AxleId = a.Id, p.Index, p.Position, CurrentLocation = Occupant(p.Id) is Tyre t ? LocationDto(t, false) : null })
+            })
+        };
+    }
+
+    public object LocationDto(Tyre t, bool withPosition)
+    {
+        var l = t.Location;
+        if (l == null) return null;
+        var (v, a, p) = FindPos(l.TyrePositionId);
+        return new
+        {
+            l.Id, LocationType = l.Type, l.SiteId, Site = SiteDto(Get(Sites, l.SiteId)), l.VehicleId, l.TyrePositionId, TyreId = t.Id, TyreLifeId = Cur(t).Id, Name = LocationText(l),
+            TyrePosition = withPosition && p != null ? new
+            {
+                p.Id, AxleId = a.Id, p.Index, p.Position,
+                Axle = new { a.Id, a.SizeId, a.RecommendedPressure, AxleType = Get(AxleTypes, a.AxleTypeId), Vehicle = new { v.Id, v.Name, v.Registration } }
+            } : null,
+            LastInspection = LastInspection(t)
+        };
+    }
+
+    public object LifeDto(Tyre t, Life l) => new
+    {
+        l.Id, TyreId = t.Id, l.PatternId, Pattern = PatternDto(Get(Patterns, l.PatternId)), l.Start, l.OriginalTreadDepth, l.PurchaseCost, Name = LifeName(t, l),
+        CurrentLocation = l == Cur(t) ? LocationDto(t, true) : null
+    };
+
+    public object TyreDto(Tyre t) => new
+    {
+        t.Id, t.Serial, t.IsActive, t.SizeId, Size = Get(Sizes, t.SizeId), t.Note, CurrentLifeName = LifeName(t, Cur(t)), CurrentLife = LifeDto(t, Cur(t)), FirstLife = LifeDto(t, t.Lives[0]),
+        Lives = t.Lives.Select(l => LifeDto(t, l)), t.FailureId, t.Buffed, t.Rejected, t.Comments, t.CreatedBy, t.CreatedDate, t.UpdatedBy, t.UpdatedDate
+    };
+
+    public object TyreOverview(Tyre t)
+    {
+        var l = Cur(t);
+        return new
+        {
+            t.Id, LifeId = l.Id, t.Serial, Casing = MakeOf(t.Lives[0])?.Name, Pattern = Get(Patterns, l.PatternId)?.Name, Size = Get(Sizes, t.SizeId)?.Name, Life = LifeName(t, l),
+            Location = t.IsActive ? LocationText(t.Location) : "Scrapped", LocationId = t.Location?.Id, LocationType = t.Location?.Type, SiteId = t.Location?.SiteId,
+            VehicleId = t.Location?.VehicleId, TyrePositionId = t.Location?.TyrePositionId, t.IsActive, t.SizeId, l.PatternId, LastInspection = LastInspection(t)
+        };
+    }
+
+    public object TyreObservationDto(TyreObservation o)
+    {
+        var task = Tasks.Where(t => t.TyreObservationId == o.Id).Select(t => LatestTask(t.ProcessId)).FirstOrDefault();
+        return new
+        {
+            o.Id, o.TyreId, o.TyreLifeId, o.LocationId, o.InspectionId, o.ObservationActionId, ObservationAction = ObsActionDto(o.ObservationActionId, true),
+            o.Resolved, o.ResolvedDate, o.ResolvedBy, o.CreatedDate, o.CreatedBy, Task = task == null ? null : TaskDto(task)
+        };
+    }
+
+    public object StocktakeDto(Stocktake s)
+    {
+        var done = s.Status == StockTakeStatus.Completed;
+        return new
+        {
+            s.Id, s.SiteId, Site = SiteDto(Get(Sites, s.SiteId)), s.Status, s.CreatedDate, s.CreatedBy, s.SubmittedDate, s.SubmittedBy,
+            TyresFound = s.Lines.Count(l => l.Checked), TyresFoundRightLocation = s.Lines.Count(l => l.Checked && !l.IncorrectLocation),
+            TyresFoundWrongLocation = s.Lines.Count(l => l.Checked && l.IncorrectLocation), TyresNotAdded = s.TyresToAdd.Count(x => x.TyreId == null),
+            TyresNotFound = done ? s.Lines.Count(l => !l.Checked) : TyresAt(s.SiteId).Count(t => s.Lines.All(l => l.TyreId != t.Id)),
+            AdditionalData = new { s.TyresToAdd }, s.Lines
+        };
+    }
+
+    public object TaskDto(TaskItem t)
+    {
+        JsonObject a = null;
+        try { a = JsonNode.Parse(t.AttachmentsJSON ?? "{}", new JsonNodeOptions { PropertyNameCaseInsensitive = true }) as JsonObject; } catch (JsonException) { }
+        List<string> Names(string k) => a?[k] is JsonArray arr ? arr.Select(x => x?.ToString()).Where(x => x != null).ToList() : [];
+        return new
+        {
+            t.Id, t.ProcessId, t.Title, t.Notes, t.Priority, t.StartDate, t.DueDate, t.IsActive, t.TaskStatus, StatusValue = Words(t.TaskStatus.ToString()),
+            t.AssignedToId, AssignedToValue = Display(UserById(t.AssignedToId)), t.CreatedBy, CreatedByValue = Display(UserById(t.CreatedBy)), t.CreatedDate, t.UpdatedBy, t.UpdatedDate,
+            t.TyreId, t.VehicleId, t.TyreObservationId, t.AttachmentsJSON, TaskAttachments = new { Images = Names("Images"), Attachments = Names("Attachments") }
+        };
+    }
+
+    public object TaskBundle(TaskItem t)
+    {
+        var first = Tasks.Where(x => x.ProcessId == t.ProcessId).OrderBy(x => x.Id).First();
+        var tyre = Get(Tyres, t.TyreId); var v = Get(Vehicles, t.VehicleId);
+        return new
+        {
+            Task = TaskDto(t), Process = new { Id = t.ProcessId, first.CreatedBy, first.CreatedDate },
+            Tyre = tyre == null ? null : new { tyre.Id, tyre.Serial }, Vehicle = v == null ? null : new { v.Id, v.Name, v.Registration }
+        };
+    }
+    #endregion
+}
