@@ -10,7 +10,7 @@ namespace GarroVia.Core.Models.Navigation
     public class TyreSearchParameter
     {
         public Action<TyreOverview> OnSelect { get; set; }
-        public Action OnCancel { get; set; }
+        public System.Action OnCancel { get; set; }
         public bool HideSiteFilter { get; set; }
         public Site Site { get; set; }
         /// <summary>

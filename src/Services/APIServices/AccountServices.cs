@@ -1,6 +1,5 @@
 using Microsoft.AppCenter.Crashes;
 using GarroVia.Core.Common;
-using GarroVia.Core.Helpers.Exceptions;
 using GarroVia.Core.Models.APIModels;
 using GarroVia.Core.Models.Vehicle;
 using GarroVia.Core.Services.APIServices.Interfaces;
@@ -11,6 +10,7 @@ using System.Threading.Tasks;
 
 namespace GarroVia.Core.Services.APIServices
 {
+    using User = Models.APIModels.User;
     public class AccountServices : IAccountService
     {
         private readonly IRequestProvider _requestProvider;

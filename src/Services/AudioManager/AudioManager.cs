@@ -16,10 +16,10 @@ namespace GarroVia.Core.Services.AudioManager
         {
             string filename = "";
 
-            // Only ScanSuccess plays anything. Other values do nothing.
+            // Only ScanBeep plays anything. Other values do nothing.
             switch (Sound)
             {
-                case Sound.ScanSuccess:
+                case Sound.ScanBeep:
                     filename = "scan_sound.wav";
                     // The stream is reopened from the embedded resource on every play and replaces
                     // the previous one.

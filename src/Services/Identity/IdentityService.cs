@@ -1,7 +1,6 @@
 using IdentityModel;
 using GarroVia.Core.Common;
 using GarroVia.Core.Helpers;
-using GarroVia.Core.Helpers.Exceptions;
 using GarroVia.Core.Models.Token;
 using GarroVia.Core.Services.RequestProvider;
 using PCLCrypto;

@@ -1,5 +1,6 @@
 using GarroVia.Core.Models.APIModels;
 using GarroVia.Core.Services.Dependency;
+using JWT;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

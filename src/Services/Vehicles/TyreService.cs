@@ -1,6 +1,5 @@
 using Microsoft.AppCenter.Crashes;
 using GarroVia.Core.Common;
-using GarroVia.Core.Helpers.Exceptions;
 using GarroVia.Core.Models.APIModels;
 using GarroVia.Core.Models.Vehicle;
 using GarroVia.Core.Services.APIServices.Interfaces;

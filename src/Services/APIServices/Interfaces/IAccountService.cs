@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 
 namespace GarroVia.Core.Services.APIServices.Interfaces
 {
+    using User = Models.APIModels.User;
 
     public interface IAccountService
     {

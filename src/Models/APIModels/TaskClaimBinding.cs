@@ -1,0 +1,7 @@
+namespace GarroVia.Core.Models.APIModels
+{
+    public class TaskClaimBinding
+    {
+        public string Note { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace GarroVia.Core.Models.APIModels
+{
+    public class TaskForwardBinding
+    {
+    }
+}
