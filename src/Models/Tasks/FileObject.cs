@@ -7,5 +7,8 @@ namespace GarroVia.Core.Models.Tasks
     {
         public string FileName { get; set; }
         public string Url { get; set; }
+        // The names AddTaskView binds to.
+        public string ImageUri => Url;
+        public string Content => FileName;
     }
 }
