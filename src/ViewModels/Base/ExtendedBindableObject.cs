@@ -8,7 +8,7 @@ namespace GarroVia.Core.ViewModels.Base
     {
         public void RaisePropertyChanged<T>(Expression<Func<T>> property)
         {
-            var name = GetMemberInfo(property).Name;
+            var name = GetMemberInfo(property).Member.Name;
             OnPropertyChanged(name);
         }
 
