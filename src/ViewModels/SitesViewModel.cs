@@ -1,6 +1,6 @@
 using GarroVia.Core.Common;
 using GarroVia.Core.Helpers;
-using GarroVia.Core.Helpers.Enums;
+// mend: using GarroVia.Core.Helpers.Enums dropped, the namespace exists nowhere
 using GarroVia.Core.Models.APIModels;
 using GarroVia.Core.Services.APIServices.Interfaces;
 using GarroVia.Core.Services.Settings;

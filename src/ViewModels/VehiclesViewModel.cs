@@ -3,7 +3,7 @@ using GarroVia.Core.Helpers;
 using GarroVia.Core.Models;
 using GarroVia.Core.Models.APIModels;
 using GarroVia.Core.Models.Fleet;
-using GarroVia.Core.Models.Searches;
+// mend: using GarroVia.Core.Models.Searches dropped, the namespace exists nowhere
 using GarroVia.Core.Models.Vehicle;
 using GarroVia.Core.Services.APIServices.Interfaces;
 using GarroVia.Core.Services.Fleets;
