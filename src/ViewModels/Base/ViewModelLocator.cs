@@ -1,5 +1,6 @@
 using GarroVia.Core.Services.APIServices;
 using GarroVia.Core.Services.APIServices.Interfaces;
+using GarroVia.Core.Services.AudioManager;
 using GarroVia.Core.Services.Bluetooth;
 using GarroVia.Core.Services.Dependency;
 using GarroVia.Core.Services.Fleets;
@@ -47,6 +48,7 @@ namespace GarroVia.Core.ViewModels.Base
             _container.Register<IRequestProvider, RequestProvider>().AsSingleton();
             _container.Register<IOpenUrlService, OpenUrlService>().AsSingleton();
             _container.Register<IBluetoothScanner, BluetoothScanner>().AsSingleton();
+            _container.Register<IAudioManager, AudioManager>().AsSingleton();
 
             UpdateDependencies(false);
         }

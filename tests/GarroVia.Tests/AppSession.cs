@@ -1,0 +1,54 @@
+using GarroVia.Api;
+using GarroVia.Host;
+using System;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace GarroVia.Tests
+{
+    /// <summary>
+    /// Starts the backend stand-in once for the test run on a free loopback port, and starts the app in
+    /// the host's terminal the way a person does.
+    /// </summary>
+    public static class AppSession
+    {
+        public static readonly string ApiBase;
+        public static readonly string Folder = Path.Combine(Path.GetTempPath(), "garrovia-tests-" + Guid.NewGuid().ToString("N"));
+
+        static AppSession()
+        {
+            ApiBase = ApiServer.Start().Urls.First();
+            Directory.CreateDirectory(Folder);
+        }
+
+        public static Store Store => ApiServer.Store;
+
+        /// <summary>
+        /// A fresh start of the app with an empty settings store; signed in when a user is given.
+        /// </summary>
+        public static Terminal Start(string user = null, string password = null)
+        {
+            var settings = Path.Combine(Folder, "settings.json");
+            File.Delete(settings);
+            return Restart(user, password);
+        }
+
+        /// <summary>
+        /// Starts the app again with the settings store as the last run left it.
+        /// </summary>
+        public static Terminal Restart(string user = null, string password = null)
+        {
+            Terminal.Init(ApiBase, Path.Combine(Folder, "settings.json"), Path.Combine(Folder, "downloads"));
+            var terminal = new Terminal(new StringWriter());
+            terminal.Start();
+            if (user != null)
+                terminal.Run($"type User name {user}", $"type Password {password}", "tap Sign in");
+            return terminal;
+        }
+
+        public static Terminal SignedIn() => Start("admin", "admin123");
+    }
+}
