@@ -21,13 +21,11 @@ namespace GarroVia.Host;
 class FileSettings : ISettingsServiceImplementation
 {
     readonly string _file;
-    readonly Dictionary<string, string> _values;
 
-    public FileSettings(string file)
-    {
-        _file = Path.GetFullPath(file);
-        _values = File.Exists(_file) ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(_file)) : new();
-    }
+    public FileSettings(string file) => _file = Path.GetFullPath(file);
+
+    // Read from the file each time, so the file is the store: a run or test that clears it starts signed out.
+    Dictionary<string, string> _values => File.Exists(_file) ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(_file)) : new();
 
     public bool GetValueOrDefault(string key, bool defaultValue) => _values.TryGetValue(key, out var v) && bool.TryParse(v, out var b) ? b : defaultValue;
     public string GetValueOrDefault(string key, string defaultValue) => _values.TryGetValue(key, out var v) ? v : defaultValue;
@@ -35,17 +33,19 @@ class FileSettings : ISettingsServiceImplementation
 
     public bool AddOrUpdateValue(string key, string value)
     {
-        if (value == null) Remove(key);
-        else { _values[key] = value; Save(); }
+        var values = _values;
+        if (value == null) values.Remove(key);
+        else values[key] = value;
+        Save(values);
         return true;
     }
 
-    public void Remove(string key) { if (_values.Remove(key)) Save(); }
+    public void Remove(string key) => AddOrUpdateValue(key, null);
 
-    void Save()
+    void Save(Dictionary<string, string> values)
     {
         Directory.CreateDirectory(Path.GetDirectoryName(_file));
-        File.WriteAllText(_file, JsonSerializer.Serialize(_values));
+        File.WriteAllText(_file, JsonSerializer.Serialize(values));
     }
 }
 
