@@ -45,7 +45,7 @@ namespace GarroVia.Tests
             var terminal = new Terminal(new StringWriter());
             terminal.Start();
             if (user != null)
-                terminal.Run($"type User name {user}", $"type Password {password}", "tap Sign in");
+                terminal.Run($"type \"User name\" {user}", $"type Password {password}", "tap Sign in");
             return terminal;
         }
 
