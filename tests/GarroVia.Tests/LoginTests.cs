@@ -45,5 +45,15 @@ namespace GarroVia.Tests
             Assert.IsType<MainViewModel>(terminal.CurrentPage.Parent.BindingContext);
             Assert.Single(terminal.App.MainPage.Navigation.NavigationStack);
         }
+    
+        [Fact]
+        public void ATokenRefreshWhileSignedInPostsTheDevicesToken()
+        {
+            var terminal = AppSession.SignedIn();
+
+            terminal.Run("token refreshed-token");
+
+            Assert.Contains(AppSession.Store.NotificationTokens, n => n.Token == "refreshed-token" && n.DeviceId == Plugin.DeviceInfo.CrossDeviceInfo.Current.Id);
+        }
     }
 }
