@@ -97,7 +97,7 @@ namespace GarroVia.Core.ViewModels
                 // Runs on a pool thread, so the setter returns at once. Before InitializeAsync
                 // finishes, SetFilter returns early, so the constructor defaults do not start a
                 // load.
-                Task.Run(() => SetFilter());
+                Reload();
             }
         }
 
@@ -108,7 +108,7 @@ namespace GarroVia.Core.ViewModels
             {
                 _selectedSiteType = value;
                 RaisePropertyChanged(() => SelectedSiteType);
-                Task.Run(() => SetFilter());
+                Reload();
             }
         }
 
@@ -139,7 +139,7 @@ namespace GarroVia.Core.ViewModels
             {
                 _selectedInspectionOption = value;
                 RaisePropertyChanged(() => SelectedInspectionOption);
-                Task.Run(() => SetFilter());
+                Reload();
             }
         }
 
@@ -164,7 +164,7 @@ namespace GarroVia.Core.ViewModels
                 // so each keystroke does not call the server.
                 if (string.IsNullOrEmpty(SearchText))
                 {
-                    Task.Run(() => SetFilter());
+                    Reload();
                 }
             }
         }
@@ -186,7 +186,7 @@ namespace GarroVia.Core.ViewModels
 
         public ICommand OnSearch => new Command(() =>
         {
-            Task.Run(() => SetFilter());
+            Reload();
         });
 
         public ICommand OnSelect => new Command<Site>(async (Site) =>
@@ -196,7 +196,7 @@ namespace GarroVia.Core.ViewModels
 
         public ICommand OnRefresh => new Command(() =>
         {
-            Task.Run(() => SetFilter());
+            Reload();
         });
 
         #endregion
@@ -258,6 +258,9 @@ namespace GarroVia.Core.ViewModels
                 }
             }
         }
+
+        // mend: setters and commands ran SetFilter through Task.Run, which changed the bound list off the UI thread
+        private async void Reload() => await SetFilter();
 
         /// <summary>
         /// Any filter change restarts at page 1 with a fresh list. The overide flag bypasses the

@@ -42,14 +42,14 @@ namespace GarroVia.Core.ViewModels
             get { return _requestor; }
             // Filter setters start SetFilter on a background task, so the property is set before
             // the reload happens.
-            set { _requestor = value; RaisePropertyChanged(() => Requestor); Task.Run(() => SetFilter()); }
+            set { _requestor = value; RaisePropertyChanged(() => Requestor); Reload(); }
         }
 
         User _assignedTo;
         public User AssignedTo
         {
             get { return _assignedTo; }
-            set { _assignedTo = value; RaisePropertyChanged(() => AssignedTo); Task.Run(() => SetFilter()); }
+            set { _assignedTo = value; RaisePropertyChanged(() => AssignedTo); Reload(); }
         }
 
         string _searchText;
@@ -62,7 +62,7 @@ namespace GarroVia.Core.ViewModels
 
                 if (string.IsNullOrEmpty(SearchText))
                 {
-                    Task.Run(() => SetFilter());
+                    Reload();
                 }
             }
         }
@@ -80,7 +80,7 @@ namespace GarroVia.Core.ViewModels
         public KeyValuePair<string, bool?> SelectedStatusOption
         {
             get { return _selectedStatusOption; }
-            set { _selectedStatusOption = value; RaisePropertyChanged(() => SelectedStatusOption); Task.Run(() => SetFilter()); }
+            set { _selectedStatusOption = value; RaisePropertyChanged(() => SelectedStatusOption); Reload(); }
         }
 
 
@@ -95,7 +95,7 @@ namespace GarroVia.Core.ViewModels
         public KeyValuePair<string, bool?> SelectedAssignedOption
         {
             get { return _selectedAssignedOption; }
-            set { _selectedAssignedOption = value; RaisePropertyChanged(() => SelectedAssignedOption); Task.Run(() => SetFilter()); }
+            set { _selectedAssignedOption = value; RaisePropertyChanged(() => SelectedAssignedOption); Reload(); }
         }
 
 
@@ -110,7 +110,7 @@ namespace GarroVia.Core.ViewModels
         public KeyValuePair<string, Priority?> SelectedPriority
         {
             get { return _selectedPriority; }
-            set { _selectedPriority = value; RaisePropertyChanged(() => SelectedPriority); Task.Run(() => SetFilter()); }
+            set { _selectedPriority = value; RaisePropertyChanged(() => SelectedPriority); Reload(); }
         }
 
         bool _isPaging;
@@ -160,7 +160,7 @@ namespace GarroVia.Core.ViewModels
             {
                 return new Command(() =>
                 {
-                    Task.Run(() => SetFilter());
+                    Reload();
                 });
             }
         }
@@ -182,7 +182,7 @@ namespace GarroVia.Core.ViewModels
             {
                 return new Command(() =>
                 {
-                    Task.Run(() => SetFilter());
+                    Reload();
                 });
             }
         }
@@ -263,6 +263,9 @@ namespace GarroVia.Core.ViewModels
             
             initialized = true;
         }
+
+        // mend: setters and commands ran SetFilter through Task.Run, which changed the bound list off the UI thread
+        private async void Reload() => await SetFilter();
 
         /// <summary>
         /// Filter changes fired before InitializeAsync has finished are ignored unless overide is

@@ -73,7 +73,7 @@ namespace GarroVia.Core.ViewModels
                 RaisePropertyChanged(() => SelectedMake);
                 // Each filter setter reruns the search in the background and resets the list to
                 // page one; before initialization finishes, SetFilter returns at once.
-                Task.Run(() => SetFilter());
+                Reload();
             }
         }
 
@@ -96,7 +96,7 @@ namespace GarroVia.Core.ViewModels
             {
                 _selectedSite = value;
                 RaisePropertyChanged(() => SelectedSite);
-                Task.Run(() => SetFilter());
+                Reload();
             }
         }
 
@@ -107,7 +107,7 @@ namespace GarroVia.Core.ViewModels
             {
                 _selectedSize = value;
                 RaisePropertyChanged(() => SelectedSize);
-                Task.Run(() => SetFilter());
+                Reload();
             }
         }
 
@@ -124,7 +124,7 @@ namespace GarroVia.Core.ViewModels
             {
                 _selectedPattern = value;
                 RaisePropertyChanged(() => SelectedPattern);
-                Task.Run(() => SetFilter());
+                Reload();
             }
         }
 
@@ -141,7 +141,7 @@ namespace GarroVia.Core.ViewModels
             {
                 _selectedVehicle = value;
                 RaisePropertyChanged(() => SelectedVehicle);
-                Task.Run(() => SetFilter());
+                Reload();
             }
         }
 
@@ -158,7 +158,7 @@ namespace GarroVia.Core.ViewModels
             {
                 _selectedActiveOption = value;
                 RaisePropertyChanged(() => SelectedActiveOption);
-                Task.Run(() => SetFilter());
+                Reload();
             }
         }
 
@@ -175,7 +175,7 @@ namespace GarroVia.Core.ViewModels
             {
                 _selectedLocationOption = value;
                 RaisePropertyChanged(() => SelectedLocationOption);
-                Task.Run(() => SetFilter());
+                Reload();
             }
         }
 
@@ -206,7 +206,7 @@ namespace GarroVia.Core.ViewModels
             {
                 _selectedInspectionOption = value;
                 RaisePropertyChanged(() => SelectedInspectionOption);
-                Task.Run(() => SetFilter());
+                Reload();
             }
         }
 
@@ -231,7 +231,7 @@ namespace GarroVia.Core.ViewModels
                 // box shows the unfiltered list again without pressing search.
                 if (string.IsNullOrEmpty(SearchText))
                 {
-                    Task.Run(() => SetFilter());
+                    Reload();
                 }
             }
         }
@@ -270,7 +270,7 @@ namespace GarroVia.Core.ViewModels
         /// </summary>
         public ICommand OnSearch => new Command(() =>
         {
-            Task.Run(() => SetFilter());
+            Reload();
         });
 
         public ICommand OnAdd => new Command(async () =>
@@ -285,7 +285,7 @@ namespace GarroVia.Core.ViewModels
 
         public ICommand OnRefresh => new Command(() =>
         {
-            Task.Run(() => SetFilter());
+            Reload();
         });
 
         #endregion Commands
@@ -482,6 +482,9 @@ namespace GarroVia.Core.ViewModels
 
         private int page = 1;
         private readonly int pageSize = 30;
+
+        // mend: setters and commands ran SetFilter through Task.Run, which changed the bound list off the UI thread
+        private async void Reload() => await SetFilter();
 
         /// <summary>
         /// Starts again from page one with an empty list. The override lets initialization run it

@@ -57,7 +57,7 @@ namespace GarroVia.Core.ViewModels
 
                 // The setter returns without waiting for the reload, so the binding is not blocked
                 // by the network call.
-                Task.Run(() => SetFilter());
+                Reload();
             }
         }
 
@@ -82,7 +82,7 @@ namespace GarroVia.Core.ViewModels
                 _selectedVehicleCategory = value;
                 RaisePropertyChanged(() => SelectedVehicleCategory);
 
-                Task.Run(() => SetFilter());
+                Reload();
             }
         }
 
@@ -99,7 +99,7 @@ namespace GarroVia.Core.ViewModels
                 // non-empty search runs through OnSearch.
                 if (string.IsNullOrEmpty(SearchText))
                 {
-                    Task.Run(() => SetFilter());
+                    Reload();
                 }
             }
         }
@@ -124,7 +124,7 @@ namespace GarroVia.Core.ViewModels
                 _selectedActiveOption = value;
                 RaisePropertyChanged(() => SelectedActiveOption);
 
-                Task.Run(() => SetFilter());
+                Reload();
             }
         }
 
@@ -148,7 +148,7 @@ namespace GarroVia.Core.ViewModels
                 _selectedInspectionOption = value;
                 RaisePropertyChanged(() => SelectedInspectionOption);
 
-                Task.Run(() => SetFilter());
+                Reload();
             }
         }
 
@@ -246,13 +246,16 @@ namespace GarroVia.Core.ViewModels
 
         public ICommand OnRefresh => new Command(() =>
         {
-            Task.Run(() => SetFilter());
+            Reload();
         });
 
         public ICommand OnSearch => new Command(() =>
         {
-            Task.Run(() => SetFilter());
+            Reload();
         });
+
+        // mend: setters and commands ran SetFilter through Task.Run, which changed the bound list off the UI thread
+        private async void Reload() => await SetFilter();
 
         public async Task SetFilter(bool overide = false)
         {
