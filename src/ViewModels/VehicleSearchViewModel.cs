@@ -162,7 +162,7 @@ namespace GarroVia.Core.ViewModels
         private bool initialized;
 
         private Action<VehicleOverview> select;
-        private Action cancel;
+        private System.Action cancel; // mended: Action was ambiguous (Models.APIModels.Action)
 
         public bool CanViewVehicles => _settingsService.HasPermission("vehicles.view");
         public bool CanInspectVehicles => _settingsService.HasPermission("vehicles.inspect");
