@@ -3,7 +3,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using GarroVia.Core.Converters;
 using GarroVia.Core.Models.Vehicle;
-using GarroVia.Core.Services.JalreTec;
 using GarroVia.Core.ViewModels;
 using GarroVia.Core.ViewModels.Base;
 using System.ComponentModel;
