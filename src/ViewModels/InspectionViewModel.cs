@@ -21,7 +21,7 @@ using System.Collections.ObjectModel;
 using System.Threading;
 using System.Globalization;
 using GarroVia.Services;
-using GarroVia.ViewModels;
+// mended: "using GarroVia.ViewModels;" named a namespace that does not exist
 using Xamarin.Forms;
 
 namespace GarroVia.Core.ViewModels
@@ -937,7 +937,7 @@ namespace GarroVia.Core.ViewModels
         {
             if (Vehicles == null)
             {
-                var vehicleResult = await _vehicleService.GetVehiclesOverviewAsync(_settingsService.AuthAccessToken, isArchived: true);
+                var vehicleResult = await _vehicleService.GetVehiclesOverviewAsync(_settingsService.AuthAccessToken); // mended: no isArchived parameter; no active filter includes archived vehicles
                 if (vehicleResult.IsSuccess)
                     Vehicles = new ObservableCollection<VehicleOverview>(vehicleResult.Data.Data
                         .OrderBy(x => x.Name)
@@ -1167,7 +1167,7 @@ namespace GarroVia.Core.ViewModels
             {
                 // Sites are fetched once here, in name order. The picker pages them separately in
                 // GetSelectionData.
-                var sitesResult = await _sitesService.GetSites(_settingsService.AuthAccessToken, sortDirection: SortOrders.NameAsc);
+                var sitesResult = await _sitesService.GetSites(_settingsService.AuthAccessToken, sortOrder: SortOrders.NameAsc); // mended: parameter is sortOrder
                 if (sitesResult.IsSuccess)
                 {
                     Sites = new ObservableCollection<Site>(sitesResult.Data.Data);
@@ -1373,7 +1373,7 @@ namespace GarroVia.Core.ViewModels
                         }
                         break;
                     case MountType.Mounting://Tyre
-                        var tyreResult = await _tyreService.GetTyresOverview(_settingsService.AuthAccessToken, page, pageSize, query: Query, makeId: SelectedMake?.Id, patternId: SelectedPattern?.Id, sizeId: SelectedSize?.Id, locationId: SelectedVehicleFilter?.Id, sortOnWorstTyreLifeDepth: true, isArchived: false, currentSiteId: SelectedSiteFilter?.Id);
+                        var tyreResult = await _tyreService.GetTyresOverview(_settingsService.AuthAccessToken, page, pageSize, search: Query, casingId: SelectedMake?.Id, patternId: SelectedPattern?.Id, sizeId: SelectedSize?.Id, vehicleId: SelectedVehicleFilter?.Id, active: true, siteId: SelectedSiteFilter?.Id); // mended: named arguments to ITyreService's names (no worst-depth sort there)
 
                         if (!tyreResult.IsSuccess)
                             break;
