@@ -8,6 +8,7 @@ using GarroVia.Core.Services.APIServices.Interfaces;
 using GarroVia.Core.Services.Settings;
 using GarroVia.Core.ViewModels.Base;
 using Xamarin.Forms;
+using Size = GarroVia.Core.Models.APIModels.Size; // mended: Size was ambiguous with Xamarin.Forms.Size
 
 namespace GarroVia.Core.ViewModels
 {

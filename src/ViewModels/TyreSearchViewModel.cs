@@ -15,6 +15,7 @@ using GarroVia.Core.Services.Vehicles;
 using GarroVia.Core.ViewModels.Base;
 using GarroVia.Services;
 using Xamarin.Forms;
+using Size = GarroVia.Core.Models.APIModels.Size; // mended: Size was ambiguous with Xamarin.Forms.Size
 
 namespace GarroVia.Core.ViewModels
 {
@@ -425,7 +426,7 @@ namespace GarroVia.Core.ViewModels
             // On a failed response the list stays null, which lets a later GetData call try again.
             if (Vehicles == null)
             {
-                var response = await _vehicleService.GetVehiclesOverviewAsync(_settingsService.AuthAccessToken, expectedDriver: true);
+                var response = await _vehicleService.GetVehiclesOverviewAsync(_settingsService.AuthAccessToken, active: true); // mended: no expectedDriver parameter
 
                 if (response.IsSuccess)
                 {

@@ -139,7 +139,7 @@ namespace GarroVia.Core.ViewModels
 
             // A Vehicle location must carry TyrePosition.Axle.Vehicle, while a Spare location only
             // needs VehicleId.
-            if (Tyre.CurrentLife.CurrentLocation.LocationType == LocationType.Vehicle)
+            if (Tyre.CurrentLife.CurrentLocation.LocationType == LocationType.TyrePosition) // mended: LocationType has no Vehicle; mounted is TyrePosition
             {
                 await NavigationService.NavigateToAsync<VehicleViewModel>(Tyre.CurrentLife.CurrentLocation
                     .TyrePosition.Axle.Vehicle.Id);
@@ -149,6 +149,7 @@ namespace GarroVia.Core.ViewModels
                 await NavigationService.NavigateToAsync<VehicleViewModel>(Tyre.CurrentLife.CurrentLocation
                     .VehicleId);
             }
+            else return; // mended: not on a vehicle, so nothing was opened and the page below must stay
 
             // Drops the tyre page beneath the new vehicle page, so going back skips it.
             await NavigationService.RemoveLastFromBackStackAsync();
@@ -325,7 +326,7 @@ namespace GarroVia.Core.ViewModels
             // A tyre with no current location can be scrapped; one on a vehicle cannot.
             CanScrap = Tyre != null && Tyre.IsActive &&
                        (Tyre.CurrentLife.CurrentLocation == null ||
-                        Tyre.CurrentLife.CurrentLocation.LocationType != LocationType.Vehicle) &&
+                        Tyre.CurrentLife.CurrentLocation.LocationType != LocationType.TyrePosition) &&
                        _settingsService.HasPermission("tyres.scrap");
 
             // Inspection needs a Site location. A null location gives null here, which is not
@@ -337,7 +338,7 @@ namespace GarroVia.Core.ViewModels
             // With no location, the null-conditional gives null, which is not Vehicle, so the tyre
             // can be moved.
             CanMove = Tyre != null && Tyre.IsActive && Tyre.CurrentLife.CurrentLocation?.LocationType !=
-                      LocationType.Vehicle && _settingsService.HasPermission("tyres.move");
+                      LocationType.TyrePosition && _settingsService.HasPermission("tyres.move");
 
             // Editing needs no active tyre or location, only the tyre and the permission.
             CanEdit = Tyre != null && _settingsService.HasPermission("tyres.manage");
