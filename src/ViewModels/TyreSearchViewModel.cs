@@ -58,7 +58,7 @@ namespace GarroVia.Core.ViewModels
         readonly int pageSize = 30;
         private bool initialized = false;
         Action<TyreOverview> select;
-        private Action cancel;
+        private System.Action cancel; // mended: Action was ambiguous with Models.APIModels.Action
 
         private readonly ITyreService _tyreService;
         private readonly ISettingsService _settingsService;
