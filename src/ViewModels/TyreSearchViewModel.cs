@@ -87,7 +87,7 @@ namespace GarroVia.Core.ViewModels
                 RaisePropertyChanged(() => SelectedMake);
                 // Fire and forget: the setter doesn't wait for the fetch. Overlapping changes are
                 // handled by the cancellation in GetTyres.
-                Task.Run(() => SetFilter());
+                SetFilter(); // mended (all setters and commands): was Task.Run, which changed the bound list off the UI thread
             }
         }
         public ObservableCollection<Size> Sizes
@@ -115,7 +115,7 @@ namespace GarroVia.Core.ViewModels
             {
                 _selectedSite = value;
                 RaisePropertyChanged(()=>SelectedSite);
-                Task.Run(() => SetFilter());
+                SetFilter();
             }
         }
         public Size SelectedSize
@@ -125,7 +125,7 @@ namespace GarroVia.Core.ViewModels
             {
                 _selectedSize = value;
                 RaisePropertyChanged(() => SelectedSize);
-                Task.Run(() => SetFilter());
+                SetFilter();
             }
         }
         public ObservableCollection<Pattern> Patterns
@@ -144,7 +144,7 @@ namespace GarroVia.Core.ViewModels
             {
                 _selectedPattern = value;
                 RaisePropertyChanged(() => SelectedPattern);
-                Task.Run(() => SetFilter());
+                SetFilter();
             }
         }
         public ObservableCollection<VehicleOverview> Vehicles
@@ -163,7 +163,7 @@ namespace GarroVia.Core.ViewModels
             {
                 _selectedVehicle = value;
                 RaisePropertyChanged(() => SelectedVehicle);
-                Task.Run(() => SetFilter());
+                SetFilter();
             }
         }
         public ObservableCollection<KeyValuePair<string, bool?>> ActiveOptions
@@ -182,7 +182,7 @@ namespace GarroVia.Core.ViewModels
             {
                 _selectedActiveOption = value;
                 RaisePropertyChanged(() => SelectedActiveOption);
-                Task.Run(() => SetFilter());
+                SetFilter();
             }
         }
         public ObservableCollection<KeyValuePair<string, LocationTypeFilter?>> LocationOptions
@@ -201,7 +201,7 @@ namespace GarroVia.Core.ViewModels
             {
                 _selectedLocationOption = value;
                 RaisePropertyChanged(() => SelectedLocationOption);
-                Task.Run(() => SetFilter());
+                SetFilter();
             }
         }
         public ObservableCollection<TyreOverview> DisplayTyres
@@ -229,7 +229,7 @@ namespace GarroVia.Core.ViewModels
             {
                 _selectedInspectionOption = value;
                 RaisePropertyChanged(() => SelectedInspectionOption);
-                Task.Run(() => SetFilter());
+                SetFilter();
             }
         }
         public bool Toggled
@@ -252,7 +252,7 @@ namespace GarroVia.Core.ViewModels
                 // cleared, and otherwise through OnSearch.
                 if (string.IsNullOrEmpty(SearchText))
                 {
-                    Task.Run(() => SetFilter());
+                    SetFilter();
                 }
             }
         }
@@ -308,7 +308,7 @@ namespace GarroVia.Core.ViewModels
             {
                 return new Command(() =>
                 {
-                    Task.Run(() => SetFilter());
+                    SetFilter();
                 });
             }
         }
@@ -319,7 +319,7 @@ namespace GarroVia.Core.ViewModels
             {
                 return new Command(() =>
                 {
-                    Task.Run(() => SetFilter());
+                    SetFilter();
                 });
             }
         }
