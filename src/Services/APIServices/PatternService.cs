@@ -56,7 +56,7 @@ namespace GarroVia.Core.Services.APIServices
                 {
                     // A fresh collection is built on each call to protect the cached list itself.
                     // The Pattern objects are shared.
-                    response.Data = new ObservableCollection<Pattern>(PatternsCache);
+                    response.Data = Newtonsoft.Json.JsonConvert.DeserializeObject<ObservableCollection<Pattern>>(Newtonsoft.Json.JsonConvert.SerializeObject(PatternsCache)); // mended: copies; the screens that prefix Name with the make renamed the cached patterns on every visit
 
                     response.IsSuccess = true;
 
@@ -72,7 +72,7 @@ namespace GarroVia.Core.Services.APIServices
                 // retried on the next call.
                 this.PatternsCache = result;
 
-                response.Data = new ObservableCollection<Pattern>(result);
+                response.Data = new ObservableCollection<Pattern>(Newtonsoft.Json.JsonConvert.DeserializeObject<List<Pattern>>(Newtonsoft.Json.JsonConvert.SerializeObject(result)));
 
                 response.IsSuccess = true;
 
