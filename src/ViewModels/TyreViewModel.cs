@@ -155,14 +155,14 @@ namespace GarroVia.Core.ViewModels
             await NavigationService.RemoveLastFromBackStackAsync();
         });
 
-        public ICommand OnEdit => new Command(() => { NavigationService.NavigateToAsync<EditTyreViewModel>(Tyre); });
+        public ICommand OnEdit => new Command(async () => { await NavigationService.NavigateToAsync<EditTyreViewModel>(Tyre); }); // mended (with OnScrap, OnMoveToSite, OnMoveToSpare, OnInspect): navigation awaited, its errors were lost
 
-        public ICommand OnScrap => new Command(() =>
+        public ICommand OnScrap => new Command(async () =>
         {
-            NavigationService.NavigateToAsync<ScrapTyreViewModel>(Tyre);
+            await NavigationService.NavigateToAsync<ScrapTyreViewModel>(Tyre);
         });
 
-        public ICommand OnMoveToSite => new Command(() =>
+        public ICommand OnMoveToSite => new Command(async () =>
         {
             var tyre = new TyreOverview
             {
@@ -190,10 +190,10 @@ namespace GarroVia.Core.ViewModels
                     await NavigationService.RemoveLastFromBackStackAsync();
                 }
             };
-            NavigationService.NavigateToAsync<InspectionViewModel>(inspectionNavigation);
+            await NavigationService.NavigateToAsync<InspectionViewModel>(inspectionNavigation);
         });
 
-        public ICommand OnMoveToSpare => new Command(() =>
+        public ICommand OnMoveToSpare => new Command(async () =>
         {
             var tyre = new TyreOverview
             {
@@ -219,10 +219,10 @@ namespace GarroVia.Core.ViewModels
                     await NavigationService.RemoveLastFromBackStackAsync();
                 }
             };
-            NavigationService.NavigateToAsync<InspectionViewModel>(inspectionNavigation);
+            await NavigationService.NavigateToAsync<InspectionViewModel>(inspectionNavigation);
         });
 
-        public ICommand OnInspect => new Command(() =>
+        public ICommand OnInspect => new Command(async () =>
         {
             var tyre = new TyreOverview
             {
@@ -247,7 +247,7 @@ namespace GarroVia.Core.ViewModels
                     await NavigationService.RemoveLastFromBackStackAsync();
                 }
             };
-            NavigationService.NavigateToAsync<InspectionViewModel>(inspectionNavigation);
+            await NavigationService.NavigateToAsync<InspectionViewModel>(inspectionNavigation);
         });
 
         #endregion
