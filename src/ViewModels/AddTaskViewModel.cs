@@ -5,11 +5,9 @@ using GarroVia.Core.Models.APIModels;
 using GarroVia.Core.Models.Navigation;
 using GarroVia.Core.Models.Tasks;
 using GarroVia.Core.Models.Vehicle;
-using GarroVia.Core.Resources.Strings;
 using GarroVia.Core.Services.APIServices.Interfaces;
 using GarroVia.Core.Services.Downloader;
 using GarroVia.Core.Services.Settings;
-using GarroVia.Core.Services.Storage;
 using GarroVia.Core.ViewModels.Base;
 using Newtonsoft.Json;
 using Plugin.FilePicker;
@@ -460,7 +458,7 @@ namespace GarroVia.Core.ViewModels
 
             try
             {
-                var result = await accountService.GetUsers(accessToken: settingsService.AuthAccessToken);
+                var result = await accountService.GetUsers(null, null, settingsService.AuthAccessToken); // mended: the interface has no accessToken parameter
                 if (result.IsSuccess)
                 {
                     // Assigns the value to itself and has no effect.

@@ -88,7 +88,7 @@ namespace GarroVia.Core.ViewModels
             }
             catch (Exception e)
             {
-                await DialogService.ShowAlertAsync("Downloader", e.Message, "Close");
+                await DialogService.ShowAlertAsync(e.Message, "Downloader", "Close"); // mended: message and title were swapped
             }
         }
     }

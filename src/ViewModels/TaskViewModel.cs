@@ -179,7 +179,7 @@ namespace GarroVia.Core.ViewModels
             try{
                 downloaderService.DownloadFile(attachment.FileName, attachment.Url, settingsService.AuthAccessToken);
             }catch(Exception ex){
-                await DialogService.ShowAlertAsync("Downloader", ex.Message, "Close");
+                await DialogService.ShowAlertAsync(ex.Message, "Downloader", "Close"); // mended: message and title were swapped
             }
         }
 
@@ -211,7 +211,7 @@ namespace GarroVia.Core.ViewModels
             LoadingsUsers = true;
             try
             {
-                var usersResponse = await accountService.GetUsers(accessToken: settingsService.AuthAccessToken);
+                var usersResponse = await accountService.GetUsers(null, null, settingsService.AuthAccessToken); // mended: the interface has no accessToken parameter
                 if (usersResponse.IsSuccess)
                 {
                     Users = new ObservableCollection<User>(usersResponse.Data);
@@ -387,7 +387,7 @@ namespace GarroVia.Core.ViewModels
             // awaited here.
             UserDialogs.Instance.Prompt(new PromptConfig
             {
-                InputType = InputType.Name,
+                InputType = Acr.UserDialogs.InputType.Name, // mended: ambiguous with Models.Vehicle.InputType
                 Placeholder = "Note",
                 Title = "Claim Task",
                 CancelText = ACTION_CANCEL,

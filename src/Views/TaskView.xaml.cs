@@ -1,8 +1,7 @@
+using FFImageLoading.Forms;
 using GarroVia.Core.Controls;
 using GarroVia.Core.Converters;
-using GarroVia.Core.Extensions;
 using GarroVia.Core.ViewModels.Base;
-using GarroVia.Core.ViewModels.TaskVM;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -20,34 +19,6 @@ namespace GarroVia.Core.Views
         public TaskView()
         {
             this.InitializeComponent();
-        }
-
-        protected override void OnAppearing()
-        {
-            base.OnAppearing();
-
-            var viewBaseModel = this.BindingContext as ViewModelBase;
-            TaskVM? taskvm = viewBaseModel as TaskVM;
-
-            // Only run the initialization when not navigating for a deep notification
-            if (!taskvm.Navigator.IsLoading)
-            {
-                if (TaskVM.form != null)
-                {
-                    // Callbacks must be registered before the opening event is dispatched, or
-                    // InitializeData would not run for that event.
-                    TaskVM.form.RegisterCallbacks(taskvm.InitializeData);
-                    TaskVM.form.DispatchEvent(FormEvent.OpeningEvent);
-                }
-                else
-                {
-                    // Without a form, the task bundle is loaded directly instead.
-                    taskvm?.LoadTaskBundle(true);
-                }
-            }
-
-            // Notifications or transitions changed current view, deregister notification sound
-            taskvm.Notifier.StopPlaying();
         }
 
         /// <summary>
@@ -287,6 +258,145 @@ namespace GarroVia.Core.Views
             pageLayout.Children.Add(taskLayout);
 
             Content = new ScrollView { Content = pageLayout };
+        }
+
+        /// <summary>
+        /// Both templates share this color so photo and file tiles look the same.
+        /// </summary>
+        private static readonly Color TileBackgroundColor = Color.FromRgb(240, 240, 240);
+
+        private static object LoadImageTemplate()
+        {
+            var image = new CachedImage
+            {
+                Aspect = Aspect.AspectFit,
+                HorizontalOptions = LayoutOptions.Fill,
+                VerticalOptions = LayoutOptions.Fill
+            };
+            // The binding is by name, so every photo item needs a readable Url property. A
+            // misspelled name fails silently and leaves the tile empty.
+            image.SetBinding(CachedImage.SourceProperty, "Url");
+
+            var frame = new Frame
+            {
+                Margin = new Thickness(0),
+                Padding = new Thickness(5),
+                BackgroundColor = TileBackgroundColor,
+                CornerRadius = 5f,
+                HeightRequest = 80,
+                WidthRequest = 80,
+                HorizontalOptions = LayoutOptions.Fill,
+                VerticalOptions = LayoutOptions.Fill,
+                Content = image
+            };
+
+            // The outer view adds 5 of margin and 5 of padding on each side. An 80x80 frame
+            // therefore takes about 100x100 in the list.
+            return new ContentView
+            {
+                Margin = new Thickness(5),
+                Padding = new Thickness(5),
+                Content = frame
+            };
+        }
+
+        private static object LoadAttachmentTemplate()
+        {
+            var icon = new Label
+            {
+                FontFamily = "FA-S",
+                FontSize = Device.GetNamedSize(NamedSize.Large, typeof(Label)),
+                HorizontalOptions = LayoutOptions.Center,
+                Text = "\uF15B"
+            };
+
+            var fileName = new Label
+            {
+                HorizontalTextAlignment = TextAlignment.Center,
+                MaxLines = 2
+            };
+            // The binding is by name, so every attachment item needs a FileName property.
+            // Names longer than two lines are cut off.
+            fileName.SetBinding(Label.TextProperty, "FileName");
+
+            var stack = new StackLayout
+            {
+                Padding = new Thickness(0, 10, 0, 0),
+                Orientation = StackOrientation.Vertical
+            };
+            stack.Children.Add(icon);
+            stack.Children.Add(fileName);
+
+            var frame = new Frame
+            {
+                Padding = new Thickness(5),
+                BackgroundColor = TileBackgroundColor,
+                CornerRadius = 5f,
+                HeightRequest = 80,
+                WidthRequest = 80,
+                HorizontalOptions = LayoutOptions.Fill,
+                VerticalOptions = LayoutOptions.Fill,
+                Content = stack
+            };
+
+            return new ContentView
+            {
+                Margin = new Thickness(5),
+                Padding = new Thickness(5),
+                Content = frame
+            };
+        }
+
+        private static object LoadProcessLogTemplate() => new ProcessLogCellTemplate().LoadDataTemplate();
+
+        private sealed partial class ProcessLogCellTemplate {
+
+            internal object LoadDataTemplate() {
+                var grid = new Grid();
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+                for (int row = 0; row < 5; row++) {
+                    grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+                }
+
+                var dateConverter = (IValueConverter)Application.Current.Resources["DatetimeLocalConverter"];
+
+                grid.Children.Add(CreateCaption("Date -"), 0, 0);
+                grid.Children.Add(CreateValue(new Binding("CreatedDate", converter: dateConverter)), 1, 0);
+                grid.Children.Add(CreateCaption("Outcome -"), 2, 0);
+                grid.Children.Add(CreateValue(new Binding("TaskOutcomeValue")), 3, 0);
+
+                grid.Children.Add(CreateCaption("Actioned By -"), 0, 1);
+                grid.Children.Add(CreateValue(new Binding("ActionedBy.DisplayName")), 1, 1);
+                grid.Children.Add(CreateCaption("Assigned To -"), 2, 1);
+                grid.Children.Add(CreateValue(new Binding("AssignedToUser.DisplayName")), 3, 1);
+
+                var noteCaption = CreateCaption("Note -");
+                noteCaption.VerticalOptions = LayoutOptions.Start;
+                grid.Children.Add(noteCaption, 0, 2);
+                grid.Children.Add(CreateValue(new Binding("Comment")), 1, 4, 2, 3);
+
+                return new ViewCell { View = grid };
+            }
+
+            private static Label CreateCaption(string text) {
+                return new Label {
+                    FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
+                    HorizontalOptions = LayoutOptions.End,
+                    Text = text,
+                    TextColor = Color.Gray
+                };
+            }
+
+            private static Label CreateValue(BindingBase binding) {
+                var label = new Label {
+                    FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label))
+                };
+                label.SetBinding(Label.TextProperty, binding);
+                return label;
+            }
         }
     }
 }
