@@ -12,11 +12,12 @@ namespace GarroVia.Core.Models.APIModels
         public DateTime CreatedDate { get; set; }
         public string CreatedBy { get; set; }
         public string AssignedToId { get; set; }
-        public TaskOutcome TaskOutcome { get; set; }
+        public TaskOutcome? TaskOutcome { get; set; }
         public string Comment { get; set; }
         public User ActionedBy { get; set; }
         public User AssignedToUser { get; set; }
 
-        public string TaskOutcomeValue => TaskItem.Words(TaskOutcome);
+        // The log that creates a task has no outcome (null from the server).
+        public string TaskOutcomeValue => TaskOutcome == null ? "Created" : TaskItem.Words(TaskOutcome.Value);
     }
 }
