@@ -126,7 +126,8 @@ namespace GarroVia
                     var navigationService = ViewModelLocator.Resolve<INavigationService>();
 
                     //Navigate to the task
-                    if (navigationService.CurrentPageViewModel != null)
+                    // Mended: before sign-in (no token) the id is kept for Main, as CheckPushParameters expects.
+                    if (navigationService.CurrentPageViewModel != null && !string.IsNullOrEmpty(_settingsService.AuthAccessToken))
                     {
                         await navigationService.CurrentPageViewModel.NavigationService.NavigateToAsync<TaskViewModel>(taskId);
                     }
