@@ -40,7 +40,7 @@ tab <name>            switch tab                         back            the bac
 push <key> <value>    a push notification                token <value>   a new push token
 gauge <value>         a Bluetooth gauge reading (T5.2)   canvas <x> <y> | canvas save <file.png>
 help, quit
-Names: x:Name, text, placeholder, picker title or the label before, any case; the longest exact match,
+Names: x:Name, text, placeholder, picker title or the label before (also a button's), any case; the longest exact match,
 else the first containing the first word; ""quotes"" group words; a page's only entry/picker/list needs
 no name. Icons print as {name}. A dialog takes the next line: alert: empty/ok or cancel; action sheet:
 an option (text or number), empty = cancel; prompt: the text, empty = cancel.";
@@ -505,7 +505,7 @@ an option (text or number), empty = cancel; prompt: the text, empty = cancel.";
                 w.Add(e, kind, $"{kind}{Named(name)}: \"{value}\"{(string.IsNullOrEmpty(input.Placeholder) ? "" : $" ({input.Placeholder})")}{Off(input)}", name, input.Placeholder, before);
                 return;
             case Button button:
-                w.Add(button, "button", $"[{Text(button.Text) ?? name}]{Off(button)}", name, Text(button.Text));
+                w.Add(button, "button", $"[{Text(button.Text) ?? name}]{Off(button)}", name, Text(button.Text), before);
                 return;
             case ImageButton image:
                 var glyph = Text((image.Source as FontImageSource)?.Glyph) ?? name ?? "image";
