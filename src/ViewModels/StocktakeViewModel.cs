@@ -361,6 +361,11 @@ namespace GarroVia.Core.ViewModels
             }
         }
 
+        /// <summary>
+        /// Shows a tab of StocktakeView: 0 overview, 1 unchecked, 2 checked, 3 invalid location, 4 not loaded.
+        /// </summary>
+        public void ChangeTab(int tab) => MessagingCenter.Send(this, nameof(ChangeTab), tab);
+
         public ICommand OnBack => new Command(async () =>
         {
             await NavigationService.NavigateToAsync<SiteViewModel>(Site.Id);
@@ -386,7 +391,7 @@ namespace GarroVia.Core.ViewModels
             }
             else
             {
-                UserDialogs.Instance.Alert("Error", response.Message);
+                UserDialogs.Instance.Alert(response.Message, "Error"); // mended: message and title were swapped
             }
             IsBusy = false;
         }
@@ -820,7 +825,7 @@ namespace GarroVia.Core.ViewModels
                         }
                         else
                         {
-                            UserDialogs.Instance.Alert("Error", response.Message);
+                            UserDialogs.Instance.Alert(response.Message, "Error"); // mended: message and title were swapped
                         }
                     }
                 }
@@ -1055,7 +1060,7 @@ namespace GarroVia.Core.ViewModels
             }
             else
             {
-                UserDialogs.Instance.Alert("Error", message);
+                UserDialogs.Instance.Alert(message, "Error"); // mended: message and title were swapped
             }
         }
 
