@@ -101,11 +101,13 @@ public static partial class ApiServer
             var q = await Body(c.Request);
             return Change(id, x => x.TyresToAdd.Remove(Listed(x, q.Str("Serial"))) ? null : "This tyre is no longer on the not-loaded list." + Refresh);
         });
-        st.MapDelete("/{id:guid}", (Guid id) =>
+        st.MapDelete("/{id:guid}", (HttpContext c, Guid id) =>
         {
             if (Find(id) is not Stocktake x) return Fail("Stocktake not found.");
-            if (x.Status == StockTakeStatus.Completed) return Fail("A submitted stocktake cannot be deleted.");
+            // As the app offers it: a submitted stocktake may be deleted with sites.manage; the site's date then comes from the latest one left.
+            if (x.Status == StockTakeStatus.Completed && !Me(c).Permissions.Contains("sites.manage")) return Fail("Only a site manager can delete a submitted stocktake.");
             s.Stocktakes.Remove(x);
+            Store.Get(s.Sites, x.SiteId).LastStockTakeDate = s.Stocktakes.Where(y => y.SiteId == x.SiteId && y.Status == StockTakeStatus.Completed).Max(y => y.SubmittedDate);
             return Ok(s.StocktakeDto(x), "Stocktake deleted");
         });
         st.MapPost("/{id:guid}/submit", (HttpContext c, Guid id) => Change(id, x =>
