@@ -1,3 +1,4 @@
+using GarroVia.Core.Models.APIModels;
 using GarroVia.Core.Models.Orders;
 using GarroVia.Core.Models.User;
 using GarroVia.Core.Services.Settings;
@@ -14,18 +15,19 @@ namespace GarroVia.Core.ViewModels
     {
         #region Fields
         private readonly ISettingsService _settingsService;
-        private ObservableCollection<Order> _orders;
+        private ProfileSettings _profile;
         #endregion
 
         #region Properties
 
-        public ObservableCollection<Order> Orders
+        // Orders (of type Order, which exists nowhere here and nothing shows) went; the profile is read from the id token.
+        public ProfileSettings Profile
         {
-            get => _orders;
+            get => _profile;
             set
             {
-                _orders = value;
-                RaisePropertyChanged(() => Orders);
+                _profile = value;
+                RaisePropertyChanged(() => Profile);
             }
         }
         #endregion
@@ -57,6 +59,7 @@ namespace GarroVia.Core.ViewModels
             IsBusy = true;
 
             string token = _settingsService.AuthAccessToken;
+            Profile = _settingsService.ProfileSettings;
 
             IsBusy = false;
         }
