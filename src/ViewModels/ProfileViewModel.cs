@@ -15,12 +15,23 @@ namespace GarroVia.Core.ViewModels
     {
         #region Fields
         private readonly ISettingsService _settingsService;
+        private ObservableCollection<Order> _orders;
         private ProfileSettings _profile;
         #endregion
 
         #region Properties
 
-        // Orders (of type Order, which exists nowhere here and nothing shows) went; the profile is read from the id token.
+        public ObservableCollection<Order> Orders
+        {
+            get => _orders;
+            set
+            {
+                _orders = value;
+                RaisePropertyChanged(() => Orders);
+            }
+        }
+
+        // Added: the profile the id token carries, so the page shows the signed-in user.
         public ProfileSettings Profile
         {
             get => _profile;
