@@ -1,3 +1,4 @@
+using GarroVia.Core.Models.APIModels;
 using GarroVia.Core.Models.Orders;
 using GarroVia.Core.Models.User;
 using GarroVia.Core.Services.Settings;
@@ -15,6 +16,7 @@ namespace GarroVia.Core.ViewModels
         #region Fields
         private readonly ISettingsService _settingsService;
         private ObservableCollection<Order> _orders;
+        private ProfileSettings _profile;
         #endregion
 
         #region Properties
@@ -26,6 +28,17 @@ namespace GarroVia.Core.ViewModels
             {
                 _orders = value;
                 RaisePropertyChanged(() => Orders);
+            }
+        }
+
+        // Added: the profile the id token carries, so the page shows the signed-in user.
+        public ProfileSettings Profile
+        {
+            get => _profile;
+            set
+            {
+                _profile = value;
+                RaisePropertyChanged(() => Profile);
             }
         }
         #endregion
@@ -57,6 +70,7 @@ namespace GarroVia.Core.ViewModels
             IsBusy = true;
 
             string token = _settingsService.AuthAccessToken;
+            Profile = _settingsService.ProfileSettings;
 
             IsBusy = false;
         }
