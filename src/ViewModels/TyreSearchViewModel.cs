@@ -15,6 +15,7 @@ using GarroVia.Core.Services.Vehicles;
 using GarroVia.Core.ViewModels.Base;
 using GarroVia.Services;
 using Xamarin.Forms;
+using Size = GarroVia.Core.Models.APIModels.Size; // mended: Size was ambiguous with Xamarin.Forms.Size
 
 namespace GarroVia.Core.ViewModels
 {
@@ -57,7 +58,7 @@ namespace GarroVia.Core.ViewModels
         readonly int pageSize = 30;
         private bool initialized = false;
         Action<TyreOverview> select;
-        private Action cancel;
+        private System.Action cancel; // mended: Action was ambiguous with Models.APIModels.Action
 
         private readonly ITyreService _tyreService;
         private readonly ISettingsService _settingsService;
@@ -86,7 +87,7 @@ namespace GarroVia.Core.ViewModels
                 RaisePropertyChanged(() => SelectedMake);
                 // Fire and forget: the setter doesn't wait for the fetch. Overlapping changes are
                 // handled by the cancellation in GetTyres.
-                Task.Run(() => SetFilter());
+                SetFilter(); // mended (all setters and commands): was Task.Run, which changed the bound list off the UI thread
             }
         }
         public ObservableCollection<Size> Sizes
@@ -114,7 +115,7 @@ namespace GarroVia.Core.ViewModels
             {
                 _selectedSite = value;
                 RaisePropertyChanged(()=>SelectedSite);
-                Task.Run(() => SetFilter());
+                SetFilter();
             }
         }
         public Size SelectedSize
@@ -124,7 +125,7 @@ namespace GarroVia.Core.ViewModels
             {
                 _selectedSize = value;
                 RaisePropertyChanged(() => SelectedSize);
-                Task.Run(() => SetFilter());
+                SetFilter();
             }
         }
         public ObservableCollection<Pattern> Patterns
@@ -143,7 +144,7 @@ namespace GarroVia.Core.ViewModels
             {
                 _selectedPattern = value;
                 RaisePropertyChanged(() => SelectedPattern);
-                Task.Run(() => SetFilter());
+                SetFilter();
             }
         }
         public ObservableCollection<VehicleOverview> Vehicles
@@ -162,7 +163,7 @@ namespace GarroVia.Core.ViewModels
             {
                 _selectedVehicle = value;
                 RaisePropertyChanged(() => SelectedVehicle);
-                Task.Run(() => SetFilter());
+                SetFilter();
             }
         }
         public ObservableCollection<KeyValuePair<string, bool?>> ActiveOptions
@@ -181,7 +182,7 @@ namespace GarroVia.Core.ViewModels
             {
                 _selectedActiveOption = value;
                 RaisePropertyChanged(() => SelectedActiveOption);
-                Task.Run(() => SetFilter());
+                SetFilter();
             }
         }
         public ObservableCollection<KeyValuePair<string, LocationTypeFilter?>> LocationOptions
@@ -200,7 +201,7 @@ namespace GarroVia.Core.ViewModels
             {
                 _selectedLocationOption = value;
                 RaisePropertyChanged(() => SelectedLocationOption);
-                Task.Run(() => SetFilter());
+                SetFilter();
             }
         }
         public ObservableCollection<TyreOverview> DisplayTyres
@@ -228,7 +229,7 @@ namespace GarroVia.Core.ViewModels
             {
                 _selectedInspectionOption = value;
                 RaisePropertyChanged(() => SelectedInspectionOption);
-                Task.Run(() => SetFilter());
+                SetFilter();
             }
         }
         public bool Toggled
@@ -251,7 +252,7 @@ namespace GarroVia.Core.ViewModels
                 // cleared, and otherwise through OnSearch.
                 if (string.IsNullOrEmpty(SearchText))
                 {
-                    Task.Run(() => SetFilter());
+                    SetFilter();
                 }
             }
         }
@@ -307,7 +308,7 @@ namespace GarroVia.Core.ViewModels
             {
                 return new Command(() =>
                 {
-                    Task.Run(() => SetFilter());
+                    SetFilter();
                 });
             }
         }
@@ -318,7 +319,7 @@ namespace GarroVia.Core.ViewModels
             {
                 return new Command(() =>
                 {
-                    Task.Run(() => SetFilter());
+                    SetFilter();
                 });
             }
         }
@@ -425,7 +426,7 @@ namespace GarroVia.Core.ViewModels
             // On a failed response the list stays null, which lets a later GetData call try again.
             if (Vehicles == null)
             {
-                var response = await _vehicleService.GetVehiclesOverviewAsync(_settingsService.AuthAccessToken, expectedDriver: true);
+                var response = await _vehicleService.GetVehiclesOverviewAsync(_settingsService.AuthAccessToken, active: true); // mended: no expectedDriver parameter
 
                 if (response.IsSuccess)
                 {
