@@ -1,0 +1,187 @@
+using GarroVia.Core.Models.Vehicle;
+using GarroVia.Core.ViewModels;
+using GarroVia.Core.Views;
+using GarroVia.Host;
+using SkiaSharp;
+using SkiaSharp.Views.Forms;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Xunit;
+
+namespace GarroVia.Tests
+{
+    public class VehicleTests
+    {
+        static Api.Store S => AppSession.Store;
+        static Api.Vehicle Volvo => S.Vehicles.First(v => v.Name == "Volvo FH16");
+
+        static Terminal Open(string user, string password, string vehicle = "Volvo FH16")
+        {
+            var t = AppSession.Start(user, password);
+            t.Run("tab Vehicles", $"select lvVehicles {vehicle}");
+            Assert.IsType<VehicleViewModel>(t.CurrentPage.BindingContext);
+            return t;
+        }
+
+        /// <summary>The wheel cells the page hit-tests, as its last paint left them.</summary>
+        static List<KeyValuePair<SKRect, TirePosition>> Wheels(Terminal t) => (List<KeyValuePair<SKRect, TirePosition>>)typeof(VehicleView)
+            .GetField("WheelPositions", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(t.CurrentPage);
+
+        static string TapPosition(Terminal t, Api.TirePosition p)
+        {
+            var r = Wheels(t).First(w => w.Value.Id == p.Id).Key;
+            return t.Run($"canvas {(int)r.MidX} {(int)r.MidY}");
+        }
+
+        static (Api.TirePosition Empty, Api.TirePosition Fitted) Positions()
+        {
+            var all = Volvo.Axles.SelectMany(a => a.Positions).ToList();
+            return (all.First(p => S.Occupant(p.Id) == null), all.OrderByDescending(p => S.TyreObservations.Count(o => !o.Resolved && o.TyreId == S.Occupant(p.Id)?.Id)).First(p => S.Occupant(p.Id) != null));
+        }
+
+        static InspectionNavigation Inspection(Terminal t) => Assert.IsType<InspectionViewModel>(t.CurrentPage.BindingContext).InspectionNavigation;
+
+        static void Until(Terminal t, Func<bool> done)
+        {
+            for (var i = 0; i < 100 && !done(); i++) { Thread.Sleep(100); t.Run("show"); }
+            Assert.True(done());
+        }
+
+        [Fact]
+        public void OpenAVehicleDrawsEachPositionAndTogglesToSpares()
+        {
+            var t = Open("thabo", "thabo123");
+
+            var screen = t.Show();
+            Assert.Contains("== Volvo FH16 ==", screen);
+            Assert.Contains("CA 123-456", screen);
+            Assert.Contains("Long Haul", screen);
+            Assert.Equal("Truck Tractor", ((VehicleViewModel)t.CurrentPage.BindingContext).VehicleCategory.Name);
+            var wheels = Wheels(t);
+            var image = SKBitmap.FromImage(((SKCanvasView)t.CurrentPage.FindByName("canvasView")).LastImage);
+            Assert.Equal(Volvo.Axles.Sum(a => a.Positions.Count), wheels.Count);
+            foreach (var (rect, p) in wheels)
+            {
+                Assert.Equal(S.Occupant(p.Id)?.Location.Id, p.CurrentLocation?.Id);
+                Assert.NotEqual(SKColors.LightGray, image.GetPixel((int)rect.Left + 6, (int)rect.MidY));
+            }
+
+            t.Run("tap Spares");
+            screen = t.Show();
+            Assert.Contains("toolbar: [Layout]", screen);
+            foreach (var spare in S.Tyres.Where(x => x.Location?.Type == Api.LocationType.Spare && x.Location.VehicleId == Volvo.Id))
+                Assert.Contains(spare.Serial, screen);
+        }
+
+        [Fact]
+        public void TapAPositionShowsItsTyreInspectionAndOpenObservations()
+        {
+            var t = Open("thabo", "thabo123");
+            var (empty, fitted) = Positions();
+            var tyre = S.Occupant(fitted.Id);
+
+            var screen = TapPosition(t, fitted);
+            Assert.Contains($"== #{fitted.Position} ==", screen);
+            Assert.Contains("toolbar: [Inspect Tyre] [Remove to Site] [Remove to Spare]", screen);
+            Assert.Contains(tyre.Serial, screen);
+            var i = S.LastInspection(tyre);
+            Assert.Equal(new[] { i.TreadInner, i.TreadCenter, i.TreadOuter }.Min(), ((TirePositionViewModel)t.CurrentPage.BindingContext).TreadMin);
+            foreach (var o in S.TyreObservations.Where(o => !o.Resolved && o.TyreId == tyre.Id))
+                Assert.Contains(S.Observations.First(x => x.Actions.Any(a => a.Id == o.ObservationActionId)).Name, screen);
+
+            t.Run("back");
+            screen = TapPosition(t, empty);
+            Assert.Contains("toolbar: [Mount Tyre]", screen);
+            Assert.Contains("NO TYRE", screen);
+        }
+
+        [Fact]
+        public void PositionActionsOpenInspectionAndASaveReopensTheVehicle()
+        {
+            var t = Open("thabo", "thabo123");
+            var (empty, fitted) = Positions();
+            var tyre = S.Occupant(fitted.Id);
+
+            TapPosition(t, empty);
+            t.Run("tap Mount Tyre");
+            Assert.Equal((MountType.Mounting, empty.Id, Volvo.Id, null), (Inspection(t).Type, Inspection(t).TyrePositionId, Inspection(t).Vehicle.Id, Inspection(t).Tyre));
+            t.Run("back", "back");
+            TapPosition(t, fitted);
+            t.Run("tap Inspect Tyre");
+            Assert.Equal((MountType.Inspecting, null, tyre.Serial), (Inspection(t).Type, Inspection(t).TyrePositionId, Inspection(t).Tyre.Serial));
+            var output = t.Run("back", "tap Remove to Site", "cancel");
+            Assert.Contains("[alert] Remove tyre: Are you sure you want to remove this tyre?", output);
+            Assert.IsType<TirePositionViewModel>(t.CurrentPage.BindingContext);
+            t.Run("tap Remove to Site", "ok");
+            Assert.Equal((MountType.RemovingToSite, fitted.Id, tyre.Serial), (Inspection(t).Type, Inspection(t).TyrePositionId, Inspection(t).Tyre.Serial));
+            t.Run("back", "tap Remove to Spare", "ok");
+            Assert.Equal((MountType.RemovingToSpare, fitted.Id, Volvo.Id), (Inspection(t).Type, Inspection(t).TyrePositionId, Inspection(t).VehicleId));
+
+            // Saved: the vehicle comes back in place of the position and inspection pages; then back to spare as it was.
+            t.Run("type Inner 12", "type Center 12", "type Outer 12", "type Pressure 8", "tap Save");
+            Assert.IsType<VehicleViewModel>(t.CurrentPage.BindingContext);
+            Assert.Equal(2, t.App.MainPage.Navigation.NavigationStack.Count);
+            Assert.Null(S.Occupant(fitted.Id));
+            Assert.Null(Wheels(t).First(w => w.Value.Id == fitted.Id).Value.CurrentLocation);
+            TapPosition(t, fitted);
+            t.Run("tap Mount Tyre", $"type Search {tyre.Serial}", "enter Search");
+            Until(t, () => t.Show().Contains("1. Serial# -  | " + tyre.Serial));
+            t.Run("select lvTyres 1", "type Inner 12", "type Center 12", "type Outer 12", "type Pressure 8", "tap Save");
+            Assert.Equal(tyre, S.Occupant(fitted.Id));
+            Assert.Equal(2, t.App.MainPage.Navigation.NavigationStack.Count);
+        }
+
+        [Fact]
+        public void SpareActions()
+        {
+            var spare = S.Tyres.First(x => x.IsActive && x.Location?.Type == Api.LocationType.Spare);
+            var vehicle = Api.Store.Get(S.Vehicles, spare.Location.VehicleId);
+            var t = Open("admin", "admin123", vehicle.Name);
+
+            var output = t.Run("tap Spares", $"select lvTyres {spare.Serial}", "View Tyre");
+            Assert.Contains("[sheet] Actions  1) View Tyre  2) Inspect Tyre  3) Move to Site  4) Move to Spare", output);
+            Assert.Equal(spare.Serial, Assert.IsType<TyreViewModel>(t.CurrentPage.BindingContext).Tyre.Serial);
+            foreach (var (action, type) in new[] { ("Inspect Tyre", MountType.Inspecting), ("Move to Site", MountType.MovingToSite), ("Move to Spare", MountType.MovingToSpare) })
+            {
+                t.Run("back", $"select lvTyres {spare.Serial}", action);
+                Assert.Equal((type, spare.Serial, vehicle.Id, null), (Inspection(t).Type, Inspection(t).Tyre.Serial, Inspection(t).VehicleId, Inspection(t).TyrePositionId));
+            }
+        }
+
+        [Fact]
+        public void WithoutInspectRightsNoActionIsOffered()
+        {
+            var t = Open("sarah", "sarah123");
+            var (_, fitted) = Positions();
+
+            var output = t.Run("tap Spares", "select lvTyres 1", "tap Layout");
+            Assert.DoesNotContain("[sheet]", output);
+            Assert.DoesNotContain("toolbar:", TapPosition(t, fitted));
+        }
+
+        [Fact]
+        public void VehicleSearchFiltersSearchesPicksAndCancels()
+        {
+            var t = AppSession.SignedIn();
+            t.Run("tab Tasks", "tap +", "tap Attach Vehicle");
+            var add = (AddTaskViewModel)t.App.MainPage.Navigation.NavigationStack.Last().BindingContext;
+            Assert.IsType<VehicleSearchViewModel>(t.CurrentPage.BindingContext);
+
+            t.Run("tap close");
+            Assert.Empty(t.App.MainPage.Navigation.ModalStack);
+            Assert.Null(add.Vehicle);
+
+            t.Run("tap Attach Vehicle", "tap filter", "pick Fleet Long Haul", "tap filter");
+            var search = (VehicleSearchViewModel)t.CurrentPage.BindingContext;
+            Until(t, () => !search.IsBusy && search.DisplayVehicles.Select(v => v.Name).OrderBy(n => n).SequenceEqual(new[] { "Scania R500", "Volvo FH16" }));
+            t.Run("type Search scania", "enter Search");
+            Until(t, () => !search.IsBusy && search.DisplayVehicles.Count == 1);
+            t.Run("select lvVehicles 1");
+            Assert.Empty(t.App.MainPage.Navigation.ModalStack);
+            Assert.Equal("Scania R500", add.Vehicle.Name);
+        }
+    }
+}
