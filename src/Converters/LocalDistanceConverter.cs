@@ -8,7 +8,7 @@ using Xamarin.Forms;
 namespace GarroVia.Core.Converters
 {
     /// <summary>
-    /// An odometer reading with its metric: a distance in the user's unit, or work hours.
+    /// An odometer reading with its metric: a distance in the user's unit, or work hours (kept in minutes).
     /// </summary>
     public class LocalDistanceConverter : IMultiValueConverter
     {
@@ -18,7 +18,7 @@ namespace GarroVia.Core.Converters
                 return null;
             var reading = System.Convert.ToDouble(values[0]);
             if (values[1] is OdometerMetric metric && metric == OdometerMetric.WorkHours)
-                return $"{reading:0.#} h";
+                return $"{reading / 60:0.#} h";
             var unit = SettingsService.Instance.Settings.Distance;
             return $"{LocalizationHelper.ToLocalDistance(reading, unit):0.#} {LocalizationHelper.GetDistanceAbbr(unit)}";
         }
