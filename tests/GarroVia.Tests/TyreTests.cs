@@ -1,0 +1,226 @@
+using GarroVia.Core.Models.APIModels;
+using GarroVia.Core.Models.Navigation;
+using GarroVia.Core.Models.Tasks;
+using GarroVia.Core.Models.Vehicle;
+using GarroVia.Core.ViewModels;
+using GarroVia.Core.ViewModels.Base;
+using GarroVia.Host;
+using GarroVia.Services;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+using Xunit;
+
+namespace GarroVia.Tests
+{
+    public class TyreTests
+    {
+        /// <summary>Takes the place of a view model's NavigationService: records each NavigateToAsync and goes nowhere.</summary>
+        public class Recorder : DispatchProxy
+        {
+            public readonly List<(Type Target, object Parameter)> Calls = new();
+
+            protected override object Invoke(MethodInfo method, object[] args)
+            {
+                if (method.Name == nameof(INavigationService.NavigateToAsync))
+                    Calls.Add((method.GetGenericArguments()[0], args.FirstOrDefault()));
+                return method.ReturnType == typeof(Task) ? Task.CompletedTask : null;
+            }
+
+            public static Recorder On(Terminal t)
+            {
+                var nav = Create<INavigationService, Recorder>();
+                typeof(ViewModelBase).GetField("<NavigationService>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(t.CurrentPage.BindingContext, nav);
+                return (Recorder)(object)nav;
+            }
+        }
+
+        static Terminal OpenTyre(string serial)
+        {
+            var t = AppSession.SignedIn();
+            t.Run("tab Tyres", $"select lvTyres {serial}");
+            Assert.Contains($"== {serial} ==", t.Show());
+            return t;
+        }
+
+        /// <summary>Runs work on the app's UI thread; returns what was printed meanwhile.</summary>
+        static string OnUi(Terminal t, System.Action action)
+        {
+            Device.BeginInvokeOnMainThread(action);
+            return t.Run("show");
+        }
+
+        /// <summary>Pumps the UI thread until a search that a setter started (not awaited by anyone) is done.</summary>
+        static string Searched(Terminal t)
+        {
+            for (var i = 0; i < 500 && (t.CurrentPage.BindingContext as ViewModelBase)?.IsBusy != false; i++)
+            {
+                Thread.Sleep(10);
+                t.Run("show");
+            }
+            return t.Show();
+        }
+
+        [Fact]
+        public void ATyreShowsItsDetailsAndObservationsAndOpensItsVehicle()
+        {
+            var t = OpenTyre("BRG2001");
+
+            var screen = t.Show();
+            foreach (var text in new[] { "Bridgestone", "M729", "315/80R22.5", "TyrePosition", "11,5 mm", "18 mm", "Sidewall cut" })
+                Assert.Contains(text, screen);
+            var nav = Recorder.On(t);
+            t.Run("tap Vehicle");
+            Assert.Equal((typeof(VehicleViewModel), (object)1), nav.Calls.Single());
+        }
+
+        [Fact]
+        public void ResolvingAnObservationTakesItOffTheTyre()
+        {
+            var t = OpenTyre("BRG2001");
+            Assert.Contains("Irregular wear", t.Show());
+
+            t.Run("tap more", "Mark as resolved");
+
+            Assert.True(AppSession.Store.TyreObservations.Single(o => o.Id == 502).Resolved);
+            Assert.DoesNotContain("Irregular wear", t.Show());
+        }
+
+        [Fact]
+        public void ATaskFromAnObservationOpensAddTaskWithTheTyreAndObservation()
+        {
+            var t = OpenTyre("DUN3002");
+            var nav = Recorder.On(t);
+
+            t.Run("tap more", "Create new task");
+
+            var (target, parameter) = nav.Calls.Single();
+            var p = (AddTaskParameter)parameter;
+            Assert.Equal(typeof(AddTaskViewModel), target);
+            Assert.Equal((8, "DUN3002", 503), (p.Tyre.Id, p.Tyre.Serial, p.TyreObservationId));
+        }
+
+        [Fact]
+        public void AddingATyreStoresItAndOpensIt()
+        {
+            var t = AppSession.SignedIn();
+            t.Run("tab Tyres", "tap +", "type Serial T6-ADD", "pick Size 315", "pick Make Michelin", "pick Pattern X Multi D",
+                "type \"Original Tread Depth\" 8.5", "pick \"Site Type\" Depot");
+
+            var screen = t.Show();
+            Assert.Contains("[X Multi D | X Multi Z]", screen);
+            Assert.Contains("picker Site: (none)  [Bellville Yard | Cape Town Depot | Johannesburg Depot]", screen);
+            Assert.DoesNotContain("{save}", screen);
+            t.Run("pick Site Cape Town Depot", "type R abc");
+            Assert.Contains("[alert] Invalid Purchase Cost: Invalid purchase cost value", t.Run("tap save", "ok"));
+            t.Run("type R 1234.50", "tap save");
+
+            Assert.Contains("== T6-ADD ==", t.Show());
+            var tyre = AppSession.Store.Tyres.Single(x => x.Serial == "T6-ADD");
+            Assert.Equal((8.5, 1234.5, 1), (tyre.Lives[0].OriginalTreadDepth, tyre.Lives[0].PurchaseCost, tyre.Location.SiteId));
+        }
+
+        [Fact]
+        public void AddTyreSavesOnlyACompleteFormWithAReadableDepth()
+        {
+            var t = AppSession.SignedIn();
+            t.Run("tab Tyres", "tap +", "type Serial T6-CHK", "pick Size 315", "pick Make Dunlop", "pick Pattern 1", "pick \"Site Type\" Workshop", "pick Site 1");
+            Assert.DoesNotContain("{save}", t.Show());
+            var vm = (AddTyreViewModel)t.CurrentPage.BindingContext;
+
+            OnUi(t, () => vm.OTD = "8.5");
+            Assert.Contains("{save}", t.Show());
+            OnUi(t, () => vm.OTD = "abc");
+            Assert.DoesNotContain("{save}", t.Show());
+            Assert.Contains("[alert] Invalid OTD: Invalid original tread depth value", OnUi(t, () => vm.OnAdd.Execute(null)));
+            t.Run("ok");
+
+            Assert.DoesNotContain(AppSession.Store.Tyres, x => x.Serial == "T6-CHK");
+        }
+
+        [Fact]
+        public void EditingATyresSerialAndSizeShowsTheChange()
+        {
+            var t = OpenTyre("DUN3005");
+
+            t.Run("tap Edit", "type Serial DUN3005E", "pick Size 215", "tap edit");
+
+            Assert.Contains("215/75R17.5", t.Show());
+            Assert.Contains("== DUN3005E ==", t.Show());
+            Assert.Equal("215/75R17.5", AppSession.Store.Sizes.Single(s => s.Id == AppSession.Store.Tyres.Single(x => x.Id == 18).SizeId).Name);
+        }
+
+        [Fact]
+        public void ScrappingWithHistoryReopensTheTyreInactiveAndDeletingWithoutGoesToMain()
+        {
+            var photo = Path.Combine(AppSession.Folder, "scrap.jpg");
+            File.WriteAllBytes(photo, new byte[] { 1, 2, 3 });
+            var t = OpenTyre("MCH1006");
+
+            t.Run("tap Scrap", "pick \"Failure Type\" Casing", "pick Failure 1", "toggle Buffed", "toggle Rejected", "type Comments cut beyond repair", "tap camera", photo, "tap delete");
+
+            Assert.Contains("Scrapped", t.Show());
+            var tyre = AppSession.Store.Tyres.Single(x => x.Serial == "MCH1006");
+            Assert.Equal((false, true, true, "cut beyond repair", "AQID"), (tyre.IsActive, tyre.Buffed, tyre.Rejected, tyre.Comments, tyre.ScrapImage));
+            Assert.NotNull(tyre.FailureId);
+
+            t = OpenTyre("MCH1007");
+            t.Run("tap Scrap", "toggle MaintainHistory", "tap delete");
+            Assert.IsType<MainViewModel>(t.CurrentPage.Parent.BindingContext);
+            Assert.DoesNotContain(AppSession.Store.Tyres, x => x.Serial == "MCH1007");
+        }
+
+        [Fact]
+        public void MovesAndInspectAskForInspectionWithTheirMountType()
+        {
+            var t = OpenTyre("DUN3004");
+            var nav = Recorder.On(t);
+
+            t.Run("tap \"Move to Site\"", "tap \"Move to Spare\"", "tap Inspect");
+
+            Assert.All(nav.Calls, c => Assert.Equal(typeof(InspectionViewModel), c.Target));
+            var asked = nav.Calls.Select(c => (InspectionNavigation)c.Parameter).ToList();
+            Assert.Equal(new[] { MountType.MovingToSite, MountType.MovingToSpare, MountType.Inspecting }, asked.Select(n => n.Type));
+            Assert.All(asked, n => Assert.Equal((16, (int?)1), (n.Tyre.Id, n.SiteId)));
+        }
+
+        [Fact]
+        public void TyreSearchFindsFiltersAndHandsThePickToItsCaller()
+        {
+            var t = AppSession.SignedIn();
+            var nav = ViewModelLocator.Resolve<INavigationService>();
+            TyreOverview picked = null;
+            var cancelled = false;
+            var search = new TyreSearchParameter
+            {
+                Site = new Site { Id = 2 },
+                OnSelect = x => { picked = x; nav.PopModal(); },
+                OnCancel = () => { cancelled = true; nav.PopModal(); },
+            };
+            OnUi(t, () => nav.OpenModalAsync<TyreSearchViewModel>(search));
+
+            var screen = Searched(t);
+            Assert.Contains("BRG2006", screen);
+            Assert.DoesNotContain("MCH1001", screen);
+            t.Run("type Search DUN", "enter Search");
+            Assert.DoesNotContain("BRG2006", Searched(t));
+            t.Run("type Search", "tap filter", "pick Casing Dunlop");
+            Assert.DoesNotContain("BRG2006", Searched(t));
+            t.Run("pick Casing Bridgestone");
+            Assert.Contains("BRG2006", Searched(t));
+            t.Run("tap filter", "select lvTyres BRG2006");
+
+            Assert.Equal("BRG2006", picked?.Serial);
+            Assert.IsNotType<TyreSearchViewModel>(t.CurrentPage.BindingContext);
+            OnUi(t, () => nav.OpenModalAsync<TyreSearchViewModel>(search));
+            Searched(t);
+            t.Run("tap close");
+            Assert.True(cancelled);
+        }
+    }
+}
