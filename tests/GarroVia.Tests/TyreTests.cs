@@ -1,18 +1,12 @@
 using GarroVia.Core.Models.APIModels;
 using GarroVia.Core.Models.Navigation;
-using GarroVia.Core.Models.Tasks;
-using GarroVia.Core.Models.Vehicle;
 using GarroVia.Core.ViewModels;
 using GarroVia.Core.ViewModels.Base;
 using GarroVia.Host;
 using GarroVia.Services;
-using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
-using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xunit;
 
@@ -20,26 +14,6 @@ namespace GarroVia.Tests
 {
     public class TyreTests
     {
-        /// <summary>Takes the place of a view model's NavigationService: records each NavigateToAsync and goes nowhere.</summary>
-        public class Recorder : DispatchProxy
-        {
-            public readonly List<(Type Target, object Parameter)> Calls = new();
-
-            protected override object Invoke(MethodInfo method, object[] args)
-            {
-                if (method.Name == nameof(INavigationService.NavigateToAsync))
-                    Calls.Add((method.GetGenericArguments()[0], args.FirstOrDefault()));
-                return method.ReturnType == typeof(Task) ? Task.CompletedTask : null;
-            }
-
-            public static Recorder On(Terminal t)
-            {
-                var nav = Create<INavigationService, Recorder>();
-                typeof(ViewModelBase).GetField("<NavigationService>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(t.CurrentPage.BindingContext, nav);
-                return (Recorder)(object)nav;
-            }
-        }
-
         static Terminal OpenTyre(string serial)
         {
             var t = AppSession.SignedIn();
@@ -55,10 +29,12 @@ namespace GarroVia.Tests
             return t.Run("show");
         }
 
-        /// <summary>Pumps the UI thread until a search that a setter started (not awaited by anyone) is done.</summary>
+        /// <summary>Pumps the UI thread until the search page's loads and searches (awaited by no one) are done.</summary>
         static string Searched(Terminal t)
         {
-            for (var i = 0; i < 500 && (t.CurrentPage.BindingContext as ViewModelBase)?.IsBusy != false; i++)
+            bool Done() => t.CurrentPage.BindingContext is TyreSearchViewModel vm && !vm.IsBusy
+                && (bool)typeof(TyreSearchViewModel).GetField("initialized", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(vm);
+            for (var i = 0; i < 500 && !Done(); i++)
             {
                 Thread.Sleep(10);
                 t.Run("show");
@@ -74,9 +50,8 @@ namespace GarroVia.Tests
             var screen = t.Show();
             foreach (var text in new[] { "Bridgestone", "M729", "315/80R22.5", "TyrePosition", "11,5 mm", "18 mm", "Sidewall cut" })
                 Assert.Contains(text, screen);
-            var nav = Recorder.On(t);
             t.Run("tap Vehicle");
-            Assert.Equal((typeof(VehicleViewModel), (object)1), nav.Calls.Single());
+            Assert.Contains("== Volvo FH16 ==", t.Show());
         }
 
         [Fact]
@@ -92,17 +67,16 @@ namespace GarroVia.Tests
         }
 
         [Fact]
-        public void ATaskFromAnObservationOpensAddTaskWithTheTyreAndObservation()
+        public void ATaskFromAnObservationCarriesTheTyreAndObservation()
         {
             var t = OpenTyre("DUN3002");
-            var nav = Recorder.On(t);
 
             t.Run("tap more", "Create new task");
+            Assert.Contains("DUN3002", t.Show());
+            t.Run("type Title T6 task", "pick \"Assigned To\" Thabo", "tap save");
 
-            var (target, parameter) = nav.Calls.Single();
-            var p = (AddTaskParameter)parameter;
-            Assert.Equal(typeof(AddTaskViewModel), target);
-            Assert.Equal((8, "DUN3002", 503), (p.Tyre.Id, p.Tyre.Serial, p.TyreObservationId));
+            var task = AppSession.Store.Tasks.Single(x => x.Title == "T6 task");
+            Assert.Equal((8, 503), (task.TyreId, task.TyreObservationId));
         }
 
         [Fact]
@@ -176,17 +150,18 @@ namespace GarroVia.Tests
         }
 
         [Fact]
-        public void MovesAndInspectAskForInspectionWithTheirMountType()
+        public void MovesAndInspectOpenInspectionAndASavedMoveReopensTheTyre()
         {
             var t = OpenTyre("DUN3004");
-            var nav = Recorder.On(t);
 
-            t.Run("tap \"Move to Site\"", "tap \"Move to Spare\"", "tap Inspect");
+            Assert.Contains("== Move to spare ==", t.Run("tap \"Move to Spare\"", "back"));
+            Assert.Contains("Tyre: DUN3004", t.Run("tap Inspect", "back"));
+            Assert.Contains("== Move to site ==", t.Run("tap \"Move to Site\""));
+            t.Run("select lvSites Johannesburg", "tap Save");
 
-            Assert.All(nav.Calls, c => Assert.Equal(typeof(InspectionViewModel), c.Target));
-            var asked = nav.Calls.Select(c => (InspectionNavigation)c.Parameter).ToList();
-            Assert.Equal(new[] { MountType.MovingToSite, MountType.MovingToSpare, MountType.Inspecting }, asked.Select(n => n.Type));
-            Assert.All(asked, n => Assert.Equal((16, (int?)1), (n.Tyre.Id, n.SiteId)));
+            Assert.Contains("== DUN3004 ==", t.Show());
+            Assert.Equal(2, t.App.MainPage.Navigation.NavigationStack.Count);
+            Assert.Equal(2, AppSession.Store.Tyres.Single(x => x.Id == 16).Location.SiteId);
         }
 
         [Fact]
@@ -209,7 +184,9 @@ namespace GarroVia.Tests
             Assert.DoesNotContain("MCH1001", screen);
             t.Run("type Search DUN", "enter Search");
             Assert.DoesNotContain("BRG2006", Searched(t));
-            t.Run("type Search", "tap filter", "pick Casing Dunlop");
+            t.Run("type Search");
+            Searched(t);
+            t.Run("tap filter", "pick Casing Dunlop");
             Assert.DoesNotContain("BRG2006", Searched(t));
             t.Run("pick Casing Bridgestone");
             Assert.Contains("BRG2006", Searched(t));
