@@ -507,8 +507,7 @@ namespace GarroVia.Core.ViewModels
             {
                 _selectedVehicleCategory = value;
                 RaisePropertyChanged(() => SelectedVehicleCategory);
-                // This reload is started on a thread-pool thread, unlike the other filter setters.
-                Task.Run(() => { SetFilter(); });
+                SetFilter(); // mended: was Task.Run, which changed the bound list off the UI thread
             }
         }
 
