@@ -22,6 +22,7 @@ namespace GarroVia.Tests
         {
             var terminal = AppSession.Start();
             terminal.Run("tap Settings", "tap Version", "tap Version", "tap Version", "tap Version");
+            Assert.Equal(AppSession.ApiBase.TrimEnd('/'), GlobalSetting.Instance.BaseEndpoint);
             Assert.Contains("Version 1.9.8.2", terminal.Show());
             Assert.DoesNotContain("picker Endpoint", terminal.Show());
 
