@@ -266,18 +266,15 @@ namespace GarroVia.Core.ViewModels
             AddNewStock();
         });
 
-        /// <summary>
-        /// The search and refresh commands run the reset on a background task, not inline in the
-        /// command.
-        /// </summary>
+        // mend: search and refresh ran the reset through Task.Run, which changed the bound lists off the UI thread
         public ICommand OnSearchUncheckedTyres => new Command(() =>
         {
-            Task.Run(() => SetUncheckedTyresFilter());
+            SetUncheckedTyresFilter();
         });
 
         public ICommand OnRefreshUncheckedTyres => new Command(() =>
         {
-            Task.Run(() => SetUncheckedTyresFilter());
+            SetUncheckedTyresFilter();
         });
 
         public ICommand OnSelectUncheckedTyre => new Command<TyreOverview>((TyreOverview Tyre) =>
@@ -287,27 +284,27 @@ namespace GarroVia.Core.ViewModels
 
         public ICommand OnSearchCheckedTyres => new Command(() =>
         {
-            Task.Run(() => SetCheckedTyresFilter());
+            SetCheckedTyresFilter();
         });
 
         public ICommand OnRefreshCheckedTyres => new Command(() =>
         {
-            Task.Run(() => SetCheckedTyresFilter());
+            SetCheckedTyresFilter();
         });
 
         public ICommand OnSearchInvalidTyres => new Command(() =>
         {
-            Task.Run(() => SetInvalidTyresFilter());
+            SetInvalidTyresFilter();
         });
 
         public ICommand OnRefreshInvalidTyres => new Command(() =>
         {
-            Task.Run(() => SetInvalidTyresFilter());
+            SetInvalidTyresFilter();
         });
 
         public ICommand OnSearchNotFoundTyres => new Command(() =>
         {
-            Task.Run(() => SetNotFoundTyresFilter());
+            SetNotFoundTyresFilter();
         });
 
         public ICommand OnSelectCheckedTyre => new Command<TyreOverview>((TyreOverview tyre) =>
