@@ -465,7 +465,7 @@ an option (text or number), empty = cancel; prompt: the text, empty = cancel.";
         if (page == null) { w.Lines.Add("(no page)"); return w; }
         w.Lines.Add($"== {Text(chain.Select(p => p.Title).LastOrDefault(t => !string.IsNullOrEmpty(t))) ?? page.GetType().Name} ==");
         if (chain.OfType<TabbedPage>().LastOrDefault() is TabbedPage tabs)
-            w.Lines.Add("tabs: " + string.Join(" | ", tabs.Children.Select(c => { w.Add(c, "tab", null, Text(c.Title), c.StyleId); return c == tabs.CurrentPage ? $"[{Text(c.Title)}]" : Text(c.Title); })));
+            w.Lines.Add("tabs: " + string.Join(" | ", tabs.Children.Select(c => { var name = Text(c.Title) ?? Text((c.IconImageSource as FontImageSource)?.Glyph); w.Add(c, "tab", null, name, c.StyleId); return c == tabs.CurrentPage ? $"[{name}]" : name; })));
         var tools = chain.SelectMany(p => p.ToolbarItems).Select(i => (i, Text(i.Text) ?? Text((i.IconImageSource as FontImageSource)?.Glyph) ?? i.StyleId)).ToList();
         if (tools.Count > 0)
             w.Lines.Add("toolbar: " + string.Join(" ", tools.Select(x => { w.Add(x.i, "toolbar", null, x.Item2, x.i.StyleId, x.i.AutomationId); return $"[{x.Item2}]{(x.i.IsEnabled ? "" : " (disabled)")}"; })));
