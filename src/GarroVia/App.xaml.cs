@@ -126,15 +126,14 @@ namespace GarroVia
                     var navigationService = ViewModelLocator.Resolve<INavigationService>();
 
                     //Navigate to the task
-                    // Mended: before sign-in (no token) the id is kept for Main, as CheckPushParameters expects.
                     if (navigationService.CurrentPageViewModel != null && !string.IsNullOrEmpty(_settingsService.AuthAccessToken))
                     {
                         await navigationService.CurrentPageViewModel.NavigationService.NavigateToAsync<TaskViewModel>(taskId);
                     }
                     else
                     {
-                        // With no current page view model yet, the id is stored instead of
-                        // navigating, to be picked up once navigation has been set up.
+                        // With no current page view model or no sign-in yet, the id is stored instead
+                        // of navigating, to be picked up once Main is shown.
                         navigationService.ProcessIdPushed = taskId;
                     }
                 });

@@ -458,7 +458,7 @@ namespace GarroVia.Core.ViewModels
 
             try
             {
-                var result = await accountService.GetUsers(null, null, settingsService.AuthAccessToken); // mended: the interface has no accessToken parameter
+                var result = await accountService.GetUsers(null, null, settingsService.AuthAccessToken);
                 if (result.IsSuccess)
                 {
                     // Assigns the value to itself and has no effect.

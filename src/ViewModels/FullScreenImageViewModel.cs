@@ -88,7 +88,7 @@ namespace GarroVia.Core.ViewModels
             }
             catch (Exception e)
             {
-                await DialogService.ShowAlertAsync(e.Message, "Downloader", "Close"); // mended: message and title were swapped
+                await DialogService.ShowAlertAsync(e.Message, "Downloader", "Close");
             }
         }
     }

@@ -16,6 +16,6 @@ namespace GarroVia.Core.ViewModels
         public int? TyrePositionId { get; set; }
         public Axle Axle { get; set; }
         public Vehicle Vehicle { get; set; }
-        public System.Action ChangesSavedCallback { get; set; } // mended: Action clashed with APIModels.Action
+        public System.Action ChangesSavedCallback { get; set; }
     }
 }

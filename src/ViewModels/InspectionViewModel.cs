@@ -21,7 +21,6 @@ using System.Collections.ObjectModel;
 using System.Threading;
 using System.Globalization;
 using GarroVia.Services;
-// mended: "using GarroVia.ViewModels;" named a namespace that does not exist
 using Xamarin.Forms;
 
 namespace GarroVia.Core.ViewModels
@@ -507,7 +506,7 @@ namespace GarroVia.Core.ViewModels
             {
                 _selectedVehicleCategory = value;
                 RaisePropertyChanged(() => SelectedVehicleCategory);
-                SetFilter(); // mended: was Task.Run, which changed the bound list off the UI thread
+                SetFilter();
             }
         }
 
@@ -936,7 +935,7 @@ namespace GarroVia.Core.ViewModels
         {
             if (Vehicles == null)
             {
-                var vehicleResult = await _vehicleService.GetVehiclesOverviewAsync(_settingsService.AuthAccessToken); // mended: no isArchived parameter; no active filter includes archived vehicles
+                var vehicleResult = await _vehicleService.GetVehiclesOverviewAsync(_settingsService.AuthAccessToken);
                 if (vehicleResult.IsSuccess)
                     Vehicles = new ObservableCollection<VehicleOverview>(vehicleResult.Data.Data
                         .OrderBy(x => x.Name)
@@ -1166,7 +1165,7 @@ namespace GarroVia.Core.ViewModels
             {
                 // Sites are fetched once here, in name order. The picker pages them separately in
                 // GetSelectionData.
-                var sitesResult = await _sitesService.GetSites(_settingsService.AuthAccessToken, sortOrder: SortOrders.NameAsc); // mended: parameter is sortOrder
+                var sitesResult = await _sitesService.GetSites(_settingsService.AuthAccessToken, sortOrder: SortOrders.NameAsc);
                 if (sitesResult.IsSuccess)
                 {
                     Sites = new ObservableCollection<Site>(sitesResult.Data.Data);
@@ -1372,7 +1371,7 @@ namespace GarroVia.Core.ViewModels
                         }
                         break;
                     case MountType.Mounting://Tyre
-                        var tyreResult = await _tyreService.GetTyresOverview(_settingsService.AuthAccessToken, page, pageSize, search: Query, casingId: SelectedMake?.Id, patternId: SelectedPattern?.Id, sizeId: SelectedSize?.Id, vehicleId: SelectedVehicleFilter?.Id, active: true, siteId: SelectedSiteFilter?.Id); // mended: named arguments to ITyreService's names (no worst-depth sort there)
+                        var tyreResult = await _tyreService.GetTyresOverview(_settingsService.AuthAccessToken, page, pageSize, search: Query, casingId: SelectedMake?.Id, patternId: SelectedPattern?.Id, sizeId: SelectedSize?.Id, vehicleId: SelectedVehicleFilter?.Id, active: true, siteId: SelectedSiteFilter?.Id);
 
                         if (!tyreResult.IsSuccess)
                             break;

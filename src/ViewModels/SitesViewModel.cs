@@ -1,6 +1,5 @@
 using GarroVia.Core.Common;
 using GarroVia.Core.Helpers;
-// mend: using GarroVia.Core.Helpers.Enums dropped, the namespace exists nowhere
 using GarroVia.Core.Models.APIModels;
 using GarroVia.Core.Services.APIServices.Interfaces;
 using GarroVia.Core.Services.Settings;
@@ -259,7 +258,6 @@ namespace GarroVia.Core.ViewModels
             }
         }
 
-        // mend: setters and commands ran SetFilter through Task.Run, which changed the bound list off the UI thread
         private async void Reload() => await SetFilter();
 
         /// <summary>

@@ -266,7 +266,6 @@ namespace GarroVia.Core.ViewModels
             AddNewStock();
         });
 
-        // mend: search and refresh ran the reset through Task.Run, which changed the bound lists off the UI thread
         public ICommand OnSearchUncheckedTyres => new Command(() =>
         {
             SetUncheckedTyresFilter();
@@ -388,7 +387,7 @@ namespace GarroVia.Core.ViewModels
             }
             else
             {
-                UserDialogs.Instance.Alert(response.Message, "Error"); // mended: message and title were swapped
+                UserDialogs.Instance.Alert(response.Message, "Error");
             }
             IsBusy = false;
         }
@@ -822,7 +821,7 @@ namespace GarroVia.Core.ViewModels
                         }
                         else
                         {
-                            UserDialogs.Instance.Alert(response.Message, "Error"); // mended: message and title were swapped
+                            UserDialogs.Instance.Alert(response.Message, "Error");
                         }
                     }
                 }
@@ -1057,7 +1056,7 @@ namespace GarroVia.Core.ViewModels
             }
             else
             {
-                UserDialogs.Instance.Alert(message, "Error"); // mended: message and title were swapped
+                UserDialogs.Instance.Alert(message, "Error");
             }
         }
 

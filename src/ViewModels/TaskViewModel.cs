@@ -179,7 +179,7 @@ namespace GarroVia.Core.ViewModels
             try{
                 downloaderService.DownloadFile(attachment.FileName, attachment.Url, settingsService.AuthAccessToken);
             }catch(Exception ex){
-                await DialogService.ShowAlertAsync(ex.Message, "Downloader", "Close"); // mended: message and title were swapped
+                await DialogService.ShowAlertAsync(ex.Message, "Downloader", "Close");
             }
         }
 
@@ -211,7 +211,7 @@ namespace GarroVia.Core.ViewModels
             LoadingsUsers = true;
             try
             {
-                var usersResponse = await accountService.GetUsers(null, null, settingsService.AuthAccessToken); // mended: the interface has no accessToken parameter
+                var usersResponse = await accountService.GetUsers(null, null, settingsService.AuthAccessToken);
                 if (usersResponse.IsSuccess)
                 {
                     Users = new ObservableCollection<User>(usersResponse.Data);
@@ -387,7 +387,7 @@ namespace GarroVia.Core.ViewModels
             // awaited here.
             UserDialogs.Instance.Prompt(new PromptConfig
             {
-                InputType = Acr.UserDialogs.InputType.Name, // mended: ambiguous with Models.Vehicle.InputType
+                InputType = Acr.UserDialogs.InputType.Name,
                 Placeholder = "Note",
                 Title = "Claim Task",
                 CancelText = ACTION_CANCEL,

@@ -264,7 +264,6 @@ namespace GarroVia.Core.ViewModels
             initialized = true;
         }
 
-        // mend: setters and commands ran SetFilter through Task.Run, which changed the bound list off the UI thread
         private async void Reload() => await SetFilter();
 
         /// <summary>
@@ -318,7 +317,7 @@ namespace GarroVia.Core.ViewModels
             // reuse it, and AssignedTo keeps whatever value it already has.
             if (Users == null) 
             { 
-                var res = await _accountService.GetUsers(null, null, accessToken); // mend: GetUsers(page, pageSize, token) has no accessToken parameter
+                var res = await _accountService.GetUsers(null, null, accessToken);
 
                 if (res.IsSuccess)
                 {

@@ -398,7 +398,7 @@ namespace GarroVia.Core.ViewModels
             if (Vehicles == null)
             {
                 var result = await _vehicleService.GetVehiclesOverviewAsync(
-                _settingsService.AuthAccessToken, active: true); // mend: parameter is named active
+                _settingsService.AuthAccessToken, active: true);
 
                 if (result.IsSuccess)
                 {
@@ -483,7 +483,6 @@ namespace GarroVia.Core.ViewModels
         private int page = 1;
         private readonly int pageSize = 30;
 
-        // mend: setters and commands ran SetFilter through Task.Run, which changed the bound list off the UI thread
         private async void Reload() => await SetFilter();
 
         /// <summary>
@@ -543,7 +542,6 @@ namespace GarroVia.Core.ViewModels
 
             try
             {
-                // mend: named arguments renamed to ITyreService's parameter names
                 var result = await _tyreService.GetTyresOverview(
                     _settingsService.AuthAccessToken,
                    page: page,

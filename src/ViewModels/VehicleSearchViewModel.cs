@@ -162,7 +162,7 @@ namespace GarroVia.Core.ViewModels
         private bool initialized;
 
         private Action<VehicleOverview> select;
-        private System.Action cancel; // mended: Action was ambiguous (Models.APIModels.Action)
+        private System.Action cancel;
 
         public bool CanViewVehicles => _settingsService.HasPermission("vehicles.view");
         public bool CanInspectVehicles => _settingsService.HasPermission("vehicles.inspect");

@@ -3,7 +3,6 @@ using GarroVia.Core.Helpers;
 using GarroVia.Core.Models;
 using GarroVia.Core.Models.APIModels;
 using GarroVia.Core.Models.Fleet;
-// mend: using GarroVia.Core.Models.Searches dropped, the namespace exists nowhere
 using GarroVia.Core.Models.Vehicle;
 using GarroVia.Core.Services.APIServices.Interfaces;
 using GarroVia.Core.Services.Fleets;
@@ -254,7 +253,6 @@ namespace GarroVia.Core.ViewModels
             Reload();
         });
 
-        // mend: setters and commands ran SetFilter through Task.Run, which changed the bound list off the UI thread
         private async void Reload() => await SetFilter();
 
         public async Task SetFilter(bool overide = false)

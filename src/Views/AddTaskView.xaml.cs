@@ -9,7 +9,6 @@ namespace GarroVia.Core.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AddTaskView : SlideOverKit.MenuContainerPage
     {
-        // Mended: no constructor loaded the XAML; the tile templates bind FileObject's Url/FileName.
         public AddTaskView()
         {
             InitializeComponent();

@@ -1,5 +1,5 @@
 using GarroVia.Core.ViewModels;
-using Base = GarroVia.Core.ViewModels.Base; // mend: Base.ViewModelBase did not resolve (a using does not import nested namespaces)
+using Base = GarroVia.Core.ViewModels.Base;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

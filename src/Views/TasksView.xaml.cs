@@ -18,7 +18,7 @@ namespace GarroVia.Core.Views
 
             SlideMenu = _filtersView;
 
-            MessagingCenter.Subscribe<TasksViewModel>(this, "Filter", (sender) => // mend: was TiresViewModel, copied from TiresView
+            MessagingCenter.Subscribe<TasksViewModel>(this, "Filter", (sender) =>
             {
                 Filter();
             });

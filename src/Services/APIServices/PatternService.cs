@@ -56,7 +56,7 @@ namespace GarroVia.Core.Services.APIServices
                 {
                     // A fresh collection is built on each call to protect the cached list itself.
                     // The Pattern objects are shared.
-                    response.Data = Newtonsoft.Json.JsonConvert.DeserializeObject<ObservableCollection<Pattern>>(Newtonsoft.Json.JsonConvert.SerializeObject(PatternsCache)); // mended: copies; the screens that prefix Name with the make renamed the cached patterns on every visit
+                    response.Data = Newtonsoft.Json.JsonConvert.DeserializeObject<ObservableCollection<Pattern>>(Newtonsoft.Json.JsonConvert.SerializeObject(PatternsCache));
 
                     response.IsSuccess = true;
 

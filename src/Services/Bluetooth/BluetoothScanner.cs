@@ -44,7 +44,6 @@ namespace GarroVia.Core.Services.Bluetooth
                             this.Received(this, new ReceiveArgs(data));
                         }
                     }
-                    // Mended: with no device the loop spun a core; it now waits between checks.
                     else Thread.Sleep(100);
                 }
             });
