@@ -42,41 +42,44 @@ namespace GarroVia.Tests
             return t.Show();
         }
 
+        /// <summary>A new open observation (Irregular wear, Monitor) on the tyre, so no other test's work shows on it.</summary>
+        static GarroVia.Api.TyreObservation Observe(int tyreId)
+        {
+            var o = new GarroVia.Api.TyreObservation { Id = AppSession.Store.NextId(), TyreId = tyreId, ObservationActionId = 4 };
+            AppSession.Store.TyreObservations.Add(o);
+            return o;
+        }
+
         [Fact]
         public void ATyreShowsItsDetailsAndObservationsAndOpensItsVehicle()
         {
-            var t = OpenTyre("BRG2001");
+            var o = Observe(2);
+            var t = OpenTyre("MCH1002");
+            o.Resolved = true;
 
+            var last = AppSession.Store.Inspections.Where(i => i.TyreId == 2).OrderBy(i => i.Date).Last();
             var screen = t.Show();
-            foreach (var text in new[] { "Bridgestone", "M729", "315/80R22.5", "TyrePosition", "11,5 mm", "18 mm", "Sidewall cut" })
+            foreach (var text in new[] { "Michelin", "X Multi Z", "315/80R22.5", "TyrePosition", $"{last.TreadCenter:0.#} mm", "18 mm", "Irregular wear" })
                 Assert.Contains(text, screen);
             t.Run("tap Vehicle");
             Assert.Contains("== Volvo FH16 ==", t.Show());
         }
 
         [Fact]
-        public void ResolvingAnObservationTakesItOffTheTyre()
+        public void AnObservationIsResolvedOrGivesATaskWithTheTyreAndObservation()
         {
-            var t = OpenTyre("BRG2001");
-            Assert.Contains("Irregular wear", t.Show());
+            var observations = new[] { Observe(2), Observe(2) };
+            var t = OpenTyre("MCH1002");
 
             t.Run("tap more", "Mark as resolved");
-
-            Assert.True(AppSession.Store.TyreObservations.Single(o => o.Id == 502).Resolved);
-            Assert.DoesNotContain("Irregular wear", t.Show());
-        }
-
-        [Fact]
-        public void ATaskFromAnObservationCarriesTheTyreAndObservation()
-        {
-            var t = OpenTyre("DUN3002");
-
+            var open = Assert.Single(observations, o => !o.Resolved);
             t.Run("tap more", "Create new task");
-            Assert.Contains("DUN3002", t.Show());
+            Assert.Contains("MCH1002", t.Show());
             t.Run("type Title T6 task", "pick \"Assigned To\" Thabo", "tap save");
+            open.Resolved = true;
 
             var task = AppSession.Store.Tasks.Single(x => x.Title == "T6 task");
-            Assert.Equal((8, 503), (task.TyreId, task.TyreObservationId));
+            Assert.Equal((2, open.Id), (task.TyreId, task.TyreObservationId));
         }
 
         [Fact]
@@ -120,13 +123,13 @@ namespace GarroVia.Tests
         [Fact]
         public void EditingATyresSerialAndSizeShowsTheChange()
         {
-            var t = OpenTyre("DUN3005");
+            var t = OpenTyre("MCH1004");
 
-            t.Run("tap Edit", "type Serial DUN3005E", "pick Size 215", "tap edit");
+            t.Run("tap Edit", "type Serial MCH1004E", "pick Size 215", "tap edit");
 
             Assert.Contains("215/75R17.5", t.Show());
-            Assert.Contains("== DUN3005E ==", t.Show());
-            Assert.Equal("215/75R17.5", AppSession.Store.Sizes.Single(s => s.Id == AppSession.Store.Tyres.Single(x => x.Id == 18).SizeId).Name);
+            Assert.Contains("== MCH1004E ==", t.Show());
+            Assert.Equal("215/75R17.5", AppSession.Store.Sizes.Single(s => s.Id == AppSession.Store.Tyres.Single(x => x.Id == 6).SizeId).Name);
         }
 
         [Fact]
@@ -134,12 +137,12 @@ namespace GarroVia.Tests
         {
             var photo = Path.Combine(AppSession.Folder, "scrap.jpg");
             File.WriteAllBytes(photo, new byte[] { 1, 2, 3 });
-            var t = OpenTyre("MCH1006");
+            var t = OpenTyre("BRG2005");
 
             t.Run("tap Scrap", "pick \"Failure Type\" Casing", "pick Failure 1", "toggle Buffed", "toggle Rejected", "type Comments cut beyond repair", "tap camera", photo, "tap delete");
 
             Assert.Contains("Scrapped", t.Show());
-            var tyre = AppSession.Store.Tyres.Single(x => x.Serial == "MCH1006");
+            var tyre = AppSession.Store.Tyres.Single(x => x.Serial == "BRG2005");
             Assert.Equal((false, true, true, "cut beyond repair", "AQID"), (tyre.IsActive, tyre.Buffed, tyre.Rejected, tyre.Comments, tyre.ScrapImage));
             Assert.NotNull(tyre.FailureId);
 
@@ -157,11 +160,11 @@ namespace GarroVia.Tests
             Assert.Contains("== Move to spare ==", t.Run("tap \"Move to Spare\"", "back"));
             Assert.Contains("Tyre: DUN3004", t.Run("tap Inspect", "back"));
             Assert.Contains("== Move to site ==", t.Run("tap \"Move to Site\""));
-            t.Run("select lvSites Johannesburg", "tap Save");
+            t.Run("select lvSites Durban", "tap Save");
 
             Assert.Contains("== DUN3004 ==", t.Show());
             Assert.Equal(2, t.App.MainPage.Navigation.NavigationStack.Count);
-            Assert.Equal(2, AppSession.Store.Tyres.Single(x => x.Id == 16).Location.SiteId);
+            Assert.Equal(3, AppSession.Store.Tyres.Single(x => x.Id == 16).Location.SiteId);
         }
 
         [Fact]
