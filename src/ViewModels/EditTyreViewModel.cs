@@ -8,7 +8,7 @@ using GarroVia.Core.Services.APIServices.Interfaces;
 using GarroVia.Core.Services.Settings;
 using GarroVia.Core.ViewModels.Base;
 using Xamarin.Forms;
-using Size = GarroVia.Core.Models.APIModels.Size; // mended: Size was ambiguous with Xamarin.Forms.Size
+using Size = GarroVia.Core.Models.APIModels.Size;
 
 namespace GarroVia.Core.ViewModels
 {

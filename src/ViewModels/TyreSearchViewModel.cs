@@ -15,7 +15,7 @@ using GarroVia.Core.Services.Vehicles;
 using GarroVia.Core.ViewModels.Base;
 using GarroVia.Services;
 using Xamarin.Forms;
-using Size = GarroVia.Core.Models.APIModels.Size; // mended: Size was ambiguous with Xamarin.Forms.Size
+using Size = GarroVia.Core.Models.APIModels.Size;
 
 namespace GarroVia.Core.ViewModels
 {
@@ -58,7 +58,7 @@ namespace GarroVia.Core.ViewModels
         readonly int pageSize = 30;
         private bool initialized = false;
         Action<TyreOverview> select;
-        private System.Action cancel; // mended: Action was ambiguous with Models.APIModels.Action
+        private System.Action cancel;
 
         private readonly ITyreService _tyreService;
         private readonly ISettingsService _settingsService;
@@ -87,7 +87,7 @@ namespace GarroVia.Core.ViewModels
                 RaisePropertyChanged(() => SelectedMake);
                 // Fire and forget: the setter doesn't wait for the fetch. Overlapping changes are
                 // handled by the cancellation in GetTyres.
-                SetFilter(); // mended (all setters and commands): was Task.Run, which changed the bound list off the UI thread
+                Reload();
             }
         }
         public ObservableCollection<Size> Sizes
@@ -115,7 +115,7 @@ namespace GarroVia.Core.ViewModels
             {
                 _selectedSite = value;
                 RaisePropertyChanged(()=>SelectedSite);
-                SetFilter();
+                Reload();
             }
         }
         public Size SelectedSize
@@ -125,7 +125,7 @@ namespace GarroVia.Core.ViewModels
             {
                 _selectedSize = value;
                 RaisePropertyChanged(() => SelectedSize);
-                SetFilter();
+                Reload();
             }
         }
         public ObservableCollection<Pattern> Patterns
@@ -144,7 +144,7 @@ namespace GarroVia.Core.ViewModels
             {
                 _selectedPattern = value;
                 RaisePropertyChanged(() => SelectedPattern);
-                SetFilter();
+                Reload();
             }
         }
         public ObservableCollection<VehicleOverview> Vehicles
@@ -163,7 +163,7 @@ namespace GarroVia.Core.ViewModels
             {
                 _selectedVehicle = value;
                 RaisePropertyChanged(() => SelectedVehicle);
-                SetFilter();
+                Reload();
             }
         }
         public ObservableCollection<KeyValuePair<string, bool?>> ActiveOptions
@@ -182,7 +182,7 @@ namespace GarroVia.Core.ViewModels
             {
                 _selectedActiveOption = value;
                 RaisePropertyChanged(() => SelectedActiveOption);
-                SetFilter();
+                Reload();
             }
         }
         public ObservableCollection<KeyValuePair<string, LocationTypeFilter?>> LocationOptions
@@ -201,7 +201,7 @@ namespace GarroVia.Core.ViewModels
             {
                 _selectedLocationOption = value;
                 RaisePropertyChanged(() => SelectedLocationOption);
-                SetFilter();
+                Reload();
             }
         }
         public ObservableCollection<TyreOverview> DisplayTyres
@@ -229,7 +229,7 @@ namespace GarroVia.Core.ViewModels
             {
                 _selectedInspectionOption = value;
                 RaisePropertyChanged(() => SelectedInspectionOption);
-                SetFilter();
+                Reload();
             }
         }
         public bool Toggled
@@ -252,7 +252,7 @@ namespace GarroVia.Core.ViewModels
                 // cleared, and otherwise through OnSearch.
                 if (string.IsNullOrEmpty(SearchText))
                 {
-                    SetFilter();
+                    Reload();
                 }
             }
         }
@@ -308,7 +308,7 @@ namespace GarroVia.Core.ViewModels
             {
                 return new Command(() =>
                 {
-                    SetFilter();
+                    Reload();
                 });
             }
         }
@@ -319,7 +319,7 @@ namespace GarroVia.Core.ViewModels
             {
                 return new Command(() =>
                 {
-                    SetFilter();
+                    Reload();
                 });
             }
         }
@@ -426,7 +426,7 @@ namespace GarroVia.Core.ViewModels
             // On a failed response the list stays null, which lets a later GetData call try again.
             if (Vehicles == null)
             {
-                var response = await _vehicleService.GetVehiclesOverviewAsync(_settingsService.AuthAccessToken, active: true); // mended: no expectedDriver parameter
+                var response = await _vehicleService.GetVehiclesOverviewAsync(_settingsService.AuthAccessToken, active: true);
 
                 if (response.IsSuccess)
                 {
@@ -502,6 +502,8 @@ namespace GarroVia.Core.ViewModels
         /// results from the old filter are never mixed in. Before initialization, calls are dropped
         /// unless overide is true, so setters fired during setup don't trigger extra requests.
         /// </summary>
+        private async void Reload() => await SetFilter();
+
         public async Task SetFilter(bool overide = false)
         {
             if (!overide && !initialized)

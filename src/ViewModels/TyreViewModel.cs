@@ -139,7 +139,7 @@ namespace GarroVia.Core.ViewModels
 
             // A Vehicle location must carry TyrePosition.Axle.Vehicle, while a Spare location only
             // needs VehicleId.
-            if (Tyre.CurrentLife.CurrentLocation.LocationType == LocationType.TyrePosition) // mended: LocationType has no Vehicle; mounted is TyrePosition
+            if (Tyre.CurrentLife.CurrentLocation.LocationType == LocationType.TyrePosition)
             {
                 await NavigationService.NavigateToAsync<VehicleViewModel>(Tyre.CurrentLife.CurrentLocation
                     .TyrePosition.Axle.Vehicle.Id);
@@ -149,13 +149,13 @@ namespace GarroVia.Core.ViewModels
                 await NavigationService.NavigateToAsync<VehicleViewModel>(Tyre.CurrentLife.CurrentLocation
                     .VehicleId);
             }
-            else return; // mended: not on a vehicle, so nothing was opened and the page below must stay
+            else return;
 
             // Drops the tyre page beneath the new vehicle page, so going back skips it.
             await NavigationService.RemoveLastFromBackStackAsync();
         });
 
-        public ICommand OnEdit => new Command(async () => { await NavigationService.NavigateToAsync<EditTyreViewModel>(Tyre); }); // mended (with OnScrap, OnMoveToSite, OnMoveToSpare, OnInspect): navigation awaited, its errors were lost
+        public ICommand OnEdit => new Command(async () => { await NavigationService.NavigateToAsync<EditTyreViewModel>(Tyre); });
 
         public ICommand OnScrap => new Command(async () =>
         {

@@ -54,7 +54,7 @@ namespace GarroVia.Core.ViewModels
             {
                 _selectedFleet = value;
                 RaisePropertyChanged(() => SelectedFleet);
-                Task.Run(() => SetFilter());
+                Reload();
             }
         }
 
@@ -70,7 +70,7 @@ namespace GarroVia.Core.ViewModels
                 // reloads right away, so the full list comes back without pressing search.
                 if (string.IsNullOrEmpty(SearchText))
                 {
-                    Task.Run(() => SetFilter());
+                    Reload();
                 }
             }
         }
@@ -94,7 +94,7 @@ namespace GarroVia.Core.ViewModels
             {
                 _selectedActiveOption = value;
                 RaisePropertyChanged(() => SelectedActiveOption);
-                Task.Run(() => SetFilter());
+                Reload();
             }
         }
 
@@ -117,7 +117,7 @@ namespace GarroVia.Core.ViewModels
             {
                 _selectedInspectionOption = value;
                 RaisePropertyChanged(() => SelectedInspectionOption);
-                Task.Run(() => SetFilter());
+                Reload();
             }
         }
 
@@ -140,7 +140,7 @@ namespace GarroVia.Core.ViewModels
             {
                 _selectedVehicleCategory = value;
                 RaisePropertyChanged(() => SelectedVehicleCategory);
-                Task.Run(() => SetFilter());
+                Reload();
             }
         }
 
@@ -185,12 +185,12 @@ namespace GarroVia.Core.ViewModels
         });
         public ICommand OnRefresh => new Command(() =>
         {
-            Task.Run(() => SetFilter());
+            Reload();
         });
 
         public ICommand OnSearch => new Command(() =>
         {
-            Task.Run(() => SetFilter());
+            Reload();
         });
 
         public VehicleSearchViewModel(
@@ -241,6 +241,8 @@ namespace GarroVia.Core.ViewModels
             await SetFilter(overide: true);
             initialized = true;
         }
+
+        private async void Reload() => await SetFilter();
 
         public async Task SetFilter(bool overide = false)
         {

@@ -1,5 +1,6 @@
 // Stand-in for Plugin.Media (camera and gallery): the picture is a file the person names in a
 // prompt shown through the current page's DisplayPromptAsync; an empty answer is a cancelled pick (null).
+// The host has a camera only when GARROVIA_CAMERA names one; the gallery is always there.
 using System;
 using System.IO;
 using System.Threading.Tasks;
@@ -38,7 +39,7 @@ namespace Plugin.Media
     public class MediaImplementation : IMedia
     {
         public Task<bool> Initialize() => Task.FromResult(true);
-        public bool IsCameraAvailable => true;
+        public bool IsCameraAvailable => !string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GARROVIA_CAMERA"));
         public bool IsTakePhotoSupported => true;
         public bool IsPickPhotoSupported => true;
         public Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options) => Ask("Take photo");

@@ -21,6 +21,7 @@ namespace GarroVia.Tests
         static AppSession()
         {
             ApiBase = ApiServer.Start().Urls.First();
+            Environment.SetEnvironmentVariable("GARROVIA_CAMERA", "test camera");
             Directory.CreateDirectory(Folder);
         }
 

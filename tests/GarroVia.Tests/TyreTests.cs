@@ -29,19 +29,6 @@ namespace GarroVia.Tests
             return t.Run("show");
         }
 
-        /// <summary>Pumps the UI thread until the search page's loads and searches (awaited by no one) are done.</summary>
-        static string Searched(Terminal t)
-        {
-            bool Done() => t.CurrentPage.BindingContext is TyreSearchViewModel vm && !vm.IsBusy
-                && (bool)typeof(TyreSearchViewModel).GetField("initialized", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(vm);
-            for (var i = 0; i < 500 && !Done(); i++)
-            {
-                Thread.Sleep(10);
-                t.Run("show");
-            }
-            return t.Show();
-        }
-
         /// <summary>A new open observation (Irregular wear, Monitor) on the tyre, so no other test's work shows on it.</summary>
         static GarroVia.Api.TyreObservation Observe(int tyreId)
         {
@@ -180,25 +167,25 @@ namespace GarroVia.Tests
                 OnSelect = x => { picked = x; nav.PopModal(); },
                 OnCancel = () => { cancelled = true; nav.PopModal(); },
             };
-            OnUi(t, () => nav.OpenModalAsync<TyreSearchViewModel>(search));
+            OnUi(t, async () => await nav.OpenModalAsync<TyreSearchViewModel>(search));
 
-            var screen = Searched(t);
+            var screen = t.Show();
             Assert.Contains("BRG2006", screen);
             Assert.DoesNotContain("MCH1001", screen);
             t.Run("type Search DUN", "enter Search");
-            Assert.DoesNotContain("BRG2006", Searched(t));
+            Assert.DoesNotContain("BRG2006", t.Show());
             t.Run("type Search");
-            Searched(t);
+            t.Show();
             t.Run("tap filter", "pick Casing Dunlop");
-            Assert.DoesNotContain("BRG2006", Searched(t));
+            Assert.DoesNotContain("BRG2006", t.Show());
             t.Run("pick Casing Bridgestone");
-            Assert.Contains("BRG2006", Searched(t));
+            Assert.Contains("BRG2006", t.Show());
             t.Run("tap filter", "select lvTyres BRG2006");
 
             Assert.Equal("BRG2006", picked?.Serial);
             Assert.IsNotType<TyreSearchViewModel>(t.CurrentPage.BindingContext);
-            OnUi(t, () => nav.OpenModalAsync<TyreSearchViewModel>(search));
-            Searched(t);
+            OnUi(t, async () => await nav.OpenModalAsync<TyreSearchViewModel>(search));
+            t.Show();
             t.Run("tap close");
             Assert.True(cancelled);
         }

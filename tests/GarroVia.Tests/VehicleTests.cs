@@ -46,7 +46,7 @@ namespace GarroVia.Tests
 
         static void Until(Terminal t, Func<bool> done)
         {
-            for (var i = 0; i < 100 && !done(); i++) { Thread.Sleep(100); t.Run("show"); }
+            t.Run("show");
             Assert.True(done());
         }
 
