@@ -1,6 +1,7 @@
 using GarroVia.Core.Services.APIServices;
 using GarroVia.Core.Services.APIServices.Interfaces;
 using GarroVia.Core.Services.AudioManager;
+using GarroVia.Core.Services.AxleTypes;
 using GarroVia.Core.Services.Bluetooth;
 using GarroVia.Core.Services.Dependency;
 using GarroVia.Core.Services.Fleets;
@@ -8,6 +9,7 @@ using GarroVia.Core.Services.Identity;
 using GarroVia.Core.Services.OpenUrl;
 using GarroVia.Core.Services.RequestProvider;
 using GarroVia.Core.Services.Settings;
+using GarroVia.Core.Services.User;
 using GarroVia.Core.Services.Vehicles;
 using GarroVia.Services;
 using System;
@@ -64,6 +66,9 @@ namespace GarroVia.Core.ViewModels.Base
             _container.Register<ISizeService, SizeService>().AsSingleton();
             _container.Register<ILocationService, LocationService>();
             _container.Register<IFleetService, FleetService>();
+            _container.Register<IAxleTypesService, AxleTypesService>();
+            _container.Register<IUserService, UserService>();
+            _container.Register<Services.Location.ILocationService, Services.Location.LocationService>();
             _container.Register<IVehicleService, VehicleService>();
             _container.Register<ITyreService, TyreService>();
             _container.Register<IActionService, ActionService>();
