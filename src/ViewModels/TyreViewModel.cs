@@ -155,14 +155,14 @@ namespace GarroVia.Core.ViewModels
             await NavigationService.RemoveLastFromBackStackAsync();
         });
 
-        public ICommand OnEdit => new Command(async () => { await NavigationService.NavigateToAsync<EditTyreViewModel>(Tyre); });
+        public ICommand OnEdit => new Command(() => { NavigationService.NavigateToAsync<EditTyreViewModel>(Tyre); });
 
-        public ICommand OnScrap => new Command(async () =>
+        public ICommand OnScrap => new Command(() =>
         {
-            await NavigationService.NavigateToAsync<ScrapTyreViewModel>(Tyre);
+            NavigationService.NavigateToAsync<ScrapTyreViewModel>(Tyre);
         });
 
-        public ICommand OnMoveToSite => new Command(async () =>
+        public ICommand OnMoveToSite => new Command(() =>
         {
             var tyre = new TyreOverview
             {
@@ -190,10 +190,10 @@ namespace GarroVia.Core.ViewModels
                     await NavigationService.RemoveLastFromBackStackAsync();
                 }
             };
-            await NavigationService.NavigateToAsync<InspectionViewModel>(inspectionNavigation);
+            NavigationService.NavigateToAsync<InspectionViewModel>(inspectionNavigation);
         });
 
-        public ICommand OnMoveToSpare => new Command(async () =>
+        public ICommand OnMoveToSpare => new Command(() =>
         {
             var tyre = new TyreOverview
             {
@@ -219,10 +219,10 @@ namespace GarroVia.Core.ViewModels
                     await NavigationService.RemoveLastFromBackStackAsync();
                 }
             };
-            await NavigationService.NavigateToAsync<InspectionViewModel>(inspectionNavigation);
+            NavigationService.NavigateToAsync<InspectionViewModel>(inspectionNavigation);
         });
 
-        public ICommand OnInspect => new Command(async () =>
+        public ICommand OnInspect => new Command(() =>
         {
             var tyre = new TyreOverview
             {
@@ -247,7 +247,7 @@ namespace GarroVia.Core.ViewModels
                     await NavigationService.RemoveLastFromBackStackAsync();
                 }
             };
-            await NavigationService.NavigateToAsync<InspectionViewModel>(inspectionNavigation);
+            NavigationService.NavigateToAsync<InspectionViewModel>(inspectionNavigation);
         });
 
         #endregion

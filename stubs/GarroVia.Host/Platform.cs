@@ -3,6 +3,8 @@
 // and the animation ticker.
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Net.Http;
 using System.Reflection;
@@ -14,6 +16,24 @@ using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
 namespace GarroVia.Host;
+
+/// <summary>Counts the app's HTTP requests in flight, so the host waits for answers that no one awaits.</summary>
+sealed class HttpWatch : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+{
+    static int _inFlight;
+    public static int InFlight => _inFlight;
+    public static long LastAnswer { get; private set; }
+    public static void Start() => DiagnosticListener.AllListeners.Subscribe(new HttpWatch());
+
+    public void OnNext(DiagnosticListener listener) { if (listener.Name == "HttpHandlerDiagnosticListener") listener.Subscribe(this); }
+    public void OnNext(KeyValuePair<string, object> e)
+    {
+        if (e.Key == "System.Net.Http.HttpRequestOut.Start") Interlocked.Increment(ref _inFlight);
+        else if (e.Key == "System.Net.Http.HttpRequestOut.Stop") { LastAnswer = Environment.TickCount64; Interlocked.Decrement(ref _inFlight); }
+    }
+    public void OnCompleted() { }
+    public void OnError(Exception error) { }
+}
 
 /// <summary>The UI thread: work posted here runs only while the host pumps it.</summary>
 sealed class UiContext : SynchronizationContext
@@ -50,13 +70,20 @@ sealed class UiContext : SynchronizationContext
     public bool Pump(Func<bool> idle, TimeSpan timeout, Action<Exception> error)
     {
         bool Try(Func<bool> f) { try { return f(); } catch (Exception e) { error(e); return false; } }
+        void Run((SendOrPostCallback, object) work) => Try(() => { work.Item1(work.Item2); return true; });
         var end = DateTime.UtcNow + timeout;
         while (true)
         {
-            while (_queue.TryTake(out var work)) Try(() => { work.Item1(work.Item2); return true; });
-            if (Try(idle) && _queue.Count == 0) return true;
+            while (_queue.TryTake(out var work)) Run(work);
+            if (Try(idle) && _queue.Count == 0)
+            {
+                // Just after an answer came in, its continuation may still be on its way: a short quiet spell settles it.
+                if (Environment.TickCount64 - HttpWatch.LastAnswer > 50 || !_queue.TryTake(out var late, 20)) return true;
+                Run(late);
+                continue;
+            }
             if (DateTime.UtcNow > end) return false;
-            if (_queue.TryTake(out var next, 10)) Try(() => { next.Item1(next.Item2); return true; });
+            if (_queue.TryTake(out var next, 10)) Run(next);
         }
     }
 }

@@ -87,6 +87,7 @@ an option (text or number), empty = cancel; prompt: the text, empty = cancel.";
         CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = culture;
         if (_platform == null)
         {
+            HttpWatch.Start();
             Device.PlatformServices = _platform = new HostPlatform
             {
                 OpenUri = uri => Say($"open {uri}"),
@@ -176,7 +177,7 @@ an option (text or number), empty = cancel; prompt: the text, empty = cancel.";
         foreach (var page in _appeared.Except(chain).Reverse().ToList()) page.SendDisappearing();
         foreach (var page in chain.Except(_appeared).ToList()) page.SendAppearing();
         _appeared = chain;
-        return !_gauges.Busy && (UiContext.Instance.Operations == 0 || _answers.Count > 0);
+        return !_gauges.Busy && ((UiContext.Instance.Operations == 0 && HttpWatch.InFlight == 0) || _answers.Count > 0);
     }
 
     List<Page> Chain()
@@ -442,6 +443,7 @@ an option (text or number), empty = cancel; prompt: the text, empty = cancel.";
         public readonly List<string> Lines = new();
         public readonly List<Target> Targets = new();
         public string LastLabel;
+        public Target LastSwitch;
         public Target List;
         public int Row = -1;
 
@@ -498,6 +500,9 @@ an option (text or number), empty = cancel; prompt: the text, empty = cancel.";
                 if (string.IsNullOrWhiteSpace(text)) return;
                 w.Add(label, "label", text + (TapHost(label) != null ? "  (tap)" : ""), name, text);
                 w.LastLabel = text;
+                // A switch whose label stands after it is named by that label too.
+                if (w.LastSwitch != null) w.LastSwitch.Keys = w.LastSwitch.Keys.Append(text).ToArray();
+                w.LastSwitch = null;
                 return;
             case InputView input:
                 var kind = e is Entry ? "entry" : e is Editor ? "editor" : "search";
@@ -522,10 +527,10 @@ an option (text or number), empty = cancel; prompt: the text, empty = cancel.";
                 w.Add(time, "time", $"time{Named(name)}: {time.Time:hh\\:mm}{Off(time)}", name, before);
                 return;
             case Switch toggle:
-                w.Add(toggle, "switch", $"switch{Named(name)}: {(toggle.IsToggled ? "on" : "off")}{Off(toggle)}", name, before);
+                w.LastSwitch = w.Add(toggle, "switch", $"switch{Named(name)}: {(toggle.IsToggled ? "on" : "off")}{Off(toggle)}", name, before);
                 return;
             case CheckBox box:
-                w.Add(box, "switch", $"checkbox{Named(name)}: {(box.IsChecked ? "[x]" : "[ ]")}{Off(box)}", name, before);
+                w.LastSwitch = w.Add(box, "switch", $"checkbox{Named(name)}: {(box.IsChecked ? "[x]" : "[ ]")}{Off(box)}", name, before);
                 return;
             case ActivityIndicator busy:
                 if (busy.IsRunning) w.Lines.Add("(busy)");

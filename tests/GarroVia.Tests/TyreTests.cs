@@ -134,7 +134,7 @@ namespace GarroVia.Tests
             Assert.NotNull(tyre.FailureId);
 
             t = OpenTyre("MCH1007");
-            t.Run("tap Scrap", "toggle MaintainHistory", "tap delete");
+            t.Run("tap Scrap", "toggle \"Maintain History\"", "tap delete");
             Assert.IsType<MainViewModel>(t.CurrentPage.Parent.BindingContext);
             Assert.DoesNotContain(AppSession.Store.Tyres, x => x.Serial == "MCH1007");
         }
