@@ -31,7 +31,7 @@ namespace GarroVia.Core.ViewModels
             }
         }
 
-        // Added: the profile the id token carries, so the page shows the signed-in user.
+        // The profile the id token carries.
         public ProfileSettings Profile
         {
             get => _profile;

@@ -169,8 +169,7 @@ namespace GarroVia.Core.ViewModels
         private void UpdateEndpoint()
         {
             // One assignment updates both the stored setting and the in-memory endpoint, so later
-            // API calls use the new server. The picker hands back the empty pair while the stored
-            // URL matches no option: that is no choice, so nothing is written.
+            // API calls use the new server. The empty pair the picker hands back is no choice.
             if (_selectedServerOption.Value == null)
                 return;
             GlobalSetting.Instance.BaseEndpoint = _settingsService.UrlBase = _selectedServerOption.Value;

@@ -93,7 +93,7 @@ namespace GarroVia.Core.ViewModels
             {
                 _selectedActiveOption = value;
                 RaisePropertyChanged(() => SelectedActiveOption);
-                // Runs on a pool thread, so the setter returns at once. Before InitializeAsync
+                // The reload is not awaited, so the setter returns at once. Before InitializeAsync
                 // finishes, SetFilter returns early, so the constructor defaults do not start a
                 // load.
                 Reload();

@@ -40,7 +40,7 @@ namespace GarroVia.Core.ViewModels
         public User Requestor
         {
             get { return _requestor; }
-            // Filter setters start SetFilter on a background task, so the property is set before
+            // Filter setters start SetFilter without awaiting it, so the property is set before
             // the reload happens.
             set { _requestor = value; RaisePropertyChanged(() => Requestor); Reload(); }
         }

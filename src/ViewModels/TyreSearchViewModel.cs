@@ -426,7 +426,7 @@ namespace GarroVia.Core.ViewModels
             // On a failed response the list stays null, which lets a later GetData call try again.
             if (Vehicles == null)
             {
-                var response = await _vehicleService.GetVehiclesOverviewAsync(_settingsService.AuthAccessToken, active: true);
+                var response = await _vehicleService.GetVehiclesOverviewAsync(_settingsService.AuthAccessToken);
 
                 if (response.IsSuccess)
                 {
@@ -496,14 +496,14 @@ namespace GarroVia.Core.ViewModels
             }
         }
 
+        private async void Reload() => await SetFilter();
+
         private CancellationTokenSource cts;
         /// <summary>
         /// Every filter change funnels here. It starts again from page 1 with a new empty list, so
         /// results from the old filter are never mixed in. Before initialization, calls are dropped
         /// unless overide is true, so setters fired during setup don't trigger extra requests.
         /// </summary>
-        private async void Reload() => await SetFilter();
-
         public async Task SetFilter(bool overide = false)
         {
             if (!overide && !initialized)

@@ -335,7 +335,7 @@ namespace GarroVia.Core.ViewModels
                          Tyre.CurrentLife.CurrentLocation?.LocationType == LocationType.Site &&
                          _settingsService.HasPermission("tyres.move");
             
-            // With no location, the null-conditional gives null, which is not Vehicle, so the tyre
+            // With no location, the null-conditional gives null, which is not TyrePosition, so the tyre
             // can be moved.
             CanMove = Tyre != null && Tyre.IsActive && Tyre.CurrentLife.CurrentLocation?.LocationType !=
                       LocationType.TyrePosition && _settingsService.HasPermission("tyres.move");

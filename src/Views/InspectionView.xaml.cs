@@ -10,8 +10,6 @@ using Xamarin.Forms.Xaml;
 
 namespace GarroVia.Core.Views
 {
-    // Merged from InspectionView.xaml.cs and .2-.6: one attribute (XamlG writes XamlFilePath), one ctor,
-    // the row templates of .3 (tyre), .4 (site), .5 (vehicle, renamed from a clashing name) and .6 (observation).
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class InspectionView : MenuContainerPage
     {

@@ -23,7 +23,6 @@ namespace GarroVia.Core.Views
         public TyreView()
         {
             InitializeComponent();
-            // Merged from TyreView.cs: the observation rows come from CreateObservationActionCell.
             lvObservations.ItemTemplate = new DataTemplate(CreateObservationActionCell);
             // BindingContext is only read after InitializeComponent. If it is not a TyreViewModel,
             // vm is null and the next line throws.

@@ -38,10 +38,9 @@ namespace Acr.UserDialogs
 
     public class PromptResult
     {
-        public PromptResult(bool ok, string text) { Ok = ok; Text = text; }
+        public PromptResult(bool ok, string value) { Ok = ok; Value = value; }
         public bool Ok { get; }
-        public string Text { get; }
-        public string Value => Text;
+        public string Value { get; }
     }
 
     public class PromptConfig

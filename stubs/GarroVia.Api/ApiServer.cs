@@ -76,12 +76,20 @@ public static partial class ApiServer
     static string Str(this JsonObject o, string k) => string.IsNullOrWhiteSpace(o.S(k)) ? null : o.S(k).Trim();
 
     /// <summary>One page (1-based) of the matches; with no page or pageSize, all of them.</summary>
+    static List<X> Slice<X>(IEnumerable<X> src, int? page, int? size)
+    {
+        var all = src.ToList();
+        if (page is not > 0 || size is not > 0) return all;
+        var skip = (long)(page.Value - 1) * size.Value;
+        return skip >= all.Count ? [] : all.Skip((int)skip).Take(size.Value).ToList();
+    }
+
+    /// <summary>A PagedResult of the matches.</summary>
     static object Page<X>(IEnumerable<X> src, int? page, int? size)
     {
         var all = src.ToList();
-        if (page is not > 0 || size is not > 0) return new { data = all, total = all.Count, page = 1, pageSize = all.Count, pageCount = 1 };
-        var skip = (long)(page.Value - 1) * size.Value;
-        var data = skip >= all.Count ? [] : all.Skip((int)skip).Take(size.Value).ToList();
+        var data = Slice(all, page, size);
+        if (page is not > 0 || size is not > 0) return new { data, total = all.Count, page = 1, pageSize = all.Count, pageCount = 1 };
         return new { data, total = all.Count, page, pageSize = size, pageCount = (int)Math.Ceiling(all.Count / (double)size.Value) };
     }
 

@@ -119,7 +119,7 @@ public static partial class ApiServer
         api.MapPost("/locations", async (HttpContext c) =>
         {
             var q = await Body(c.Request);
-            var lifeId = q.I("TyreLifeId") ?? q.I("LifeId");
+            var lifeId = q.I("TyreLifeId");
             if ((lifeId == null ? null : s.TyreByLife(lifeId.Value)) is not Tyre t) return Bad("Tyre not found.", 404);
             if (!t.IsActive) return Bad("This tyre has been scrapped.");
             var old = t.Location; var loc = old;
@@ -141,16 +141,16 @@ public static partial class ApiServer
                     loc = new Loc { Type = LocationType.Spare, VehicleId = vehicleId };
                     break;
             }
-            var rows = (q["TyreObservations"] ?? q["Observations"]) as JsonArray ?? [];
-            var actions = rows.OfType<JsonObject>().Select(o => o.I("ObservationActionId") ?? (o["ObservationAction"] as JsonObject)?.I("Id")).ToList();
+            var rows = q["TyreObservations"] as JsonArray ?? [];
+            var actions = rows.OfType<JsonObject>().Select(o => o.I("ObservationActionId")).ToList();
             if (actions.Any(a => a == null || s.ObsActionDto(a.Value) == null)) return Bad("Every observation needs an action.");
             if (loc != old) { loc.Id = s.NextId(); t.Location = loc; }
             var me = Me(c).Id; var now = DateTime.UtcNow;
             var ins = new Inspection
             {
                 Id = s.NextId(), TyreId = t.Id, TyreLifeId = Store.Cur(t).Id, LocationId = loc?.Id, VehicleId = loc?.VehicleId ?? old?.VehicleId, Date = q.T("Date") ?? now,
-                Odometer = q.I("Odometer"), TreadInner = q.D("TreadInner") ?? q.D("Inner"), TreadCenter = q.D("TreadCenter") ?? q.D("Center"),
-                TreadOuter = q.D("TreadOuter") ?? q.D("Outer"), Preasure = q.D("Pressure") ?? q.D("Preasure"), CreatedBy = me
+                Odometer = q.I("Odometer"), TreadInner = q.D("TreadInner"), TreadCenter = q.D("TreadCenter"),
+                TreadOuter = q.D("TreadOuter"), Preasure = q.D("Pressure"), CreatedBy = me
             };
             s.Inspections.Add(ins);
             foreach (var a in actions)

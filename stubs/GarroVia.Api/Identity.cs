@@ -33,11 +33,10 @@ public static partial class ApiServer
             var access = Random(); var refresh = Random();
             s.AccessTokens[access] = u; s.RefreshTokens[refresh] = u;
             var now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-            var settings = u.Settings ?? new JsonObject { ["Currency"] = "ZAR", ["Distance"] = 0, ["Pressure"] = 0, ["TreadDepth"] = 0, ["Weight"] = 0 };
             var id = Jwt(new
             {
                 iss = $"{r.Scheme}://{r.Host}", aud = "garrovia.xamarin", iat = now, nbf = now, exp = now + 30 * 86400, sub = u.Id.ToLowerInvariant(),
-                name = u.UserName, fullname = u.FullName, jobtitle = u.JobTitle, companyid = u.CompanyId, email = u.Email, phone = u.Phone, settings, permission = u.Permissions
+                name = u.UserName, fullname = u.FullName, jobtitle = u.JobTitle, companyid = u.CompanyId, email = u.Email, phone = u.Phone, settings = u.Settings, permission = u.Permissions
             });
             return Results.Json(new { access_token = access, refresh_token = refresh, id_token = id, token_type = "Bearer", expires_in = 30 * 86400, scope = F("scope") });
         });

@@ -49,8 +49,7 @@ public static partial class ApiServer
             Ok(s.Stocktakes.Where(x => x.SiteId == siteId && x.Status == StockTakeStatus.Completed).OrderBy(x => x.SubmittedDate).LastOrDefault() is Stocktake x ? s.StocktakeDto(x) : null));
         st.MapGet("/search", (int? page, int? pageSize, int? siteId, StockTakeStatus? status) =>
         {
-            var l = s.Stocktakes.Where(x => (siteId == null || x.SiteId == siteId) && (status == null || x.Status == status)).OrderByDescending(x => x.CreatedDate).Select(s.StocktakeDto);
-            return page > 0 && pageSize > 0 ? l.Skip((int)Math.Min(int.MaxValue, (page.Value - 1L) * pageSize.Value)).Take(pageSize.Value) : l;
+            return Slice(s.Stocktakes.Where(x => (siteId == null || x.SiteId == siteId) && (status == null || x.Status == status)).OrderByDescending(x => x.CreatedDate).Select(s.StocktakeDto), page, pageSize);
         });
         st.MapGet("/{id:guid}", (Guid id) => Find(id) is Stocktake x ? Ok(s.StocktakeDto(x)) : Fail("Stocktake not found."));
         st.MapPut("/{id:guid}/lines", async (HttpContext c, Guid id) =>

@@ -37,7 +37,7 @@ public static partial class ApiServer
             bool? active = q.B("Active"), assigned = q.B("Assigned"); string to = q.Str("AssignedTo"), by = q.Str("StartedBy");
             var priority = q.En<Priority>("Priority"); var status = q.En<TaskState>("TaskStatus"); var process = q.G("ProcessId"); var tyres = q.Ints("TyreIds");
             var words = q.Str("Search")?.Split(' ', StringSplitOptions.RemoveEmptyEntries) ?? [];
-            var any = q.S("SearchOperator") is "1" or "Or" or "or";
+            var any = q.I("SearchOperator") == 1;
             bool Word(TaskItem t, string w) => Has(t.Title, w) || Has(t.Notes, w);
             l = l.Where(t => (active == null || t.IsActive == active) && (assigned == null || (t.AssignedToId != null) == assigned)
                 && (to == null || string.Equals(t.AssignedToId, to, StringComparison.OrdinalIgnoreCase)) && (by == null || string.Equals(s.ProcessCreator(t.ProcessId), by, StringComparison.OrdinalIgnoreCase))
@@ -142,8 +142,7 @@ public static partial class ApiServer
         #region Users, push tokens, contact
         api.MapGet("/account/users/{page:int?}/{pageSize:int?}", (int? page, int? pageSize) =>
         {
-            var l = s.Users.OrderBy(u => u.FullName).ThenBy(u => u.Email).Select(s.UserDto);
-            return page > 0 && pageSize > 0 ? l.Skip((int)Math.Min(int.MaxValue, (page.Value - 1L) * pageSize.Value)).Take(pageSize.Value) : l;
+            return Slice(s.Users.OrderBy(u => u.FullName).ThenBy(u => u.Email).Select(s.UserDto), page, pageSize);
         });
         api.MapPost("/notificationtokens", async (HttpContext c) =>
         {

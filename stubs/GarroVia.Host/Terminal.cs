@@ -112,9 +112,7 @@ an option (text or number), empty = cancel; prompt: the text, empty = cancel.";
     /// <summary>Creates the app, sends Start and runs until idle.</summary>
     public void Start() => OnUi(() =>
     {
-        // A new app replaces the one before it, as a new process would: the old one's push handlers go.
-        foreach (var f in typeof(FirebasePushNotificationManager).GetFields(BindingFlags.NonPublic | BindingFlags.Instance).Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType)))
-            f.SetValue(CrossFirebasePushNotification.Current, null);
+        CrossFirebasePushNotification.Current.Reset();
         App = new App();
         App.SendStart();
         Settle();

@@ -7,10 +7,7 @@ namespace PCLCrypto
 {
     public enum HashAlgorithm
     {
-        Sha1,
-        Sha256,
-        Sha384,
-        Sha512
+        Sha256
     }
 
     public interface IHashAlgorithmProvider
@@ -33,25 +30,16 @@ namespace PCLCrypto
     {
         private sealed class Provider : IHashAlgorithmProvider
         {
-            private readonly HashAlgorithm _algorithm;
-
-            public Provider(HashAlgorithm algorithm) => _algorithm = algorithm;
-
             public byte[] HashData(byte[] data)
             {
-                switch (_algorithm)
-                {
-                    case HashAlgorithm.Sha1: using (var h = SHA1.Create()) return h.ComputeHash(data);
-                    case HashAlgorithm.Sha384: using (var h = SHA384.Create()) return h.ComputeHash(data);
-                    case HashAlgorithm.Sha512: using (var h = SHA512.Create()) return h.ComputeHash(data);
-                    default: using (var h = SHA256.Create()) return h.ComputeHash(data);
-                }
+                using (var sha256 = SHA256.Create())
+                    return sha256.ComputeHash(data);
             }
         }
 
         private sealed class Factory : IHashAlgorithmProviderFactory
         {
-            public IHashAlgorithmProvider OpenAlgorithm(HashAlgorithm algorithm) => new Provider(algorithm);
+            public IHashAlgorithmProvider OpenAlgorithm(HashAlgorithm algorithm) => new Provider();
         }
 
         private sealed class Buffer : ICryptographicBuffer

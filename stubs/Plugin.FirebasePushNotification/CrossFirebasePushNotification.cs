@@ -1,5 +1,5 @@
 // Stand-in for Plugin.FirebasePushNotification: no push service can be had here. It keeps the
-// subscriptions and registration state, and the host delivers a token refresh or an opened
+// registration state, and the host delivers a token refresh or an opened
 // notification through Deliver* so the app's handlers run as on a device.
 using System;
 using System.Collections.Generic;
@@ -34,18 +34,23 @@ namespace Plugin.FirebasePushNotification
         public event FirebasePushNotificationDataEventHandler OnNotificationReceived;
         public event FirebasePushNotificationResponseEventHandler OnNotificationOpened;
 
-        public List<string> SubscribedTopics { get; } = new List<string>();
         public bool IsRegistered { get; private set; }
 
         public void Subscribe(string topic)
         {
-            if (!SubscribedTopics.Contains(topic))
-                SubscribedTopics.Add(topic);
         }
 
         public void RegisterForPushNotifications() => IsRegistered = true;
 
         public void UnregisterForPushNotifications() => IsRegistered = false;
+
+        /// <summary>A new app replaces the one before it, as a new process would: the old one's handlers go.</summary>
+        public void Reset()
+        {
+            OnTokenRefresh = null;
+            OnNotificationReceived = null;
+            OnNotificationOpened = null;
+        }
 
         public void DeliverToken(string token) => OnTokenRefresh?.Invoke(this, new FirebasePushNotificationTokenEventArgs(token));
 

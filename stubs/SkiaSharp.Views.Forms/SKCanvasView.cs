@@ -1,14 +1,12 @@
 // Stand-in for SkiaSharp.Views.Forms: SKCanvasView paints through SkiaSharp on InvalidateSurface
 // (a raster surface of the view's size, else 400x600), keeps the last picture for the host to save,
-// and raises Touch when the host taps a point (Released follows only a handled Pressed).
+// and raises Touch when the host taps a point.
 using System;
 using SkiaSharp;
 using Xamarin.Forms;
 
 namespace SkiaSharp.Views.Forms
 {
-    public enum SKTouchAction { Entered, Pressed, Moved, Released, Cancelled, Exited }
-
     public class SKPaintSurfaceEventArgs : EventArgs
     {
         public SKPaintSurfaceEventArgs(SKSurface surface, SKImageInfo info) { Surface = surface; Info = info; }
@@ -18,12 +16,8 @@ namespace SkiaSharp.Views.Forms
 
     public class SKTouchEventArgs : EventArgs
     {
-        public SKTouchEventArgs(long id, SKTouchAction type, SKPoint location, bool inContact) { Id = id; ActionType = type; Location = location; InContact = inContact; }
-        public long Id { get; }
-        public SKTouchAction ActionType { get; }
+        public SKTouchEventArgs(SKPoint location) { Location = location; }
         public SKPoint Location { get; }
-        public bool InContact { get; }
-        public bool Handled { get; set; }
     }
 
     public class SKCanvasView : View
@@ -50,10 +44,7 @@ namespace SkiaSharp.Views.Forms
 
         public void SendTap(SKPoint location)
         {
-            if (!EnableTouchEvents) return;
-            var pressed = new SKTouchEventArgs(1, SKTouchAction.Pressed, location, true);
-            Touch?.Invoke(this, pressed);
-            if (pressed.Handled) Touch?.Invoke(this, new SKTouchEventArgs(1, SKTouchAction.Released, location, false));
+            if (EnableTouchEvents) Touch?.Invoke(this, new SKTouchEventArgs(location));
         }
     }
 }

@@ -20,13 +20,6 @@ namespace TinyIoC
                 _registration.Singleton = true;
                 return this;
             }
-
-            public RegisterOptions AsMultiInstance()
-            {
-                _registration.Singleton = false;
-                _registration.Instance = null;
-                return this;
-            }
         }
 
         internal sealed class Registration
@@ -42,8 +35,6 @@ namespace TinyIoC
         public RegisterOptions Register<TRegister, TImplementation>() where TImplementation : TRegister
             => Register(typeof(TRegister), typeof(TImplementation));
 
-        public RegisterOptions Register<TRegister>() => Register(typeof(TRegister), typeof(TRegister));
-
         public RegisterOptions Register(Type registerType) => Register(registerType, registerType);
 
         public RegisterOptions Register(Type registerType, Type implementation)
@@ -52,18 +43,6 @@ namespace TinyIoC
             lock (_lock)
                 _registrations[registerType] = registration;
             return new RegisterOptions(registration);
-        }
-
-        public void Register<TRegister>(TRegister instance) where TRegister : class
-        {
-            lock (_lock)
-                _registrations[typeof(TRegister)] = new Registration { Implementation = instance.GetType(), Singleton = true, Instance = instance };
-        }
-
-        public bool CanResolve(Type type)
-        {
-            lock (_lock)
-                return _registrations.ContainsKey(type);
         }
 
         public T Resolve<T>() where T : class => (T)Resolve(typeof(T));

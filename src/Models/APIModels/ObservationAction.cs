@@ -4,7 +4,6 @@ namespace GarroVia.Core.Models.APIModels
     {
         public int Id { get; set; }
         public int ObservationId { get; set; }
-        public int ActionId { get; set; }
         public Action Action { get; set; }
         public Observation Observation { get; set; }
     }

@@ -5,8 +5,6 @@ namespace GarroVia.Core.Models.Token
         public string access_token { get; set; }
         public string refresh_token { get; set; }
         public string id_token { get; set; }
-        public string token_type { get; set; }
-        public int expires_in { get; set; }
         public string error { get; set; }
         public string error_description { get; set; }
     }

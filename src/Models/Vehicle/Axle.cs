@@ -9,7 +9,6 @@ namespace GarroVia.Core.Models.Vehicle
         public Vehicle Vehicle { get; set; }
         public int SizeId { get; set; }
         public double RecommendedPressure { get; set; }
-        public int AxleTypeId { get; set; }
         public AxleType AxleType { get; set; }
         public List<TirePosition> TirePositions { get; set; }
     }

@@ -54,8 +54,8 @@ namespace GarroVia.Core.Services.APIServices
             {
                 if (PatternsCache != null)
                 {
-                    // A fresh collection is built on each call to protect the cached list itself.
-                    // The Pattern objects are shared.
+                    // A fresh copy is built on each call: screens rename the patterns they are given,
+                    // and the cached ones must keep their names.
                     response.Data = Newtonsoft.Json.JsonConvert.DeserializeObject<ObservableCollection<Pattern>>(Newtonsoft.Json.JsonConvert.SerializeObject(PatternsCache));
 
                     response.IsSuccess = true;
@@ -72,7 +72,7 @@ namespace GarroVia.Core.Services.APIServices
                 // retried on the next call.
                 this.PatternsCache = result;
 
-                response.Data = new ObservableCollection<Pattern>(Newtonsoft.Json.JsonConvert.DeserializeObject<List<Pattern>>(Newtonsoft.Json.JsonConvert.SerializeObject(result)));
+                response.Data = Newtonsoft.Json.JsonConvert.DeserializeObject<ObservableCollection<Pattern>>(Newtonsoft.Json.JsonConvert.SerializeObject(result));
 
                 response.IsSuccess = true;
 

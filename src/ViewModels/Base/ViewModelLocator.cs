@@ -31,8 +31,6 @@ namespace GarroVia.Core.ViewModels.Base
 
         public static void SetAutoWireViewModel(BindableObject bindable, bool value) => bindable.SetValue(AutoWireViewModelProperty, value);
 
-        public static bool UseMockService { get; set; }
-
         static ViewModelLocator()
         {
             _container = new TinyIoCContainer();
@@ -86,7 +84,6 @@ namespace GarroVia.Core.ViewModels.Base
             _container.Register<ITyreObservationService, TyreObservationService>();
             _container.Register<IVehicleCategoryService, VehicleCategoryService>();
 
-            UseMockService = useMockServices;
         }
 
         public static T Resolve<T>() where T : class => _container.Resolve<T>();
