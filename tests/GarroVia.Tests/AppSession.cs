@@ -51,5 +51,12 @@ namespace GarroVia.Tests
         }
 
         public static Terminal SignedIn() => Start("admin", "admin123");
+
+        /// <summary>Runs work on the app's UI thread and returns what the terminal printed meanwhile.</summary>
+        public static string OnUi(this Terminal terminal, Action action)
+        {
+            Xamarin.Forms.Device.BeginInvokeOnMainThread(action);
+            return terminal.Run("show");
+        }
     }
 }

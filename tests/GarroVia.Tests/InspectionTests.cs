@@ -19,8 +19,7 @@ namespace GarroVia.Tests
         static Terminal Open<T>(object parameter) where T : ViewModelBase
         {
             var terminal = AppSession.SignedIn();
-            Xamarin.Forms.Device.BeginInvokeOnMainThread(async () => await ViewModelLocator.Resolve<INavigationService>().NavigateToAsync<T>(parameter));
-            terminal.Run("show");
+            terminal.OnUi(async () => await ViewModelLocator.Resolve<INavigationService>().NavigateToAsync<T>(parameter));
             return terminal;
         }
 
@@ -30,8 +29,7 @@ namespace GarroVia.Tests
         static Terminal Tap(Terminal terminal, int positionId)
         {
             var vehicle = (VehicleViewModel)terminal.CurrentPage.BindingContext;
-            Xamarin.Forms.Device.BeginInvokeOnMainThread(() => vehicle.OnTirePositionTap.Execute(vehicle.Vehicle.Axles.SelectMany(a => a.TirePositions).Single(p => p.Id == positionId)));
-            terminal.Run("show");
+            terminal.OnUi(() => vehicle.OnTirePositionTap.Execute(vehicle.Vehicle.Axles.SelectMany(a => a.TirePositions).Single(p => p.Id == positionId)));
             return terminal;
         }
 

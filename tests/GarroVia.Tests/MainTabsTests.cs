@@ -62,7 +62,7 @@ namespace GarroVia.Tests
             Assert.Contains("toolbar: [{settings}]", screen);
             Assert.Contains("Volvo FH16 | CA 123-456", screen);
             Assert.IsType<MainViewModel>(t.CurrentPage.Parent.BindingContext);
-            Assert.True(SpinWait.SpinUntil(() => sizes.SizesCache != null && makes.MakesCache != null && patterns.PatternsCache != null, 5000));
+            Assert.True(sizes.SizesCache != null && makes.MakesCache != null && patterns.PatternsCache != null);
             Assert.Equal(Store.Sizes.Count, sizes.SizesCache.Count);
         }
 

@@ -95,8 +95,7 @@ namespace GarroVia.Tests
         {
             var terminal = AppSession.SignedIn();
 
-            Device.BeginInvokeOnMainThread(() => ViewModelLocator.Resolve<INavigationService>().NavigateToAsync<ProfileViewModel>());
-            var screen = terminal.Run("show");
+            var screen = terminal.OnUi(async () => await ViewModelLocator.Resolve<INavigationService>().NavigateToAsync<ProfileViewModel>());
             Assert.Contains("Anele Dlamini", screen);
             Assert.Contains("anele@garrovia.example", screen);
 

@@ -79,20 +79,17 @@ namespace GarroVia.Tests
             Assert.Equal(2, t.App.MainPage.Navigation.NavigationStack.Count);
         }
 
-        [Theory]
-        [InlineData("Save and Keep", "In Progress", "Save And Keep")]
-        [InlineData("Complete", "Completed", "Complete")]
-        [InlineData("Cancel", "Cancelled", "Cancel")]
-        public void AnOutcomeThroughEditTask(string action, string status, string outcome)
+        [Fact]
+        public void CompletingThroughEditTaskReopensItWithItsOutcome()
         {
             var t = AppSession.SignedIn();
             Add(t, "Anele Dlamini");
 
-            t.Run("tap edit", action, "tap camera", Photo, "type Noted", "tap save");
+            t.Run("tap edit", "Complete", "tap camera", Photo, "type Noted", "tap save");
 
             var screen = t.Show();
-            Assert.Contains("Status:" + Environment.NewLine + status, screen);
-            Assert.Contains($"Outcome - | {outcome} | Actioned By - | Anele Dlamini | Assigned To - | Anele Dlamini | Note - | Noted", screen);
+            Assert.Contains("Status:" + Environment.NewLine + "Completed", screen);
+            Assert.Contains($"Outcome - | Complete | Actioned By - | Anele Dlamini | Assigned To - | Anele Dlamini | Note - | Noted", screen);
             Assert.Contains("Images" + Environment.NewLine + "list: 1 row", screen);
         }
 

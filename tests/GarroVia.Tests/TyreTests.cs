@@ -22,13 +22,6 @@ namespace GarroVia.Tests
             return t;
         }
 
-        /// <summary>Runs work on the app's UI thread; returns what was printed meanwhile.</summary>
-        static string OnUi(Terminal t, System.Action action)
-        {
-            Device.BeginInvokeOnMainThread(action);
-            return t.Run("show");
-        }
-
         /// <summary>A new open observation (Irregular wear, Monitor) on the tyre, so no other test's work shows on it.</summary>
         static GarroVia.Api.TyreObservation Observe(int tyreId)
         {
@@ -97,11 +90,11 @@ namespace GarroVia.Tests
             Assert.DoesNotContain("{save}", t.Show());
             var vm = (AddTyreViewModel)t.CurrentPage.BindingContext;
 
-            OnUi(t, () => vm.OTD = "8.5");
+            t.OnUi(() => vm.OTD = "8.5");
             Assert.Contains("{save}", t.Show());
-            OnUi(t, () => vm.OTD = "abc");
+            t.OnUi(() => vm.OTD = "abc");
             Assert.DoesNotContain("{save}", t.Show());
-            Assert.Contains("[alert] Invalid OTD: Invalid original tread depth value", OnUi(t, () => vm.OnAdd.Execute(null)));
+            Assert.Contains("[alert] Invalid OTD: Invalid original tread depth value", t.OnUi(() => vm.OnAdd.Execute(null)));
             t.Run("ok");
 
             Assert.DoesNotContain(AppSession.Store.Tyres, x => x.Serial == "T6-CHK");
@@ -167,7 +160,7 @@ namespace GarroVia.Tests
                 OnSelect = x => { picked = x; nav.PopModal(); },
                 OnCancel = () => { cancelled = true; nav.PopModal(); },
             };
-            OnUi(t, async () => await nav.OpenModalAsync<TyreSearchViewModel>(search));
+            t.OnUi(async () => await nav.OpenModalAsync<TyreSearchViewModel>(search));
 
             var screen = t.Show();
             Assert.Contains("BRG2006", screen);
@@ -184,7 +177,7 @@ namespace GarroVia.Tests
 
             Assert.Equal("BRG2006", picked?.Serial);
             Assert.IsNotType<TyreSearchViewModel>(t.CurrentPage.BindingContext);
-            OnUi(t, async () => await nav.OpenModalAsync<TyreSearchViewModel>(search));
+            t.OnUi(async () => await nav.OpenModalAsync<TyreSearchViewModel>(search));
             t.Show();
             t.Run("tap close");
             Assert.True(cancelled);

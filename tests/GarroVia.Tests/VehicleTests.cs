@@ -44,12 +44,6 @@ namespace GarroVia.Tests
 
         static InspectionNavigation Inspection(Terminal t) => Assert.IsType<InspectionViewModel>(t.CurrentPage.BindingContext).InspectionNavigation;
 
-        static void Until(Terminal t, Func<bool> done)
-        {
-            t.Run("show");
-            Assert.True(done());
-        }
-
         [Fact]
         public void OpenAVehicleDrawsEachPositionAndTogglesToSpares()
         {
@@ -128,7 +122,7 @@ namespace GarroVia.Tests
             Assert.Null(Wheels(t).First(w => w.Value.Id == fitted.Id).Value.CurrentLocation);
             TapPosition(t, fitted);
             t.Run("tap Mount Tyre", $"type Search {tyre.Serial}", "enter Search");
-            Until(t, () => t.Show().Contains("1. Serial# -  | " + tyre.Serial));
+            Assert.Contains("1. Serial# -  | " + tyre.Serial, t.Show());
             t.Run("select lvTyres 1", "type Inner 12", "type Center 12", "type Outer 12", "type Pressure 8", "tap Save");
             Assert.Equal(tyre, S.Occupant(fitted.Id));
             Assert.Equal(2, t.App.MainPage.Navigation.NavigationStack.Count);
@@ -176,9 +170,9 @@ namespace GarroVia.Tests
 
             t.Run("tap Attach Vehicle", "tap filter", "pick Fleet Long Haul", "tap filter");
             var search = (VehicleSearchViewModel)t.CurrentPage.BindingContext;
-            Until(t, () => !search.IsBusy && search.DisplayVehicles.Select(v => v.Name).OrderBy(n => n).SequenceEqual(new[] { "Scania R500", "Volvo FH16" }));
+            Assert.True(!search.IsBusy && search.DisplayVehicles.Select(v => v.Name).OrderBy(n => n).SequenceEqual(new[] { "Scania R500", "Volvo FH16" }));
             t.Run("type Search scania", "enter Search");
-            Until(t, () => !search.IsBusy && search.DisplayVehicles.Count == 1);
+            Assert.True(!search.IsBusy && search.DisplayVehicles.Count == 1);
             t.Run("select lvVehicles 1");
             Assert.Empty(t.App.MainPage.Navigation.ModalStack);
             Assert.Equal("Scania R500", add.Vehicle.Name);
