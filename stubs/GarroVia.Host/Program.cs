@@ -1,4 +1,4 @@
-// Starts GarroVia in the terminal: dotnet run --project stubs/GarroVia.Host [-- --api URL --settings FILE
+// Part of the stand-in for the phone (the host): starts GarroVia in the terminal: dotnet run --project stubs/GarroVia.Host [-- --api URL --settings FILE
 // --downloads DIR --timeout SECONDS]; the environment variables GARROVIA_API, GARROVIA_SETTINGS,
 // GARROVIA_DOWNLOADS, GARROVIA_TIMEOUT and GARROVIA_GAUGES (gauge names, comma-separated) do the same.
 using System;

@@ -1,4 +1,4 @@
-// The platform's implementations of GarroVia's DependencyService interfaces, as the host provides
+// Stand-ins for the platform's implementations of GarroVia's DependencyService interfaces, as the host provides
 // them: settings kept in a JSON file, a Bluetooth tread-depth gauge fed from the terminal, downloads
 // into a folder, and the progress overlay written to the terminal.
 using System;
