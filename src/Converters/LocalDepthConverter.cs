@@ -13,7 +13,7 @@ namespace GarroVia.Core.Converters
             if (value == null)
                 return null;
             var unit = SettingsService.Instance.Settings.TreadDepth;
-            return $"{LocalizationHelper.ToLocalDepth(System.Convert.ToDouble(value), unit):0.#} {LocalizationHelper.GetDepthUnitOfMeassure(unit)}";
+            return $"{System.Convert.ToDouble(value):0.#} {LocalizationHelper.GetDepthUnitOfMeassure(unit)}";
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => throw new NotSupportedException();

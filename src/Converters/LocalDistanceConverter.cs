@@ -8,7 +8,7 @@ using Xamarin.Forms;
 namespace GarroVia.Core.Converters
 {
     /// <summary>
-    /// An odometer reading with its metric: a distance in the user's unit, or work hours (kept in minutes).
+    /// An odometer reading with its metric: a distance, in the user's unit as the server sends it, or work hours (kept in minutes).
     /// </summary>
     public class LocalDistanceConverter : IMultiValueConverter
     {
@@ -20,7 +20,7 @@ namespace GarroVia.Core.Converters
             if (values[1] is OdometerMetric metric && metric == OdometerMetric.WorkHours)
                 return $"{reading / 60:0.#} h";
             var unit = SettingsService.Instance.Settings.Distance;
-            return $"{LocalizationHelper.ToLocalDistance(reading, unit):0.#} {LocalizationHelper.GetDistanceAbbr(unit)}";
+            return $"{reading:0.#} {LocalizationHelper.GetDistanceAbbr(unit)}";
         }
 
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture) => throw new NotSupportedException();

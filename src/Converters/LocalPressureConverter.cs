@@ -13,7 +13,7 @@ namespace GarroVia.Core.Converters
             if (value == null)
                 return null;
             var unit = SettingsService.Instance.Settings.Pressure;
-            return $"{LocalizationHelper.ToLocalPressure(System.Convert.ToDouble(value), unit):0.##} {LocalizationHelper.GetPressureAbbr(unit)}";
+            return $"{System.Convert.ToDouble(value):0.##} {LocalizationHelper.GetPressureAbbr(unit)}";
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => throw new NotSupportedException();

@@ -5,7 +5,7 @@ using System.Linq;
 namespace GarroVia.Core.Helpers
 {
     /// <summary>
-    /// Unit labels and conversions from the metric values the server keeps to the user's units.
+    /// Labels of the user's units (the server sends and takes measures in them) and currency symbols.
     /// </summary>
     public static class LocalizationHelper
     {
@@ -21,20 +21,6 @@ namespace GarroVia.Core.Helpers
                 .Select(c => new RegionInfo(c.Name))
                 .FirstOrDefault(r => r.ISOCurrencySymbol == currency);
             return region?.CurrencySymbol ?? currency;
-        }
-
-        public static double ToLocalDepth(double millimeters, TreadDepthUnitOfMeasure unit) => unit == TreadDepthUnitOfMeasure.Inch32 ? millimeters / 25.4 * 32 : millimeters;
-
-        public static double ToLocalDistance(double kilometers, DistanceUnitOfMeasure unit) => unit == DistanceUnitOfMeasure.Miles ? kilometers / 1.609344 : kilometers;
-
-        public static double ToLocalPressure(double bar, PressureUnitOfMeasure unit)
-        {
-            switch (unit)
-            {
-                case PressureUnitOfMeasure.Psi: return bar * 14.5038;
-                case PressureUnitOfMeasure.kPa: return bar * 100;
-                default: return bar;
-            }
         }
     }
 }

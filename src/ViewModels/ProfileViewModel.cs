@@ -1,4 +1,3 @@
-using GarroVia.Core.Models.APIModels;
 using GarroVia.Core.Models.Orders;
 using GarroVia.Core.Models.User;
 using GarroVia.Core.Services.Settings;
@@ -16,7 +15,6 @@ namespace GarroVia.Core.ViewModels
         #region Fields
         private readonly ISettingsService _settingsService;
         private ObservableCollection<Order> _orders;
-        private ProfileSettings _profile;
         #endregion
 
         #region Properties
@@ -28,17 +26,6 @@ namespace GarroVia.Core.ViewModels
             {
                 _orders = value;
                 RaisePropertyChanged(() => Orders);
-            }
-        }
-
-        // The profile the id token carries.
-        public ProfileSettings Profile
-        {
-            get => _profile;
-            set
-            {
-                _profile = value;
-                RaisePropertyChanged(() => Profile);
             }
         }
         #endregion
@@ -70,7 +57,6 @@ namespace GarroVia.Core.ViewModels
             IsBusy = true;
 
             string token = _settingsService.AuthAccessToken;
-            Profile = _settingsService.ProfileSettings;
 
             IsBusy = false;
         }

@@ -28,8 +28,9 @@ public static partial class ApiServer
             await gate.WaitAsync();
             try
             {
+                store.Viewer = null;
                 var auth = c.Request.Headers.Authorization.ToString();
-                if (auth.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase) && store.AccessTokens.TryGetValue(auth[7..].Trim(), out var user)) c.Items["user"] = user;
+                if (auth.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase) && store.AccessTokens.TryGetValue(auth[7..].Trim(), out var user)) c.Items["user"] = store.Viewer = user;
                 else if (Regex.IsMatch(c.Request.Path, "^/(api(/|$)|connect/userinfo)", RegexOptions.IgnoreCase) && !c.Request.Path.Equals("/api/contact", StringComparison.OrdinalIgnoreCase))
                 { c.Response.StatusCode = 401; return; }
                 await next(c);

@@ -149,9 +149,10 @@ public static partial class ApiServer
             var ins = new Inspection
             {
                 Id = s.NextId(), TyreId = t.Id, TyreLifeId = Store.Cur(t).Id, LocationId = loc?.Id, VehicleId = loc?.VehicleId ?? old?.VehicleId, Date = q.T("Date") ?? now,
-                Odometer = q.I("Odometer"), TreadInner = q.D("TreadInner"), TreadCenter = q.D("TreadCenter"),
-                TreadOuter = q.D("TreadOuter"), Preasure = q.D("Pressure"), CreatedBy = me
+                TreadInner = s.In("TreadDepth", q.D("TreadInner")), TreadCenter = s.In("TreadDepth", q.D("TreadCenter")),
+                TreadOuter = s.In("TreadDepth", q.D("TreadOuter")), Preasure = s.In("Pressure", q.D("Pressure")), CreatedBy = me
             };
+            ins.Odometer = s.Reading(Store.Get(s.Vehicles, ins.VehicleId), q.I("Odometer"), true);
             s.Inspections.Add(ins);
             foreach (var a in actions)
                 s.TyreObservations.Add(new TyreObservation
@@ -203,7 +204,7 @@ public static partial class ApiServer
         t = new Tyre
         {
             Id = s.NextId(), Serial = serial, SizeId = q.I("SizeId").Value, IsActive = q.B("IsActive") ?? true, Note = q.S("Note"), CreatedBy = me.Id, CreatedDate = now,
-            Lives = [new Life { Id = s.NextId(), PatternId = q.I("PatternId").Value, Start = q.T("Start") ?? now, OriginalTreadDepth = q.D("OriginalTreadDepth") ?? 0, PurchaseCost = q.D("PurchaseCost") ?? 0 }],
+            Lives = [new Life { Id = s.NextId(), PatternId = q.I("PatternId").Value, Start = q.T("Start") ?? now, OriginalTreadDepth = s.In("TreadDepth", q.D("OriginalTreadDepth")) ?? 0, PurchaseCost = q.D("PurchaseCost") ?? 0 }],
             Location = new Loc { Id = s.NextId(), Type = LocationType.Site, SiteId = q.I("SiteId") }
         };
         s.Tyres.Add(t);

@@ -31,7 +31,7 @@ public static partial class ApiServer
         }
         ToAdd Entry(JsonObject q, Stocktake x) => new()
         {
-            TyreId = q.I("TyreId"), IsActive = q.B("IsActive") ?? true, OriginalTreadDepth = q.D("OriginalTreadDepth") ?? 0, PatternId = q.I("PatternId") ?? 0, Serial = q.Str("Serial"),
+            TyreId = q.I("TyreId"), IsActive = q.B("IsActive") ?? true, OriginalTreadDepth = s.In("TreadDepth", q.D("OriginalTreadDepth")) ?? 0, PatternId = q.I("PatternId") ?? 0, Serial = q.Str("Serial"),
             SizeId = q.I("SizeId") ?? 0, Start = q.T("Start") ?? DateTime.UtcNow, SiteId = x.SiteId, Note = q.S("Note"), PurchaseCost = q.D("PurchaseCost") ?? 0
         };
         ToAdd Listed(Stocktake x, string serial) => x.TyresToAdd.FirstOrDefault(e => string.Equals(e.Serial, serial, StringComparison.OrdinalIgnoreCase));

@@ -69,6 +69,7 @@ public class ToAdd
 {
     public int? TyreId { get; set; } public bool IsActive { get; set; } = true; public double OriginalTreadDepth { get; set; } public int PatternId { get; set; } public string Serial { get; set; }
     public int SizeId { get; set; } public DateTime Start { get; set; } public int SiteId { get; set; } public string Note { get; set; } public double PurchaseCost { get; set; }
+    public ToAdd Copy() => (ToAdd)MemberwiseClone();
 }
 public class Stocktake
 {
@@ -123,6 +124,8 @@ public class Store
     public List<StoredFile> Files { get; set; } = [];
     [JsonIgnore] public Dictionary<string, User> AccessTokens { get; } = [];
     [JsonIgnore] public Dictionary<string, User> RefreshTokens { get; } = [];
+    /// <summary>The signed-in user of the request being answered (one is answered at a time).</summary>
+    [JsonIgnore] public User Viewer { get; set; }
     int _next;
 
     public int NextId() => ++_next;
@@ -179,6 +182,25 @@ public class Store
     }
     #endregion
 
+    #region Units
+    // The store keeps bar, mm and km; answers go out, and bodies come in, in the signed-in user's units
+    // (the settings' enum values index the factors). Work hours stay minutes.
+    static readonly Dictionary<string, double[]> Factors = new()
+    {
+        ["Pressure"] = [1, 14.5038, 100],
+        ["TreadDepth"] = [1, 32 / 25.4],
+        ["Distance"] = [1, 1 / 1.609344]
+    };
+
+    double Factor(string measure) => Factors[measure][Viewer?.Settings?[measure]?.GetValue<int>() ?? 0];
+    public double? Out(string measure, double? value) => value == null ? null : Math.Round(value.Value * Factor(measure), 2);
+    public double? In(string measure, double? value) => value / Factor(measure);
+
+    /// <summary>An odometer reading of the vehicle, out to the user or in from the user.</summary>
+    public int? Reading(Vehicle v, int? value, bool incoming) => v?.OdometerMetric == OdometerMetric.WorkHours || value == null
+        ? value : (int)Math.Round((incoming ? In("Distance", value) : Out("Distance", value)).Value);
+    #endregion
+
     #region Answer shapes
     public object UserDto(User u) => new { u.Id, u.UserName, u.FullName, u.Email, u.Phone, u.JobTitle, DisplayName = Display(u) };
     public object SiteDto(Site s) => s == null ? null : new { s.Id, s.Name, s.Description, s.FormattedAddress, s.SiteTypeId, SiteType = Get(SiteTypes, s.SiteTypeId), s.IsActive, s.LastStockTakeDate };
@@ -198,7 +220,7 @@ public class Store
     public object VehicleOverview(Vehicle v) => new
     {
         v.Id, v.Name, v.Registration, v.FleetNumber, v.FleetId, FleetText = Get(Fleets, v.FleetId)?.Name, v.IsActive, v.VehicleCategoryId,
-        Image = VehicleCategories.FirstOrDefault(c => c.Id == v.VehicleCategoryId)?.Image, v.OdometerMetric, O_LastInspection = LastInspected(v), O_Odometer = Odometer(v)
+        Image = VehicleCategories.FirstOrDefault(c => c.Id == v.VehicleCategoryId)?.Image, v.OdometerMetric, O_LastInspection = LastInspected(v), O_Odometer = Reading(v, Odometer(v), false)
     };
 
     public object VehicleDto(Vehicle v)
@@ -206,10 +228,10 @@ public class Store
         return new
         {
             v.Id, v.Name, v.Registration, v.FleetNumber, v.FleetId, FleetText = Get(Fleets, v.FleetId)?.Name, v.IsActive, v.VehicleCategoryId,
-            VehicleCategory = VehicleCategories.FirstOrDefault(c => c.Id == v.VehicleCategoryId), v.OdometerMetric, O_LastInspection = LastInspected(v), O_Odometer = Odometer(v),
+            VehicleCategory = VehicleCategories.FirstOrDefault(c => c.Id == v.VehicleCategoryId), v.OdometerMetric, O_LastInspection = LastInspected(v), O_Odometer = Reading(v, Odometer(v), false),
             Axles = v.Axles.Select(a => new
             {
-                a.Id, VehicleId = v.Id, a.SizeId, a.RecommendedPressure, a.AxleTypeId, AxleType = Get(AxleTypes, a.AxleTypeId), Vehicle = new { v.Id, v.Name, v.Registration },
+                a.Id, VehicleId = v.Id, a.SizeId, RecommendedPressure = Out("Pressure", a.RecommendedPressure), a.AxleTypeId, AxleType = Get(AxleTypes, a.AxleTypeId), Vehicle = new { v.Id, v.Name, v.Registration },
                 TirePositions = a.Positions.Select(p => new { p.Id, AxleId = a.Id, p.Index, p.Position, CurrentLocation = Occupant(p.Id) is Tyre t ? LocationDto(t, false) : null })
             })
         };
@@ -226,15 +248,21 @@ public class Store
             TyrePosition = withPosition && p != null ? new
             {
                 p.Id, AxleId = a.Id, p.Index, p.Position,
-                Axle = new { a.Id, a.SizeId, a.RecommendedPressure, AxleType = Get(AxleTypes, a.AxleTypeId), Vehicle = new { v.Id, v.Name, v.Registration } }
+                Axle = new { a.Id, a.SizeId, RecommendedPressure = Out("Pressure", a.RecommendedPressure), AxleType = Get(AxleTypes, a.AxleTypeId), Vehicle = new { v.Id, v.Name, v.Registration } }
             } : null,
-            LastInspection = LastInspection(t)
+            LastInspection = InspectionDto(LastInspection(t))
         };
     }
 
+    public object InspectionDto(Inspection i) => i == null ? null : new
+    {
+        i.Id, i.TyreId, i.TyreLifeId, i.LocationId, i.VehicleId, i.Date, Odometer = Reading(Get(Vehicles, i.VehicleId), i.Odometer, false), TreadInner = Out("TreadDepth", i.TreadInner),
+        TreadCenter = Out("TreadDepth", i.TreadCenter), TreadOuter = Out("TreadDepth", i.TreadOuter), Preasure = Out("Pressure", i.Preasure), i.CreatedBy
+    };
+
     public object LifeDto(Tyre t, Life l) => new
     {
-        l.Id, TyreId = t.Id, l.PatternId, Pattern = PatternDto(Get(Patterns, l.PatternId)), l.Start, l.OriginalTreadDepth, l.PurchaseCost, Name = LifeName(t, l),
+        l.Id, TyreId = t.Id, l.PatternId, Pattern = PatternDto(Get(Patterns, l.PatternId)), l.Start, OriginalTreadDepth = Out("TreadDepth", l.OriginalTreadDepth), l.PurchaseCost, Name = LifeName(t, l),
         CurrentLocation = l == Cur(t) ? LocationDto(t, true) : null
     };
 
@@ -251,7 +279,7 @@ public class Store
         {
             t.Id, LifeId = l.Id, t.Serial, Casing = MakeOf(t.Lives[0])?.Name, Pattern = Get(Patterns, l.PatternId)?.Name, Size = Get(Sizes, t.SizeId)?.Name, Life = LifeName(t, l),
             Location = t.IsActive ? LocationText(t.Location) : "Scrapped", LocationId = t.Location?.Id, LocationType = t.Location?.Type, SiteId = t.Location?.SiteId,
-            VehicleId = t.Location?.VehicleId, TyrePositionId = t.Location?.TyrePositionId, t.IsActive, t.SizeId, l.PatternId, LastInspection = LastInspection(t)
+            VehicleId = t.Location?.VehicleId, TyrePositionId = t.Location?.TyrePositionId, t.IsActive, t.SizeId, l.PatternId, LastInspection = InspectionDto(LastInspection(t))
         };
     }
 
@@ -274,7 +302,7 @@ public class Store
             TyresFound = s.Lines.Count(l => l.Checked), TyresFoundRightLocation = s.Lines.Count(l => l.Checked && !l.IncorrectLocation),
             TyresFoundWrongLocation = s.Lines.Count(l => l.Checked && l.IncorrectLocation), TyresNotAdded = s.TyresToAdd.Count(x => x.TyreId == null),
             TyresNotFound = done ? s.Lines.Count(l => !l.Checked) : TyresAt(s.SiteId).Count(t => s.Lines.All(l => l.TyreId != t.Id)),
-            AdditionalData = new { s.TyresToAdd }, s.Lines
+            AdditionalData = new { TyresToAdd = s.TyresToAdd.Select(x => { var c = x.Copy(); c.OriginalTreadDepth = Out("TreadDepth", x.OriginalTreadDepth).Value; return c; }) }, s.Lines
         };
     }
 

@@ -276,6 +276,7 @@ an option (text or number), empty = cancel; prompt: the text, empty = cancel.";
             case "quit": Stopped = true; break;
             case "type":
                 (t, rest) = Find(arg, "entry editor search");
+                if (t.El is InputView { IsReadOnly: true }) { WriteLine("(read-only: it takes no typing)"); break; }
                 ((InputView)t.El).Text = Regex.IsMatch(rest, @"^[-+]?\d+[.,]\d+$") ? Regex.Replace(rest, "[.,]", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator) : rest;
                 break;
             case "enter":
@@ -505,7 +506,7 @@ an option (text or number), empty = cancel; prompt: the text, empty = cancel.";
             case InputView input:
                 var kind = e is Entry ? "entry" : e is Editor ? "editor" : "search";
                 var value = e is Entry { IsPassword: true } ? new string('*', input.Text?.Length ?? 0) : input.Text;
-                w.Add(e, kind, $"{kind}{Named(name)}: \"{value}\"{(string.IsNullOrEmpty(input.Placeholder) ? "" : $" ({input.Placeholder})")}{Off(input)}", name, input.Placeholder, before);
+                w.Add(e, kind, $"{kind}{Named(name)}: \"{value}\"{(string.IsNullOrEmpty(input.Placeholder) ? "" : $" ({input.Placeholder})")}{Off(input)}{(input.IsReadOnly ? " (read-only)" : "")}", name, input.Placeholder, before);
                 return;
             case Button button:
                 w.Add(button, "button", $"[{Text(button.Text) ?? name}]{Off(button)}", name, Text(button.Text), before);

@@ -1,8 +1,12 @@
 using GarroVia.Api;
+using GarroVia.Core.Views;
 using GarroVia.Host;
+using SkiaSharp;
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -51,6 +55,15 @@ namespace GarroVia.Tests
         }
 
         public static Terminal SignedIn() => Start("admin", "admin123");
+
+        /// <summary>A tap on the middle of a tyre position of the vehicle diagram on top, where its last paint drew it.</summary>
+        public static string TapPosition(this Terminal terminal, int positionId)
+        {
+            var wheels = (List<KeyValuePair<SKRect, Core.Models.Vehicle.TirePosition>>)typeof(VehicleView)
+                .GetField("WheelPositions", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(terminal.CurrentPage);
+            var r = wheels.First(w => w.Value.Id == positionId).Key;
+            return terminal.Run($"canvas {(int)r.MidX} {(int)r.MidY}");
+        }
 
         /// <summary>Runs work on the app's UI thread and returns what the terminal printed meanwhile.</summary>
         public static string OnUi(this Terminal terminal, Action action)

@@ -16,20 +16,27 @@ namespace GarroVia.Tests
     /// </summary>
     public class InspectionTests
     {
-        static Terminal Open<T>(object parameter) where T : ViewModelBase
+        /// <summary>Signs in and opens the vehicle from the Vehicles tab.</summary>
+        static Terminal Vehicle(string name, string user, string password)
         {
-            var terminal = AppSession.SignedIn();
-            terminal.OnUi(async () => await ViewModelLocator.Resolve<INavigationService>().NavigateToAsync<T>(parameter));
+            var terminal = AppSession.Start(user, password);
+            terminal.Run("tab Vehicles", $"select lvVehicles {name}");
             return terminal;
         }
 
-        static Terminal Position(int vehicleId, int positionId) => Tap(Open<VehicleViewModel>(vehicleId), positionId);
-
-        /// <summary>A tap on a tyre position of the vehicle screen on top.</summary>
-        static Terminal Tap(Terminal terminal, int positionId)
+        /// <summary>A tap on a tyre position of the vehicle's diagram.</summary>
+        static Terminal Position(string vehicle, int positionId, string user = "admin", string password = "admin123")
         {
-            var vehicle = (VehicleViewModel)terminal.CurrentPage.BindingContext;
-            terminal.OnUi(() => vehicle.OnTirePositionTap.Execute(vehicle.Vehicle.Axles.SelectMany(a => a.TirePositions).Single(p => p.Id == positionId)));
+            var terminal = Vehicle(vehicle, user, password);
+            terminal.TapPosition(positionId);
+            return terminal;
+        }
+
+        /// <summary>Signs in and opens the tyre from the Tyres tab's search.</summary>
+        static Terminal TyreScreen(string serial)
+        {
+            var terminal = AppSession.SignedIn();
+            terminal.Run("tab Tyres", $"type Search {serial}", "enter Search", $"select lvTyres {serial}");
             return terminal;
         }
 
@@ -41,14 +48,15 @@ namespace GarroVia.Tests
         public async Task InspectAFittedTyreByHandAndGaugeWithAnObservation()
         {
             var scanner = ViewModelLocator.Resolve<IBluetoothScanner>();
-            var terminal = Position(3, 301);
+            var terminal = Position("Isuzu", 301);
             await scanner.Connect(new Device { Name = "TreadGauge 1" });
             if (!scanner.IsRunning) scanner.Run();
 
-            var output = terminal.Run("tap Inspect", "type Inner 7.5", "type Center 7.0", "gauge T6.5", "type Pressure 6.4", "tap Add observation",
+            var output = terminal.Run("tap Inspect", "type Inner 7.5", "gauge T7.5", "gauge T7.0", "gauge T6.5", "gauge P6.4", "tap Add observation",
                 "pick \"Observation Type\" Damage", "pick Observation Sidewall", "pick Action Replace", "show");
             scanner.Disconnect();
-            Assert.Contains("entry: \"6.5\" (Outer)", output);
+            Assert.Contains("(read-only: it takes no typing)", output);
+            Assert.Contains("entry: \"6.5\" (Outer) (read-only)", output);
             Assert.Contains("(vibrate", output);
             output = terminal.Run("tap Save", "show");
 
@@ -56,13 +64,36 @@ namespace GarroVia.Tests
             Assert.Equal((Tyre("DUN3002").Id, 7.5, 7.0, 6.5, 6.4), (inspection.TyreId, inspection.TreadInner, inspection.TreadCenter, inspection.TreadOuter, inspection.Preasure));
             Assert.Contains(AppSession.Store.TyreObservations, o => o.InspectionId == inspection.Id && o.ObservationActionId == 1);
             Assert.Contains("== Isuzu NPR 400 ==", output);
-            Assert.Contains("Sidewall cut", Tap(terminal, 301).Show());
+            Assert.Contains("Sidewall cut", terminal.TapPosition(301));
+        }
+
+        [Fact]
+        public void AReadingTypedInPsiIsShownInEachUsersUnit()
+        {
+            var thabo = AppSession.Store.Users.Single(u => u.UserName == "thabo");
+            thabo.Settings["Pressure"] = 1;
+            try
+            {
+                var terminal = Position("Volvo", 103, "thabo", "thabo123");
+                Assert.Contains("103%", terminal.Run("tap Inspect", "type Pressure 120", "show"));
+                terminal.Run("tap Save");
+                var screen = terminal.TapPosition(103);
+                Assert.Contains("120 Psi", screen);
+                Assert.Contains("116,03 Psi", screen);
+            }
+            finally
+            {
+                thabo.Settings["Pressure"] = 0;
+            }
+            var admin = Position("Volvo", 103).Show();
+            Assert.Contains("8,27 bar", admin);
+            Assert.Contains("8 bar", admin);
         }
 
         [Fact]
         public void MountASiteTyreOnAnEmptyPositionPickedFromTheList()
         {
-            var terminal = Position(4, 402);
+            var terminal = Position("CAT", 402);
             Assert.Contains("picker Size: 385/65R22.5", terminal.Run("tap Mount", "tap {filter}"));
             terminal.Run("tap {close}", "tap {filter}");
             Assert.Contains("list lvTyres: 10 rows", terminal.Show());
@@ -78,12 +109,12 @@ namespace GarroVia.Tests
         [Fact]
         public void RemoveAFittedTyreToASiteAndToSpare()
         {
-            var terminal = Position(3, 302);
+            var terminal = Position("Isuzu", 302);
             Assert.Contains("== Isuzu NPR 400 ==", terminal.Run("tap Remove to Site", "ok", "select lvSites Durban", "tap Save"));
             Assert.Equal((LocationType.Site, 3), (Location("DUN3003").Type, Location("DUN3003").SiteId));
             Assert.DoesNotContain(AppSession.Store.Tyres, t => t.Location.TyrePositionId == 302);
 
-            terminal = Position(1, 104);
+            terminal = Position("Volvo", 104);
             terminal.Run("tap Remove to Spare", "ok", "tap Save");
             Assert.Equal((LocationType.Spare, 1, null), (Location("BRG2002").Type, Location("BRG2002").VehicleId, Location("BRG2002").TyrePositionId));
         }
@@ -91,13 +122,13 @@ namespace GarroVia.Tests
         [Fact]
         public void MoveATyreFromTheTyreScreenToASiteAndToSpare()
         {
-            var terminal = Open<TyreViewModel>(Tyre("MCH1008").Id);
+            var terminal = TyreScreen("MCH1008");
             var output = terminal.Run("tap Move to Site");
             Assert.DoesNotContain("Durban", output);
             terminal.Run("select lvSites Cape", "tap Save");
             Assert.Equal((LocationType.Site, 1), (Location("MCH1008").Type, Location("MCH1008").SiteId));
 
-            terminal = Open<TyreViewModel>(Tyre("BRG2004").Id);
+            terminal = TyreScreen("BRG2004");
             Assert.DoesNotContain("Isuzu", terminal.Run("tap Move to Spare", "tap {filter}", "pick Category Haul", "tap {filter}"));
             Assert.Contains("list lvSpares: 1 row", terminal.Show());
             Assert.Contains("Spare", terminal.Run("select lvSpares CAT", "tap Save", "show"));
@@ -107,7 +138,7 @@ namespace GarroVia.Tests
         [Fact]
         public void SaveStaysOffUntilTheFormIsCompleteForItsMountType()
         {
-            var terminal = Position(1, 105);
+            var terminal = Position("Volvo", 105);
             Assert.DoesNotContain("[Save]", terminal.Run("tap Mount", "show"));
             Assert.Contains("[Save]", terminal.Run("select lvTyres MCH1006", "show"));
             Assert.DoesNotContain("[Save]", terminal.Run("type Odometer", "show"));
@@ -117,7 +148,7 @@ namespace GarroVia.Tests
             Assert.DoesNotContain("[Save]", terminal.Run("tap Add observation", "pick \"Observation Type\" Wear", "pick Observation Low", "show"));
             Assert.Contains("[Save]", terminal.Run("pick Action 1", "show"));
 
-            terminal = Position(1, 101);
+            terminal = Position("Volvo", 101);
             Assert.DoesNotContain("[Save]", terminal.Run("tap Remove to Site", "ok", "show"));
             Assert.Contains("[Save]", terminal.Run("select lvSites Johannesburg", "show"));
         }

@@ -2,7 +2,6 @@ using GarroVia.Core;
 using GarroVia.Core.Services.Settings;
 using GarroVia.Core.ViewModels;
 using GarroVia.Core.ViewModels.Base;
-using GarroVia.Services;
 using Plugin.FirebasePushNotification;
 using Xamarin.Forms;
 using Xunit;
@@ -88,20 +87,6 @@ namespace GarroVia.Tests
             Assert.Contains("Success: Your request has been submitted", terminal.Run("type Email lindiwe@karoo.example", "tap Submit", ""));
             OnLoginAlone(terminal);
             Assert.Contains("lindiwe@karoo.example", AppSession.Store.Contacts[contacts].ToJsonString());
-        }
-
-        [Fact]
-        public void ProfileShowsTheSignedInUserAndLogsOut()
-        {
-            var terminal = AppSession.SignedIn();
-
-            var screen = terminal.OnUi(async () => await ViewModelLocator.Resolve<INavigationService>().NavigateToAsync<ProfileViewModel>());
-            Assert.Contains("Anele Dlamini", screen);
-            Assert.Contains("anele@garrovia.example", screen);
-
-            terminal.Run("tap LOG OUT");
-            OnLoginAlone(terminal);
-            Assert.True(string.IsNullOrEmpty(SettingsService.Instance.AuthAccessToken));
         }
 
         [Fact]

@@ -143,6 +143,7 @@ namespace GarroVia.Tests
             var (terminal, stocktake) = StartStocktake();
             var tyres = AppSession.Store.TyresAt(SiteId).ToList();
             terminal.Run($"select lvTyres {tyres[0].Serial}", "ok");
+            AddNewStock(terminal, "NL" + Guid.NewGuid().ToString("N")[..6].ToUpperInvariant());
 
             var output = terminal.Run("tap Complete stocktake", "ok");
             Assert.Contains($"== {SiteName} ==", output);
@@ -155,6 +156,7 @@ namespace GarroVia.Tests
             Assert.DoesNotContain("Complete stocktake", screen);
             terminal.Run("tab UncheckedView");
             Assert.All(tyres.Skip(1), t => Assert.Contains(t.Serial, terminal.Show()));
+            Assert.DoesNotContain("[sheet]", terminal.Run("tab NotLoadedView", "select lvTyres 1"));
 
             output = terminal.Run("tap Delete stocktake", "ok");
             Assert.Contains($"== {SiteName} ==", output);
