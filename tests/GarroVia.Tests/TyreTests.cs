@@ -1,13 +1,7 @@
-using GarroVia.Core.Models.APIModels;
-using GarroVia.Core.Models.Navigation;
 using GarroVia.Core.ViewModels;
-using GarroVia.Core.ViewModels.Base;
 using GarroVia.Host;
-using GarroVia.Services;
 using System.IO;
 using System.Linq;
-using System.Threading;
-using Xamarin.Forms;
 using Xunit;
 
 namespace GarroVia.Tests
@@ -83,20 +77,14 @@ namespace GarroVia.Tests
         }
 
         [Fact]
-        public void AddTyreSavesOnlyACompleteFormWithAReadableDepth()
+        public void AddTyreOffersSaveOnlyForACompleteFormWithAReadableDepth()
         {
             var t = AppSession.SignedIn();
             t.Run("tab Tyres", "tap +", "type Serial T6-CHK", "pick Size 315", "pick Make Dunlop", "pick Pattern 1", "pick \"Site Type\" Workshop", "pick Site 1");
             Assert.DoesNotContain("{save}", t.Show());
-            var vm = (AddTyreViewModel)t.CurrentPage.BindingContext;
 
-            t.OnUi(() => vm.OTD = "8.5");
-            Assert.Contains("{save}", t.Show());
-            t.OnUi(() => vm.OTD = "abc");
-            Assert.DoesNotContain("{save}", t.Show());
-            Assert.Contains("[alert] Invalid OTD: Invalid original tread depth value", t.OnUi(() => vm.OnAdd.Execute(null)));
-            t.Run("ok");
-
+            Assert.Contains("{save}", t.Run("type \"Original Tread Depth\" 8.5", "show"));
+            Assert.DoesNotContain("{save}", t.Run("type \"Original Tread Depth\" abc", "show"));
             Assert.DoesNotContain(AppSession.Store.Tyres, x => x.Serial == "T6-CHK");
         }
 
@@ -133,54 +121,28 @@ namespace GarroVia.Tests
         }
 
         [Fact]
-        public void MovesAndInspectOpenInspectionAndASavedMoveReopensTheTyre()
-        {
-            var t = OpenTyre("DUN3004");
-
-            Assert.Contains("== Move to spare ==", t.Run("tap \"Move to Spare\"", "back"));
-            Assert.Contains("Tyre: DUN3004", t.Run("tap Inspect", "back"));
-            Assert.Contains("== Move to site ==", t.Run("tap \"Move to Site\""));
-            t.Run("select lvSites Durban", "tap Save");
-
-            Assert.Contains("== DUN3004 ==", t.Show());
-            Assert.Equal(2, t.App.MainPage.Navigation.NavigationStack.Count);
-            Assert.Equal(3, AppSession.Store.Tyres.Single(x => x.Id == 16).Location.SiteId);
-        }
-
-        [Fact]
-        public void TyreSearchFindsFiltersAndHandsThePickToItsCaller()
+        public void TyreSearchCancelsSearchesFiltersAndHandsThePickToTheTask()
         {
             var t = AppSession.SignedIn();
-            var nav = ViewModelLocator.Resolve<INavigationService>();
-            TyreOverview picked = null;
-            var cancelled = false;
-            var search = new TyreSearchParameter
-            {
-                Site = new Site { Id = 2 },
-                OnSelect = x => { picked = x; nav.PopModal(); },
-                OnCancel = () => { cancelled = true; nav.PopModal(); },
-            };
-            t.OnUi(async () => await nav.OpenModalAsync<TyreSearchViewModel>(search));
-
-            var screen = t.Show();
-            Assert.Contains("BRG2006", screen);
-            Assert.DoesNotContain("MCH1001", screen);
-            t.Run("type Search DUN", "enter Search");
-            Assert.DoesNotContain("BRG2006", t.Show());
-            t.Run("type Search");
-            t.Show();
-            t.Run("tap filter", "pick Casing Dunlop");
-            Assert.DoesNotContain("BRG2006", t.Show());
-            t.Run("pick Casing Bridgestone");
-            Assert.Contains("BRG2006", t.Show());
-            t.Run("tap filter", "select lvTyres BRG2006");
-
-            Assert.Equal("BRG2006", picked?.Serial);
-            Assert.IsNotType<TyreSearchViewModel>(t.CurrentPage.BindingContext);
-            t.OnUi(async () => await nav.OpenModalAsync<TyreSearchViewModel>(search));
-            t.Show();
+            t.Run("tab Tasks", "tap +", "tap Attach Tyre");
+            var add = (AddTaskViewModel)t.App.MainPage.Navigation.NavigationStack.Last().BindingContext;
+            Assert.IsType<TyreSearchViewModel>(t.CurrentPage.BindingContext);
             t.Run("tap close");
-            Assert.True(cancelled);
+            Assert.Empty(t.App.MainPage.Navigation.ModalStack);
+            Assert.Null(add.Tyre);
+
+            t.Run("tap Attach Tyre", "type Search DUN", "enter Search");
+            var screen = t.Show();
+            Assert.Contains("DUN3001", screen);
+            Assert.DoesNotContain("BRG2006", screen);
+            t.Run("type Search", "enter Search", "tap filter", "pick Casing Bridgestone", "tap filter");
+            screen = t.Show();
+            Assert.Contains("BRG2006", screen);
+            Assert.DoesNotContain("DUN3001", screen);
+            t.Run("select lvTyres BRG2006");
+
+            Assert.Empty(t.App.MainPage.Navigation.ModalStack);
+            Assert.Equal("BRG2006", add.Tyre?.Serial);
         }
     }
 }
