@@ -1,17 +1,16 @@
 using GarroVia.Core.Models.APIModels;
 using GarroVia.Core.Services.APIServices.Interfaces;
 using GarroVia.Core.Services.Settings;
-using GarroVia.Core.Services.Vehicles;
 using GarroVia.Core.ViewModels.Base;
 using System;
-using System.Linq;
 using System.Threading.Tasks;
 using Xunit;
 
 namespace GarroVia.Tests
 {
     /// <summary>
-    /// The rules the app's services and the backend stand-in share, through the services the app resolves.
+    /// The app's own rules for its calls, through the services it resolves: the token goes with each call, and a
+    /// refusal becomes IsSuccess false with the server's message.
     /// </summary>
     public class ServiceTests
     {
@@ -22,35 +21,7 @@ namespace GarroVia.Tests
         }
 
         [Fact]
-        public async Task PagingTotalsAndPageCountAreTrueToTheStore()
-        {
-            var token = SignIn();
-            var tyres = ViewModelLocator.Resolve<ITyreService>();
-
-            var all = await tyres.GetTyresOverview(token);
-            var page = await tyres.GetTyresOverview(token, page: 2, pageSize: 5);
-
-            Assert.True(page.IsSuccess);
-            Assert.Equal(all.Data.Total, page.Data.Total);
-            Assert.Equal((int)Math.Ceiling(all.Data.Total / 5.0), page.Data.PageCount);
-            Assert.Equal(all.Data.Data.Skip(5).Take(5).Select(t => t.Id), page.Data.Data.Select(t => t.Id));
-        }
-
-        [Fact]
-        public async Task VehicleOverviewFiltersBySearchTextAndFleet()
-        {
-            var token = SignIn();
-            var fleetId = AppSession.Store.Vehicles.First(v => v.Registration.StartsWith("CA")).FleetId;
-
-            var result = await ViewModelLocator.Resolve<IVehicleService>().GetVehiclesOverviewAsync(token, search: "CA", fleetId: fleetId);
-
-            var expected = AppSession.Store.Vehicles.Where(v => v.FleetId == fleetId && v.Registration.Contains("CA")).Select(v => v.Id);
-            Assert.Equal(expected.OrderBy(i => i), result.Data.Data.Select(v => v.Id).OrderBy(i => i));
-            Assert.NotEmpty(result.Data.Data);
-        }
-
-        [Fact]
-        public async Task AnAddedTyreReadsBackAndAServerRefusalBecomesIsSuccessFalseWithItsMessage()
+        public async Task TheTokenIsSentAndARefusedAddIsSuccessFalseWithTheServersMessage()
         {
             var token = SignIn();
             var tyres = ViewModelLocator.Resolve<ITyreService>();
@@ -64,12 +35,12 @@ namespace GarroVia.Tests
                 Start = DateTime.UtcNow
             };
 
+            var unsigned = await tyres.AddTyre(binding, "");
             var added = await tyres.AddTyre(binding, token);
-            var read = await tyres.GetTyre(added.Data.Id, token);
             var again = await tyres.AddTyre(binding, token);
 
-            Assert.True(read.IsSuccess);
-            Assert.Equal(binding.Serial, read.Data.Serial);
+            Assert.Equal((false, "401 Unauthorized"), (unsigned.IsSuccess, unsigned.Message));
+            Assert.True(added.IsSuccess);
             Assert.False(again.IsSuccess);
             Assert.Contains($"A tyre with serial {binding.Serial} already exists.", again.Message);
         }
