@@ -151,9 +151,13 @@ namespace GarroVia.Tests
             var t = Open("sarah", "sarah123");
             var (_, fitted) = Positions();
 
-            var output = t.Run("tap Spares", "select lvTyres 1", "tap Layout");
-            Assert.DoesNotContain("[sheet]", output);
-            Assert.DoesNotContain("toolbar:", TapPosition(t, fitted));
+            var spares = t.Run("tap Spares", "show");
+            Assert.Contains("== Volvo FH16 ==", spares);
+            Assert.Contains("1. Serial# ", spares);
+            Assert.DoesNotContain("[sheet]", t.Run("select lvTyres 1", "tap Layout"));
+            var screen = TapPosition(t, fitted);
+            Assert.Contains($"== #{fitted.Position} ==", screen);
+            Assert.DoesNotContain("toolbar:", screen);
         }
 
         [Fact]
