@@ -149,7 +149,10 @@ namespace GarroVia.Core.ViewModels
                 await NavigationService.NavigateToAsync<VehicleViewModel>(Tyre.CurrentLife.CurrentLocation
                     .VehicleId);
             }
-            else return;
+            else
+            {
+                return;
+            }
 
             // Drops the tyre page beneath the new vehicle page, so going back skips it.
             await NavigationService.RemoveLastFromBackStackAsync();

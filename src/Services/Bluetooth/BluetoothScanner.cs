@@ -44,7 +44,10 @@ namespace GarroVia.Core.Services.Bluetooth
                             this.Received(this, new ReceiveArgs(data));
                         }
                     }
-                    else Thread.Sleep(100);
+                    else
+                    {
+                        Thread.Sleep(100);
+                    }
                 }
             });
             // As a background thread, it does not keep the process alive.
