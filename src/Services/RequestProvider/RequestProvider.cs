@@ -17,37 +17,59 @@ namespace GarroVia.Core.Services.RequestProvider
     {
         private static readonly HttpClient _client = new HttpClient();
 
-        public Task<TResult> GetAsync<TResult>(string uri, string token = "", CancellationToken cancellationToken = default) =>
-            SendAsync<TResult>(HttpMethod.Get, uri, null, token, null, cancellationToken);
+        public Task<TResult> GetAsync<TResult>(string uri, string token = "", CancellationToken cancellationToken = default)
+        {
+            return SendAsync<TResult>(HttpMethod.Get, uri, null, token, null, cancellationToken);
+        }
 
-        public Task<TResult> PostAsync<TResult>(string uri, object data, string token = "", string header = "", CancellationToken cancellationToken = default) =>
-            SendAsync<TResult>(HttpMethod.Post, uri, data, token, header, cancellationToken);
+        public Task<TResult> PostAsync<TResult>(string uri, object data, string token = "", string header = "",
+            CancellationToken cancellationToken = default)
+        {
+            return SendAsync<TResult>(HttpMethod.Post, uri, data, token, header, cancellationToken);
+        }
 
         /// <summary>
         /// Form post to the token endpoint. Basic auth only with both id and secret; with
         /// HandleExceptions a 4xx body (an OAuth error) is read like a success.
         /// </summary>
-        public async Task<TResult> PostAsync<TResult>(string uri, string data, string clientId, string clientSecret, bool HandleExceptions = true)
+        public async Task<TResult> PostAsync<TResult>(string uri, string data, string clientId, string clientSecret,
+            bool HandleExceptions = true)
         {
-            var request = new HttpRequestMessage(HttpMethod.Post, uri) { Content = new StringContent(data ?? "", Encoding.UTF8, "application/x-www-form-urlencoded") };
+            var request = new HttpRequestMessage(HttpMethod.Post, uri)
+            {
+                Content = new StringContent(data ?? "", Encoding.UTF8, "application/x-www-form-urlencoded")
+            };
             if (!string.IsNullOrEmpty(clientId) && !string.IsNullOrEmpty(clientSecret))
-                request.Headers.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes($"{clientId}:{clientSecret}")));
+            {
+                var credentials = Convert.ToBase64String(Encoding.UTF8.GetBytes($"{clientId}:{clientSecret}"));
+                request.Headers.Authorization = new AuthenticationHeaderValue("Basic", credentials);
+            }
             return await ReadAsync<TResult>(await _client.SendAsync(request), accept4xx: HandleExceptions);
         }
 
-        public Task<TResult> PutAsync<TResult>(string uri, object data, string token = "", string header = "") =>
-            SendAsync<TResult>(HttpMethod.Put, uri, data, token, header, default);
+        public Task<TResult> PutAsync<TResult>(string uri, object data, string token = "", string header = "")
+        {
+            return SendAsync<TResult>(HttpMethod.Put, uri, data, token, header, default);
+        }
 
-        public async Task DeleteAsync(string uri, string token = "") =>
+        public async Task DeleteAsync(string uri, string token = "")
+        {
             await ReadAsync<object>(await SendRawAsync(HttpMethod.Delete, uri, null, token, null, default), parse: false);
+        }
 
-        public Task<TResult> DeleteAsync<TResult>(string uri, string token = "") =>
-            SendAsync<TResult>(HttpMethod.Delete, uri, null, token, null, default);
+        public Task<TResult> DeleteAsync<TResult>(string uri, string token = "")
+        {
+            return SendAsync<TResult>(HttpMethod.Delete, uri, null, token, null, default);
+        }
 
-        private static async Task<TResult> SendAsync<TResult>(HttpMethod method, string uri, object data, string token, string header, CancellationToken cancellationToken) =>
-            await ReadAsync<TResult>(await SendRawAsync(method, uri, data, token, header, cancellationToken));
+        private static async Task<TResult> SendAsync<TResult>(HttpMethod method, string uri, object data, string token, string header,
+            CancellationToken cancellationToken)
+        {
+            return await ReadAsync<TResult>(await SendRawAsync(method, uri, data, token, header, cancellationToken));
+        }
 
-        private static Task<HttpResponseMessage> SendRawAsync(HttpMethod method, string uri, object data, string token, string header, CancellationToken cancellationToken)
+        private static Task<HttpResponseMessage> SendRawAsync(HttpMethod method, string uri, object data, string token, string header,
+            CancellationToken cancellationToken)
         {
             var request = new HttpRequestMessage(method, uri);
             if (!string.IsNullOrEmpty(token))
@@ -68,7 +90,10 @@ namespace GarroVia.Core.Services.RequestProvider
             var body = await response.Content.ReadAsStringAsync();
             var status = (int)response.StatusCode;
             if (!response.IsSuccessStatusCode && !(accept4xx && status >= 400 && status < 500))
-                throw new HttpRequestExceptionEx(response.StatusCode, string.IsNullOrWhiteSpace(body) ? $"{status} {response.ReasonPhrase}" : body);
+            {
+                var message = string.IsNullOrWhiteSpace(body) ? $"{status} {response.ReasonPhrase}" : body;
+                throw new HttpRequestExceptionEx(response.StatusCode, message);
+            }
             return parse ? JsonConvert.DeserializeObject<TResult>(body) : default;
         }
     }
