@@ -7,10 +7,10 @@ using GarroVia.Core.Services.RequestProvider;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using ApiUser = GarroVia.Core.Models.APIModels.User;
 
 namespace GarroVia.Core.Services.APIServices
 {
-    using User = Models.APIModels.User;
     public class AccountServices : IAccountService
     {
         private readonly IRequestProvider _requestProvider;
@@ -19,16 +19,16 @@ namespace GarroVia.Core.Services.APIServices
         /// This cache holds the first non-empty user list and lasts as long as this service
         /// instance.
         /// </summary>
-        private List<User> Users;
+        private List<ApiUser> Users;
 
         public AccountServices(IRequestProvider requestProvider)
         {
             _requestProvider = requestProvider;
         }
 
-        public async Task<ResponseObject<List<User>>> GetUsers(int? page, int? pageSize, string token)
+        public async Task<ResponseObject<List<ApiUser>>> GetUsers(int? page, int? pageSize, string token)
         {
-            ResponseObject<List<User>> response = new ResponseObject<List<User>>();
+            ResponseObject<List<ApiUser>> response = new ResponseObject<List<ApiUser>>();
             try
             {
                 // When the cache has users, page and pageSize are ignored and no request is made.
@@ -38,7 +38,7 @@ namespace GarroVia.Core.Services.APIServices
                 }
                 else
                 {
-                    response.Data = await _requestProvider.GetAsync<List<User>>(GlobalSetting.Instance.AccountEndpoint + $"/users/{page}/{pageSize}", token);
+                    response.Data = await _requestProvider.GetAsync<List<ApiUser>>(GlobalSetting.Instance.AccountEndpoint + $"/users/{page}/{pageSize}", token);
                     // An empty result is stored but fails the Count check, so the next call
                     // fetches again.
                     Users = response.Data;
