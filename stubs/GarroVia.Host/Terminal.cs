@@ -1,6 +1,6 @@
-// The host's terminal: it starts the app on the platform stand-in, prints the page on top as text and
-// works it from commands, one a line, the way a person works the phone; dialogs print and take their
-// answer from the next line.
+// Stand-in for the phone's screen and touch (the host's terminal): it starts the app on the platform
+// stand-in, prints the page on top as text and works it from commands, one a line, the way a person
+// works the phone; dialogs print and take their answer from the next line.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
