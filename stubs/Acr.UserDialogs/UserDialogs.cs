@@ -11,7 +11,7 @@ using Xamarin.Forms;
 
 namespace Acr.UserDialogs
 {
-    public enum InputType { Default, Name }
+    public enum InputType { Name }
 
     public class ConfirmConfig
     {

@@ -7,7 +7,7 @@ using Xamarin.Forms;
 
 namespace FFImageLoading.Cache
 {
-    public enum CacheType { Memory, Disk, All, None }
+    public enum CacheType { All, None }
 }
 
 namespace FFImageLoading.Config

@@ -14,7 +14,6 @@ namespace Plugin.FilePicker.Abstractions
         public string FilePath { get; }
         public string FileName => Path.GetFileName(FilePath);
         public byte[] DataArray => File.ReadAllBytes(FilePath);
-        public Stream GetStream() => File.OpenRead(FilePath);
     }
 
     public interface IFilePicker

@@ -14,8 +14,6 @@ namespace Plugin.FirebasePushNotification
 
     public class FirebasePushNotificationDataEventArgs : EventArgs
     {
-        public FirebasePushNotificationDataEventArgs(IDictionary<string, object> data) { Data = data; }
-        public IDictionary<string, object> Data { get; }
     }
 
     public class FirebasePushNotificationResponseEventArgs : EventArgs
@@ -56,7 +54,7 @@ namespace Plugin.FirebasePushNotification
 
         public void DeliverNotification(IDictionary<string, object> data)
         {
-            OnNotificationReceived?.Invoke(this, new FirebasePushNotificationDataEventArgs(data));
+            OnNotificationReceived?.Invoke(this, new FirebasePushNotificationDataEventArgs());
             OnNotificationOpened?.Invoke(this, new FirebasePushNotificationResponseEventArgs(data));
         }
     }

@@ -9,7 +9,7 @@ using Xamarin.Forms;
 
 namespace Plugin.Media.Abstractions
 {
-    public enum PhotoSize { Small, Medium, Large, Full }
+    public enum PhotoSize { Small }
 
     public class StoreCameraMediaOptions { public PhotoSize PhotoSize { get; set; } }
 

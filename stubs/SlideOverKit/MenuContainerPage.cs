@@ -5,7 +5,7 @@ using Xamarin.Forms;
 
 namespace SlideOverKit
 {
-    public enum MenuOrientation { LeftToRight, RightToLeft, TopToBottom, BottomToTop }
+    public enum MenuOrientation { RightToLeft, BottomToTop }
 
     public class SlideMenuView : ContentView
     {
