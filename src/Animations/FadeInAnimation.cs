@@ -4,8 +4,11 @@ using Xamarin.Forms;
 
 namespace GarroVia.Core.Animations
 {
-    public enum FadeDirection { Up, Down }
+    public enum FadeDirection { Up }
 
+    /// <summary>
+    /// Fades the target in while it rises 25 into place (Up, the one direction the views use).
+    /// </summary>
     public class FadeInAnimation : AnimationBase
     {
         public FadeDirection Direction { get; set; }
@@ -13,7 +16,7 @@ namespace GarroVia.Core.Animations
         protected override Task BeginAnimation()
         {
             Target.Opacity = 0;
-            Target.TranslationY = Direction == FadeDirection.Up ? 25 : -25;
+            Target.TranslationY = 25;
             return Task.WhenAll(Target.FadeTo(1, Duration), Target.TranslateTo(0, 0, Duration));
         }
     }
