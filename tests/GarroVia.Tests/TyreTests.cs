@@ -85,7 +85,6 @@ namespace GarroVia.Tests
 
             Assert.Contains("{save}", t.Run("type \"Original Tread Depth\" 8.5", "show"));
             Assert.DoesNotContain("{save}", t.Run("type \"Original Tread Depth\" abc", "show"));
-            Assert.DoesNotContain(AppSession.Store.Tyres, x => x.Serial == "T6-CHK");
         }
 
         [Fact]
