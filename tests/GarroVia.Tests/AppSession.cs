@@ -56,12 +56,15 @@ namespace GarroVia.Tests
 
         public static Terminal SignedIn() => Start("admin", "admin123");
 
+        /// <summary>The wheel cells the vehicle page on top hit-tests, as its last paint left them.</summary>
+        public static List<KeyValuePair<SKRect, Core.Models.Vehicle.TirePosition>> Wheels(this Terminal terminal) =>
+            (List<KeyValuePair<SKRect, Core.Models.Vehicle.TirePosition>>)typeof(VehicleView)
+                .GetField("WheelPositions", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(terminal.CurrentPage);
+
         /// <summary>A tap on the middle of a tyre position of the vehicle diagram on top, where its last paint drew it.</summary>
         public static string TapPosition(this Terminal terminal, int positionId)
         {
-            var wheels = (List<KeyValuePair<SKRect, Core.Models.Vehicle.TirePosition>>)typeof(VehicleView)
-                .GetField("WheelPositions", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(terminal.CurrentPage);
-            var r = wheels.First(w => w.Value.Id == positionId).Key;
+            var r = terminal.Wheels().First(w => w.Value.Id == positionId).Key;
             return terminal.Run($"canvas {(int)r.MidX} {(int)r.MidY}");
         }
 

@@ -1,14 +1,10 @@
 using GarroVia.Core.Models.Vehicle;
 using GarroVia.Core.ViewModels;
-using GarroVia.Core.Views;
 using GarroVia.Host;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
 using System;
-using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
-using System.Threading;
 using Xunit;
 
 namespace GarroVia.Tests
@@ -24,16 +20,6 @@ namespace GarroVia.Tests
             t.Run("tab Vehicles", $"select lvVehicles {vehicle}");
             Assert.IsType<VehicleViewModel>(t.CurrentPage.BindingContext);
             return t;
-        }
-
-        /// <summary>The wheel cells the page hit-tests, as its last paint left them.</summary>
-        static List<KeyValuePair<SKRect, TirePosition>> Wheels(Terminal t) => (List<KeyValuePair<SKRect, TirePosition>>)typeof(VehicleView)
-            .GetField("WheelPositions", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(t.CurrentPage);
-
-        static string TapPosition(Terminal t, Api.TirePosition p)
-        {
-            var r = Wheels(t).First(w => w.Value.Id == p.Id).Key;
-            return t.Run($"canvas {(int)r.MidX} {(int)r.MidY}");
         }
 
         static (Api.TirePosition Empty, Api.TirePosition Fitted) Positions()
@@ -54,7 +40,7 @@ namespace GarroVia.Tests
             Assert.Contains("CA 123-456", screen);
             Assert.Contains("Long Haul", screen);
             Assert.Equal("Truck Tractor", ((VehicleViewModel)t.CurrentPage.BindingContext).VehicleCategory.Name);
-            var wheels = Wheels(t);
+            var wheels = t.Wheels();
             var image = SKBitmap.FromImage(((SKCanvasView)t.CurrentPage.FindByName("canvasView")).LastImage);
             Assert.Equal(Volvo.Axles.Sum(a => a.Positions.Count), wheels.Count);
             foreach (var (rect, p) in wheels)
@@ -77,7 +63,7 @@ namespace GarroVia.Tests
             var (empty, fitted) = Positions();
             var tyre = S.Occupant(fitted.Id);
 
-            var screen = TapPosition(t, fitted);
+            var screen = t.TapPosition(fitted.Id);
             Assert.Contains($"== #{fitted.Position} ==", screen);
             Assert.Contains("toolbar: [Inspect Tyre] [Remove to Site] [Remove to Spare]", screen);
             Assert.Contains(tyre.Serial, screen);
@@ -87,7 +73,7 @@ namespace GarroVia.Tests
                 Assert.Contains(S.Observations.First(x => x.Actions.Any(a => a.Id == o.ObservationActionId)).Name, screen);
 
             t.Run("back");
-            screen = TapPosition(t, empty);
+            screen = t.TapPosition(empty.Id);
             Assert.Contains("toolbar: [Mount Tyre]", screen);
             Assert.Contains("NO TYRE", screen);
         }
@@ -99,11 +85,11 @@ namespace GarroVia.Tests
             var (empty, fitted) = Positions();
             var tyre = S.Occupant(fitted.Id);
 
-            TapPosition(t, empty);
+            t.TapPosition(empty.Id);
             t.Run("tap Mount Tyre");
             Assert.Equal((MountType.Mounting, empty.Id, Volvo.Id, null), (Inspection(t).Type, Inspection(t).TyrePositionId, Inspection(t).Vehicle.Id, Inspection(t).Tyre));
             t.Run("back", "back");
-            TapPosition(t, fitted);
+            t.TapPosition(fitted.Id);
             t.Run("tap Inspect Tyre");
             Assert.Equal((MountType.Inspecting, null, tyre.Serial), (Inspection(t).Type, Inspection(t).TyrePositionId, Inspection(t).Tyre.Serial));
             var output = t.Run("back", "tap Remove to Site", "cancel");
@@ -119,8 +105,8 @@ namespace GarroVia.Tests
             Assert.IsType<VehicleViewModel>(t.CurrentPage.BindingContext);
             Assert.Equal(2, t.App.MainPage.Navigation.NavigationStack.Count);
             Assert.Null(S.Occupant(fitted.Id));
-            Assert.Null(Wheels(t).First(w => w.Value.Id == fitted.Id).Value.CurrentLocation);
-            TapPosition(t, fitted);
+            Assert.Null(t.Wheels().First(w => w.Value.Id == fitted.Id).Value.CurrentLocation);
+            t.TapPosition(fitted.Id);
             t.Run("tap Mount Tyre", $"type Search {tyre.Serial}", "enter Search");
             Assert.Contains("1. Serial# -  | " + tyre.Serial, t.Show());
             t.Run("select lvTyres 1", "type Inner 12", "type Center 12", "type Outer 12", "type Pressure 8", "tap Save");
@@ -155,7 +141,7 @@ namespace GarroVia.Tests
             Assert.Contains("== Volvo FH16 ==", spares);
             Assert.Contains("1. Serial# ", spares);
             Assert.DoesNotContain("[sheet]", t.Run("select lvTyres 1", "tap Layout"));
-            var screen = TapPosition(t, fitted);
+            var screen = t.TapPosition(fitted.Id);
             Assert.Contains($"== #{fitted.Position} ==", screen);
             Assert.DoesNotContain("toolbar:", screen);
         }
