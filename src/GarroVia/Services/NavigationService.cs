@@ -92,9 +92,13 @@ namespace GarroVia.Services
             var page = CreatePage(viewModelType);
 
             if (page is LoginView || !(Application.Current.MainPage is NavigationPage navigationPage))
+            {
                 Application.Current.MainPage = new NavigationPage(page);
+            }
             else
+            {
                 await navigationPage.PushAsync(page);
+            }
 
             await ((ViewModelBase)page.BindingContext).InitializeAsync(parameter);
         }
