@@ -1,4 +1,5 @@
 using GarroVia.Api;
+using GarroVia.Core.ViewModels;
 using GarroVia.Core.Views;
 using GarroVia.Host;
 using SkiaSharp;
@@ -66,6 +67,24 @@ namespace GarroVia.Tests
         {
             var r = terminal.Wheels().First(w => w.Value.Id == positionId).Key;
             return terminal.Run($"canvas {(int)r.MidX} {(int)r.MidY}");
+        }
+
+        /// <summary>Signed in as the user, on the vehicle opened from the Vehicles tab.</summary>
+        public static Terminal OpenVehicle(string user, string password, string vehicle)
+        {
+            var terminal = Start(user, password);
+            terminal.Run("tab Vehicles", $"select lvVehicles {vehicle}");
+            Assert.IsType<VehicleViewModel>(terminal.CurrentPage.BindingContext);
+            return terminal;
+        }
+
+        /// <summary>Signed in, on the tyre opened from the Tyres tab's search.</summary>
+        public static Terminal OpenTyre(string serial)
+        {
+            var terminal = SignedIn();
+            terminal.Run("tab Tyres", $"type Search {serial}", "enter Search", $"select lvTyres {serial}");
+            Assert.Contains($"== {serial} ==", terminal.Show());
+            return terminal;
         }
 
         /// <summary>Runs work on the app's UI thread and returns what the terminal printed meanwhile.</summary>

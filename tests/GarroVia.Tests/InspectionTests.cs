@@ -16,27 +16,11 @@ namespace GarroVia.Tests
     /// </summary>
     public class InspectionTests
     {
-        /// <summary>Signs in and opens the vehicle from the Vehicles tab.</summary>
-        static Terminal Vehicle(string name, string user, string password)
-        {
-            var terminal = AppSession.Start(user, password);
-            terminal.Run("tab Vehicles", $"select lvVehicles {name}");
-            return terminal;
-        }
-
         /// <summary>A tap on a tyre position of the vehicle's diagram.</summary>
         static Terminal Position(string vehicle, int positionId, string user = "admin", string password = "admin123")
         {
-            var terminal = Vehicle(vehicle, user, password);
+            var terminal = AppSession.OpenVehicle(user, password, vehicle);
             terminal.TapPosition(positionId);
-            return terminal;
-        }
-
-        /// <summary>Signs in and opens the tyre from the Tyres tab's search.</summary>
-        static Terminal TyreScreen(string serial)
-        {
-            var terminal = AppSession.SignedIn();
-            terminal.Run("tab Tyres", $"type Search {serial}", "enter Search", $"select lvTyres {serial}");
             return terminal;
         }
 
@@ -122,13 +106,13 @@ namespace GarroVia.Tests
         [Fact]
         public void MoveATyreFromTheTyreScreenToASiteAndToSpare()
         {
-            var terminal = TyreScreen("MCH1008");
+            var terminal = AppSession.OpenTyre("MCH1008");
             var output = terminal.Run("tap Move to Site");
             Assert.DoesNotContain("Durban", output);
             terminal.Run("select lvSites Cape", "tap Save");
             Assert.Equal((LocationType.Site, 1), (Location("MCH1008").Type, Location("MCH1008").SiteId));
 
-            terminal = TyreScreen("BRG2004");
+            terminal = AppSession.OpenTyre("BRG2004");
             Assert.DoesNotContain("Isuzu", terminal.Run("tap Move to Spare", "tap {filter}", "pick Category Haul", "tap {filter}"));
             Assert.Contains("list lvSpares: 1 row", terminal.Show());
             Assert.Contains("Spare", terminal.Run("select lvSpares CAT", "tap Save", "show"));

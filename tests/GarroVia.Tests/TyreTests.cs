@@ -8,14 +8,6 @@ namespace GarroVia.Tests
 {
     public class TyreTests
     {
-        static Terminal OpenTyre(string serial)
-        {
-            var t = AppSession.SignedIn();
-            t.Run("tab Tyres", $"select lvTyres {serial}");
-            Assert.Contains($"== {serial} ==", t.Show());
-            return t;
-        }
-
         /// <summary>A new open observation (Irregular wear, Monitor) on the tyre, so no other test's work shows on it.</summary>
         static GarroVia.Api.TyreObservation Observe(int tyreId)
         {
@@ -28,7 +20,7 @@ namespace GarroVia.Tests
         public void ATyreShowsItsDetailsAndObservationsAndOpensItsVehicle()
         {
             var o = Observe(2);
-            var t = OpenTyre("MCH1002");
+            var t = AppSession.OpenTyre("MCH1002");
             o.Resolved = true;
 
             var last = AppSession.Store.Inspections.Where(i => i.TyreId == 2).OrderBy(i => i.Date).Last();
@@ -43,7 +35,7 @@ namespace GarroVia.Tests
         public void AnObservationIsResolvedOrGivesATaskWithTheTyreAndObservation()
         {
             var observations = new[] { Observe(2), Observe(2) };
-            var t = OpenTyre("MCH1002");
+            var t = AppSession.OpenTyre("MCH1002");
 
             t.Run("tap more", "Mark as resolved");
             var open = Assert.Single(observations, o => !o.Resolved);
@@ -90,7 +82,7 @@ namespace GarroVia.Tests
         [Fact]
         public void EditingATyresSerialAndSizeShowsTheChange()
         {
-            var t = OpenTyre("MCH1004");
+            var t = AppSession.OpenTyre("MCH1004");
 
             t.Run("tap Edit", "type Serial MCH1004E", "pick Size 215", "tap edit");
 
@@ -104,7 +96,7 @@ namespace GarroVia.Tests
         {
             var photo = Path.Combine(AppSession.Folder, "scrap.jpg");
             File.WriteAllBytes(photo, new byte[] { 1, 2, 3 });
-            var t = OpenTyre("BRG2005");
+            var t = AppSession.OpenTyre("BRG2005");
 
             t.Run("tap Scrap", "pick \"Failure Type\" Casing", "pick Failure 1", "toggle Buffed", "toggle Rejected", "type Comments cut beyond repair", "tap camera", photo, "tap delete");
 
@@ -113,7 +105,7 @@ namespace GarroVia.Tests
             Assert.Equal((false, true, true, "cut beyond repair", "AQID"), (tyre.IsActive, tyre.Buffed, tyre.Rejected, tyre.Comments, tyre.ScrapImage));
             Assert.NotNull(tyre.FailureId);
 
-            t = OpenTyre("MCH1007");
+            t = AppSession.OpenTyre("MCH1007");
             t.Run("tap Scrap", "toggle \"Maintain History\"", "tap delete");
             Assert.IsType<MainViewModel>(t.CurrentPage.Parent.BindingContext);
             Assert.DoesNotContain(AppSession.Store.Tyres, x => x.Serial == "MCH1007");

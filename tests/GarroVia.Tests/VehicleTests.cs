@@ -14,14 +14,6 @@ namespace GarroVia.Tests
         static Api.Store S => AppSession.Store;
         static Api.Vehicle Volvo => S.Vehicles.First(v => v.Name == "Volvo FH16");
 
-        static Terminal Open(string user, string password, string vehicle = "Volvo FH16")
-        {
-            var t = AppSession.Start(user, password);
-            t.Run("tab Vehicles", $"select lvVehicles {vehicle}");
-            Assert.IsType<VehicleViewModel>(t.CurrentPage.BindingContext);
-            return t;
-        }
-
         static (Api.TirePosition Empty, Api.TirePosition Fitted) Positions()
         {
             var all = Volvo.Axles.SelectMany(a => a.Positions).ToList();
@@ -33,7 +25,7 @@ namespace GarroVia.Tests
         [Fact]
         public void OpenAVehicleDrawsEachPositionAndTogglesToSpares()
         {
-            var t = Open("thabo", "thabo123");
+            var t = AppSession.OpenVehicle("thabo", "thabo123", "Volvo FH16");
 
             var screen = t.Show();
             Assert.Contains("== Volvo FH16 ==", screen);
@@ -59,7 +51,7 @@ namespace GarroVia.Tests
         [Fact]
         public void TapAPositionShowsItsTyreInspectionAndOpenObservations()
         {
-            var t = Open("thabo", "thabo123");
+            var t = AppSession.OpenVehicle("thabo", "thabo123", "Volvo FH16");
             var (empty, fitted) = Positions();
             var tyre = S.Occupant(fitted.Id);
 
@@ -81,7 +73,7 @@ namespace GarroVia.Tests
         [Fact]
         public void PositionActionsOpenInspectionAndASaveReopensTheVehicle()
         {
-            var t = Open("thabo", "thabo123");
+            var t = AppSession.OpenVehicle("thabo", "thabo123", "Volvo FH16");
             var (empty, fitted) = Positions();
             var tyre = S.Occupant(fitted.Id);
 
@@ -119,7 +111,7 @@ namespace GarroVia.Tests
         {
             var spare = S.Tyres.First(x => x.IsActive && x.Location?.Type == Api.LocationType.Spare);
             var vehicle = Api.Store.Get(S.Vehicles, spare.Location.VehicleId);
-            var t = Open("admin", "admin123", vehicle.Name);
+            var t = AppSession.OpenVehicle("admin", "admin123", vehicle.Name);
 
             var output = t.Run("tap Spares", $"select lvTyres {spare.Serial}", "View Tyre");
             Assert.Contains("[sheet] Actions  1) View Tyre  2) Inspect Tyre  3) Move to Site  4) Move to Spare", output);
@@ -134,7 +126,7 @@ namespace GarroVia.Tests
         [Fact]
         public void WithoutInspectRightsNoActionIsOffered()
         {
-            var t = Open("sarah", "sarah123");
+            var t = AppSession.OpenVehicle("sarah", "sarah123", "Volvo FH16");
             var (_, fitted) = Positions();
 
             var spares = t.Run("tap Spares", "show");
