@@ -83,7 +83,18 @@ namespace GarroVia.Core.ViewModels
         private async Task Connect(Device device)
         {
             ShowProgress("Connecting...");
-            var response = await _bluetoothScanner.Connect(device);
+            bool response;
+            try
+            {
+                response = await _bluetoothScanner.Connect(device);
+            }
+            catch(Exception ex)
+            {
+                // A connection that fails at the Bluetooth layer is shown like a scan error.
+                HideProgress();
+                await DialogService.ShowAlertAsync(ex.Message, "Bluetooth Issue", "Close");
+                return;
+            }
             HideProgress();
 
             var message = response ? "Connected" : "Failed to connect";
