@@ -19,7 +19,9 @@ namespace GarroVia.Core.Views
             base.OnAppearing();
 
             // Other screens switch tabs by sending "ChangeTab" from a MainViewModel with a tab
-            // number.
+            // number. The subscription of an earlier appearance goes first, so one message runs
+            // the callback once.
+            MessagingCenter.Unsubscribe<MainViewModel, int>(this, "ChangeTab");
             MessagingCenter.Subscribe<MainViewModel, int>(this, "ChangeTab", (sender, arg) =>
             {
                 switch (arg)
