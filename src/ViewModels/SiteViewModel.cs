@@ -223,12 +223,16 @@ namespace GarroVia.Core.ViewModels
             {
                 Site = response.Data;
             }
+            else
+            {
+                await DialogService.ShowAlertAsync(response.Message, "Could not load site", "Ok");
+            }
         }
 
         private async void GetActiveStocktake()
         {
             // Resetting before the flag means buttons stay off while loading. A failed request
-            // leaves no active stocktake, which then allows create for permitted users.
+            // leaves no active stocktake and create off, as one may still be open.
             ActiveStocktake = null;
             LoadingActiveStockTake = true;
             var response = await _stocktakeService.GetActive(_settingsService.AuthAccessToken, SiteId);
@@ -237,6 +241,10 @@ namespace GarroVia.Core.ViewModels
                 ActiveStocktake = response.Data;
             }
             LoadingActiveStockTake = false;
+            if (!response.IsSuccess)
+            {
+                CanCreateStocktake = false;
+            }
         }
 
         private async void GetLatestStocktake()

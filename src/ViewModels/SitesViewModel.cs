@@ -282,13 +282,14 @@ namespace GarroVia.Core.ViewModels
         }
 
         /// <summary>
-        /// Called when the user scrolls to the list end. It is skipped while any load holds IsBusy.
-        /// It fetches only while the server's Total exceeds what is shown: for example, Total 75
-        /// with 60 shown loads page 3.
+        /// Called when the user scrolls to the list end. It is skipped while any load holds IsBusy,
+        /// while a page is still loading and before a first page has come back. It fetches only
+        /// while the server's Total exceeds what is shown: for example, Total 75 with 60 shown
+        /// loads page 3.
         /// </summary>
         public async void LoadNext()
         {
-            if (!initialized || IsBusy)
+            if (!initialized || IsBusy || IsPaging || pageResult == null)
             {
                 return;
             }
@@ -311,7 +312,7 @@ namespace GarroVia.Core.ViewModels
             // A newer request cancels the older one, so only the latest filter's results reach the
             // list.
             if (cts != null) cts.Cancel();
-            cts = new CancellationTokenSource();
+            var tokenSource = cts = new CancellationTokenSource();
             try
             {
                 var response = await _sitesService.GetSites(
@@ -324,7 +325,13 @@ namespace GarroVia.Core.ViewModels
                     SortOrders.NameAsc,
                     null,
                     SelectedInspectionOption.Value,
-                    cts.Token);
+                    tokenSource.Token);
+                // A call that a newer one cancelled adds nothing and leaves cts and IsBusy to
+                // the newer one.
+                if (tokenSource.IsCancellationRequested)
+                {
+                    return true;
+                }
                 if (response.IsSuccess)
                 {
                     pageResult = response.Data;
@@ -347,9 +354,11 @@ namespace GarroVia.Core.ViewModels
             }
             // Reached after success or a failed response. Both clear cts and IsBusy, so a failed
             // load does not leave the list stuck busy.
-            cts = null;
-
-            IsBusy = false;
+            if (cts == tokenSource)
+            {
+                cts = null;
+                IsBusy = false;
+            }
             return false;
         }
         #endregion

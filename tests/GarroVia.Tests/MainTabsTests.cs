@@ -1,6 +1,7 @@
 using GarroVia.Api;
 using GarroVia.Core.Services.APIServices;
 using GarroVia.Core.Services.APIServices.Interfaces;
+using GarroVia.Core.Services.Settings;
 using GarroVia.Core.ViewModels;
 using GarroVia.Core.ViewModels.Base;
 using GarroVia.Host;
@@ -112,6 +113,26 @@ namespace GarroVia.Tests
                 var t = AppSession.SignedIn();
                 t.Run("tab Sites");
                 ListJob(t, "lvSites", "durban", "Durban Tyre Workshop | Workshop | Last stocktake: | Never", "NO SITES FOUND");
+            });
+        }
+
+        [Fact]
+        public void SitesNextPageWaitsForAFirstPageAndForThePageStillLoading()
+        {
+            WithMore(Store.Sites, i => new Site { Id = 9000 + i, Name = $"Bulk {i:00}", SiteTypeId = 1 }, () =>
+            {
+                var t = AppSession.SignedIn();
+                var token = SettingsService.Instance.AuthAccessToken;
+                var user = Store.AccessTokens[token];
+                Store.AccessTokens.Remove(token);
+                t.Run("tab Sites");
+                var vm = (SitesViewModel)t.CurrentPage.BindingContext;
+                Assert.DoesNotContain("error", t.OnUi(() => vm.LoadNext()));
+
+                Store.AccessTokens[token] = user;
+                Assert.Contains("list lvSites: 30 rows", Screen(t, "refresh lvSites"));
+                t.OnUi(() => { vm.LoadNext(); vm.LoadNext(); });
+                Assert.Contains("list lvSites: " + Rows(Store.Sites.Count(x => x.IsActive)), t.Show());
             });
         }
 

@@ -102,18 +102,18 @@ namespace GarroVia.Core.Services.APIServices
 
             try
             {
-                // The cancellation token is accepted but never passed to this call, so it cannot
-                // cancel the request.
-                var result = await _requestProvider.PostAsync<PagedResult<Site>>(endpoint, requestBinding, token);
+                // A cancelled request ends in the catch below, as a failure like any other.
+                var result = await _requestProvider.PostAsync<PagedResult<Site>>(endpoint, requestBinding, token, cancellationToken: cancellationToken);
 
                 response.Data = result;
                 response.IsSuccess = true;
-                // If the result or its Data is null, this line throws after Data is set. The catch
-                // then overwrites only Message, and IsSuccess is already true.
+                // If the result or its Data is null, this line throws after IsSuccess is set, and
+                // the catch turns it back into a failure.
                 response.Message = $"{result.Data.Count} Sites found.";
             }
             catch (System.Exception ex)
             {
+                response.IsSuccess = false;
                 response.Message = ex.Message;
             }
 
