@@ -451,9 +451,9 @@ namespace GarroVia.Core.ViewModels
         {
             UncheckedTyresLoading = true;
             // The previous token is cancelled before a new source replaces it; the cancelled call
-            // ends in the empty catch below and adds nothing.
+            // adds nothing and leaves the loading flag to the newer one.
             uncheckedCts?.Cancel();
-            uncheckedCts = new CancellationTokenSource();
+            var tokenSource = uncheckedCts = new CancellationTokenSource();
 
             bool? isEmpty = false;
             int? siteId = Site.Id;
@@ -489,8 +489,12 @@ namespace GarroVia.Core.ViewModels
                     null,
                     isInCurrentSite,
                     null,
-                    uncheckedCts.Token);
+                    tokenSource.Token);
 
+                if (tokenSource.IsCancellationRequested)
+                {
+                    return;
+                }
                 if (response.IsSuccess)
                 {
                     UncheckedTyresPagedResult = response.Data;
@@ -507,9 +511,12 @@ namespace GarroVia.Core.ViewModels
                 }
             }
             catch (TaskCanceledException) { }
-            // Runs after both success and cancellation. A failed response leaves the list as it
-            // was and only clears the loading flag.
-            UncheckedTyresLoading = false;
+            // Runs after success, failure and cancellation, but clears the loading flag only for
+            // the latest request. A failed response leaves the list as it was.
+            if (uncheckedCts == tokenSource)
+            {
+                UncheckedTyresLoading = false;
+            }
         }
 
         /// <summary>
@@ -582,7 +589,7 @@ namespace GarroVia.Core.ViewModels
         {
             CheckedTyresLoading = true;
             checkedCts?.Cancel();
-            checkedCts = new CancellationTokenSource();
+            var tokenSource = checkedCts = new CancellationTokenSource();
 
             int? siteId = Site.Id;
             bool? isInCurrentSite = null;
@@ -614,8 +621,12 @@ namespace GarroVia.Core.ViewModels
                     null,
                     true,
                     isInCurrentSite,
-                    checkedCts.Token);
+                    tokenSource.Token);
 
+                if (tokenSource.IsCancellationRequested)
+                {
+                    return;
+                }
                 if (response.IsSuccess)
                 {
                     CheckedTyresPagedResult = response.Data;
@@ -630,7 +641,10 @@ namespace GarroVia.Core.ViewModels
                 }
             }
             catch (TaskCanceledException) { }
-            CheckedTyresLoading = false;
+            if (checkedCts == tokenSource)
+            {
+                CheckedTyresLoading = false;
+            }
         }
 
         public void SelectUncheckedTyre(TyreOverview tyre)
@@ -697,7 +711,7 @@ namespace GarroVia.Core.ViewModels
         {
             InvalidTyresLoading = true;
             invalidCts?.Cancel();
-            invalidCts = new CancellationTokenSource();
+            var tokenSource = invalidCts = new CancellationTokenSource();
 
             int? siteId = Site.Id;
             bool? isInStockTake = null;
@@ -730,8 +744,12 @@ namespace GarroVia.Core.ViewModels
                     true,
                     true,
                     isInStockTake,
-                    invalidCts.Token);
+                    tokenSource.Token);
 
+                if (tokenSource.IsCancellationRequested)
+                {
+                    return;
+                }
                 if (response.IsSuccess)
                 {
                     InvalidTyresPagedResult = response.Data;
@@ -746,7 +764,10 @@ namespace GarroVia.Core.ViewModels
                 }
             }
             catch (TaskCanceledException) { }
-            InvalidTyresLoading = false;
+            if (invalidCts == tokenSource)
+            {
+                InvalidTyresLoading = false;
+            }
         }
 
         /// <summary>

@@ -164,6 +164,19 @@ namespace GarroVia.Tests
         }
 
         [Fact]
+        public void SearchingTheUncheckedTabShowsOnlyTheMatchingTyre()
+        {
+            var (terminal, _) = StartStocktake();
+            var tyres = AppSession.Store.TyresAt(SiteId).ToList();
+
+            var screen = terminal.Run($"type txtSearch {tyres[1].Serial}", "enter txtSearch", "show");
+
+            Assert.Contains("list lvTyres: 1 row", screen);
+            Assert.Contains(tyres[1].Serial, screen);
+            Assert.DoesNotContain(tyres[0].Serial, screen);
+        }
+
+        [Fact]
         public void AStocktakeGoneFromTheServerShowsTheErrorOnRefresh()
         {
             var (terminal, stocktake) = StartStocktake();

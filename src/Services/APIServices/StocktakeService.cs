@@ -9,8 +9,8 @@ using System.Threading.Tasks;
 namespace GarroVia.Core.Services.APIServices
 {
     /// <summary>
-    /// Thin client over the stocktake endpoints. Each call except Search turns an exception into a
-    /// failed ResponseObject carrying the exception message, so callers check IsSuccess instead of
+    /// Thin client over the stocktake endpoints. Each call turns an exception into a failed
+    /// ResponseObject carrying the exception message, so callers check IsSuccess instead of
     /// catching.
     /// </summary>
     public class StocktakeService : IStocktakeService
@@ -241,7 +241,7 @@ namespace GarroVia.Core.Services.APIServices
             ResponseObject<System.Collections.ObjectModel.ObservableCollection<Stocktake>> response = new ResponseObject<System.Collections.ObjectModel.ObservableCollection<Stocktake>>();
             try
             {
-                var result = await _requestProvider.GetAsync<System.Collections.ObjectModel.ObservableCollection<Stocktake>>(uri, token);
+                var result = await _requestProvider.GetAsync<System.Collections.ObjectModel.ObservableCollection<Stocktake>>(uri, token, cancellationToken);
                 response.Data = result;
                 response.IsSuccess = true;
                 // Reads result.Count, so a null body throws here and is reported through the catch
@@ -250,6 +250,7 @@ namespace GarroVia.Core.Services.APIServices
             }
             catch (Exception ex)
             {
+                response.IsSuccess = false;
                 response.Message = ex.Message;
             }
 
