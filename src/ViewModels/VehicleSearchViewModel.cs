@@ -348,11 +348,11 @@ namespace GarroVia.Core.ViewModels
                         if (DisplayVehicles.FirstOrDefault(x => x.Id == vehicle.Id) == null)
                         {
                             // The image comes from the category list loaded in GetData. A vehicle
-                            // with no category, or with a category that is not in that list, keeps
-                            // its own Image.
+                            // with no category, or with a category that is not in that list (or
+                            // when that list failed to load), keeps its own Image.
                             if (vehicle.VehicleCategoryId != null)
                             {
-                                var category = VehicleCategories.FirstOrDefault(a => a.Id == vehicle.VehicleCategoryId);
+                                var category = VehicleCategories?.FirstOrDefault(a => a.Id == vehicle.VehicleCategoryId);
 
                                 if (category != null)
                                 {

@@ -363,9 +363,10 @@ namespace GarroVia.Core.ViewModels
                         {
                             if (vehicle.VehicleCategoryId.HasValue)
                             {
-                                // A category id with no matching entry in VehicleCategories leaves
-                                // the vehicle's Image unchanged.
-                                var category = VehicleCategories.FirstOrDefault(a => a.Id == vehicle.VehicleCategoryId);
+                                // A category id with no matching entry in VehicleCategories, or no
+                                // VehicleCategories after a failed fetch, leaves the vehicle's Image
+                                // unchanged.
+                                var category = VehicleCategories?.FirstOrDefault(a => a.Id == vehicle.VehicleCategoryId);
                                 if (category != null)
                                     vehicle.Image = category.Image;
                             }

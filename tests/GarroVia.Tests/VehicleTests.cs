@@ -1,3 +1,4 @@
+using GarroVia.Core;
 using GarroVia.Core.Models.Vehicle;
 using GarroVia.Core.ViewModels;
 using GarroVia.Host;
@@ -158,6 +159,27 @@ namespace GarroVia.Tests
             t.Run("select lvVehicles 1");
             Assert.Empty(t.App.MainPage.Navigation.ModalStack);
             Assert.Equal("Scania R500", add.Vehicle.Name);
+        }
+
+        [Fact]
+        public void VehicleListsLoadWhenTheCategoriesDoNot()
+        {
+            var t = AppSession.Start();
+            var categories = GlobalSetting.Instance.VehicleCategoryEndpoint;
+            GlobalSetting.Instance.VehicleCategoryEndpoint = "http://127.0.0.1:1/vehiclecategories";
+            try
+            {
+                var output = t.Run("type \"User name\" admin", "type Password admin123", "tap Sign in");
+                var active = S.Vehicles.Count(v => v.IsActive);
+                Assert.DoesNotContain("error", output);
+                Assert.Contains($"list lvVehicles: {active} rows", output);
+                Assert.False(((VehiclesViewModel)t.CurrentPage.BindingContext).IsBusy);
+                output = t.Run("tab Tasks", "tap +", "tap Attach Vehicle");
+                Assert.DoesNotContain("error", output);
+                Assert.Contains($"list lvVehicles: {active} rows", output);
+                Assert.False(((VehicleSearchViewModel)t.CurrentPage.BindingContext).IsBusy);
+            }
+            finally { GlobalSetting.Instance.VehicleCategoryEndpoint = categories; }
         }
     }
 }
