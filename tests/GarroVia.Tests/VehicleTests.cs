@@ -181,5 +181,35 @@ namespace GarroVia.Tests
             }
             finally { GlobalSetting.Instance.VehicleCategoryEndpoint = categories; }
         }
+
+        [Fact]
+        public void ANextPageThatFailsLoadsOnTheNextScroll()
+        {
+            var more = Enumerable.Range(1, 31).Select(i => new Api.Vehicle { Id = 9200 + i, Name = $"Paged {i:00}", Registration = $"PG {i:00}" }).ToList();
+            S.Vehicles.AddRange(more);
+            var api = GlobalSetting.Instance.BaseEndpoint;
+            try
+            {
+                var t = AppSession.SignedIn();
+                var active = S.Vehicles.Count(v => v.IsActive);
+                void FailedThenLoaded()
+                {
+                    Assert.Contains("list lvVehicles: 30 rows", t.Show());
+                    GlobalSetting.Instance.BaseEndpoint = "http://127.0.0.1:1";
+                    t.Run("scroll lvVehicles");
+                    GlobalSetting.Instance.BaseEndpoint = api;
+                    Assert.Contains($"list lvVehicles: {active} rows", t.Run("scroll lvVehicles", "show"));
+                }
+                FailedThenLoaded();
+                t.Run("tab Tasks", "tap +", "tap Attach Vehicle");
+                Assert.IsType<VehicleSearchViewModel>(t.CurrentPage.BindingContext);
+                FailedThenLoaded();
+            }
+            finally
+            {
+                GlobalSetting.Instance.BaseEndpoint = api;
+                S.Vehicles.RemoveAll(more.Contains);
+            }
+        }
     }
 }
