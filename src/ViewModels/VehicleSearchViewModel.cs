@@ -334,17 +334,23 @@ namespace GarroVia.Core.ViewModels
             {
                 cts.Cancel();
             }
-            cts = new CancellationTokenSource();
+            var tokenSource = cts = new CancellationTokenSource();
             IsBusy = true;
             try
             {
                 // Calls to this method can overlap, so the previous request is cancelled before a
-                // new one starts. The token is passed through to the service so an outdated filter
-                // or page result is dropped rather than merged into the list.
+                // new one starts. The service hands a cancelled request back as a failure, and an
+                // answer can come in just after a newer call cancelled it, so a cancelled call
+                // returns here and an outdated filter or page result is dropped rather than merged
+                // into the list.
                 var response = await _vehicleService.GetVehiclesOverviewAsync(
                     _settingsService.AuthAccessToken, page, pageSize, SearchText,
                     SelectedFleet?.Id, SelectedActiveOption.Value, SelectedInspectionOption.Value,
-                    SelectedVehicleCategory?.Id, null, cts.Token);
+                    SelectedVehicleCategory?.Id, null, tokenSource.Token);
+                if (tokenSource.IsCancellationRequested)
+                {
+                    return true;
+                }
                 if (response.IsSuccess)
                 {
                     pageResult = response.Data;
@@ -376,8 +382,13 @@ namespace GarroVia.Core.ViewModels
             {
                 return true;
             }
-            cts = null;
-            IsBusy = false;
+            // A newer call owns cts and IsBusy from the moment it starts, so only the newest call
+            // clears them.
+            if (cts == tokenSource)
+            {
+                cts = null;
+                IsBusy = false;
+            }
             return false;
         }
     }

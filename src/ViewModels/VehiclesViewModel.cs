@@ -333,13 +333,13 @@ namespace GarroVia.Core.ViewModels
 
         private async Task<bool> GetVehicles()
         {
-            // Cancelling the previous token makes any in-flight request from an earlier filter or
-            // page throw TaskCanceledException, so only the newest request adds rows to
-            // DisplayVehicles.
+            // Cancelling the previous token ends any in-flight request from an earlier filter or
+            // page; the service hands it back as a failure, and that call returns without adding
+            // rows, so only the newest request adds rows to DisplayVehicles.
             if (cts != null)
                 cts.Cancel();
 
-            cts = new CancellationTokenSource();
+            var tokenSource = cts = new CancellationTokenSource();
 
             IsBusy = true;
 
@@ -355,7 +355,12 @@ namespace GarroVia.Core.ViewModels
                     SelectedInspectionOption.Value,
                     SelectedVehicleCategory?.Id,
                     null,
-                    cts.Token);
+                    tokenSource.Token);
+
+                // An answer can also come in just after a newer call cancelled this one; it is
+                // dropped the same way.
+                if (tokenSource.IsCancellationRequested)
+                    return true;
 
                 if (sites.IsSuccess)
                 {
@@ -389,8 +394,11 @@ namespace GarroVia.Core.ViewModels
             }
 
 
-            cts = null;
-            IsBusy = false;
+            if (cts == tokenSource)
+            {
+                cts = null;
+                IsBusy = false;
+            }
             return false;
         }
 
