@@ -52,7 +52,7 @@ namespace GarroVia.Core.Views
 
         /// <summary>
         /// Without inspect rights no item shows; an empty position offers only Mount; a fitted tyre
-        /// offers Inspect and both removals.
+        /// offers Inspect and both removals. Items already shown are not added again.
         /// </summary>
         private void ManageToolbar(TirePosition tirePosition)
         {
@@ -68,14 +68,18 @@ namespace GarroVia.Core.Views
                 ToolbarItems.Remove(tbiRemoveToSite);
                 ToolbarItems.Remove(tbiRemoveToSpare);
                 ToolbarItems.Remove(tbiInspect);
-                ToolbarItems.Add(tbiMount);
+                if (!ToolbarItems.Contains(tbiMount))
+                    ToolbarItems.Add(tbiMount);
             }
             else
             {
                 ToolbarItems.Remove(tbiMount);
-                ToolbarItems.Add(tbiInspect);
-                ToolbarItems.Add(tbiRemoveToSite);
-                ToolbarItems.Add(tbiRemoveToSpare);
+                if (!ToolbarItems.Contains(tbiInspect))
+                {
+                    ToolbarItems.Add(tbiInspect);
+                    ToolbarItems.Add(tbiRemoveToSite);
+                    ToolbarItems.Add(tbiRemoveToSpare);
+                }
             }
         }
     }
