@@ -230,7 +230,10 @@ namespace GarroVia.Core.Views
             }
 
             // The dictionary is recreated on each render, so icons are downloaded again every time
-            // Initialized turns true.
+            // Initialized turns true. The bitmaps of the last render are released first.
+            if (bitmaps != null)
+                foreach (var old in bitmaps.Values)
+                    old?.Dispose();
             bitmaps = new Dictionary<string, SKBitmap>();
 
             var client = new HttpClient();
@@ -466,8 +469,8 @@ namespace GarroVia.Core.Views
                 return null;
             }
 
-            // LocationId.Value throws if any tyre in the list has no location id.
-            return viewModel.Tyres.FirstOrDefault(x => x.LocationId.Value == locationId);
+            // A tyre in the list without a location id matches no position.
+            return viewModel.Tyres.FirstOrDefault(x => x.LocationId == locationId);
         }
     }
 }
