@@ -278,8 +278,16 @@ namespace GarroVia.Core.ViewModels
             if (pageResult.Total > DisplayVehicles.Count)
             {
                 IsPaging = true;
+                var loaded = pageResult;
                 page++;
                 await GetVehicles();
+                // A page that failed or was cancelled leaves pageResult as it was, so page steps
+                // back and the next scroll asks for it again, unless a newer filter has meanwhile
+                // started again from page 1.
+                if (pageResult == loaded && page > 1)
+                {
+                    page--;
+                }
                 IsPaging = false;
             }
         }
@@ -326,17 +334,23 @@ namespace GarroVia.Core.ViewModels
             {
                 cts.Cancel();
             }
-            cts = new CancellationTokenSource();
+            var tokenSource = cts = new CancellationTokenSource();
             IsBusy = true;
             try
             {
                 // Calls to this method can overlap, so the previous request is cancelled before a
-                // new one starts. The token is passed through to the service so an outdated filter
-                // or page result is dropped rather than merged into the list.
+                // new one starts. The service hands a cancelled request back as a failure, and an
+                // answer can come in just after a newer call cancelled it, so a cancelled call
+                // returns here and an outdated filter or page result is dropped rather than merged
+                // into the list.
                 var response = await _vehicleService.GetVehiclesOverviewAsync(
                     _settingsService.AuthAccessToken, page, pageSize, SearchText,
                     SelectedFleet?.Id, SelectedActiveOption.Value, SelectedInspectionOption.Value,
-                    SelectedVehicleCategory?.Id, null, cts.Token);
+                    SelectedVehicleCategory?.Id, null, tokenSource.Token);
+                if (tokenSource.IsCancellationRequested)
+                {
+                    return true;
+                }
                 if (response.IsSuccess)
                 {
                     pageResult = response.Data;
@@ -348,11 +362,11 @@ namespace GarroVia.Core.ViewModels
                         if (DisplayVehicles.FirstOrDefault(x => x.Id == vehicle.Id) == null)
                         {
                             // The image comes from the category list loaded in GetData. A vehicle
-                            // with no category, or with a category that is not in that list, keeps
-                            // its own Image.
+                            // with no category, or with a category that is not in that list (or
+                            // when that list failed to load), keeps its own Image.
                             if (vehicle.VehicleCategoryId != null)
                             {
-                                var category = VehicleCategories.FirstOrDefault(a => a.Id == vehicle.VehicleCategoryId);
+                                var category = VehicleCategories?.FirstOrDefault(a => a.Id == vehicle.VehicleCategoryId);
 
                                 if (category != null)
                                 {
@@ -368,8 +382,13 @@ namespace GarroVia.Core.ViewModels
             {
                 return true;
             }
-            cts = null;
-            IsBusy = false;
+            // A newer call owns cts and IsBusy from the moment it starts, so only the newest call
+            // clears them.
+            if (cts == tokenSource)
+            {
+                cts = null;
+                IsBusy = false;
+            }
             return false;
         }
     }

@@ -284,8 +284,14 @@ namespace GarroVia.Core.ViewModels
             if (pageResult.Total > DisplayVehicles.Count)
             {
                 IsPaging = true;
+                var loaded = pageResult;
                 page++;
                 await GetVehicles();
+                // A page that failed or was cancelled leaves pageResult as it was, so page steps
+                // back and the next scroll asks for it again, unless a newer filter has meanwhile
+                // started again from page 1.
+                if (pageResult == loaded && page > 1)
+                    page--;
                 IsPaging = false;
             }
         }
@@ -327,13 +333,13 @@ namespace GarroVia.Core.ViewModels
 
         private async Task<bool> GetVehicles()
         {
-            // Cancelling the previous token makes any in-flight request from an earlier filter or
-            // page throw TaskCanceledException, so only the newest request adds rows to
-            // DisplayVehicles.
+            // Cancelling the previous token ends any in-flight request from an earlier filter or
+            // page; the service hands it back as a failure, and that call returns without adding
+            // rows, so only the newest request adds rows to DisplayVehicles.
             if (cts != null)
                 cts.Cancel();
 
-            cts = new CancellationTokenSource();
+            var tokenSource = cts = new CancellationTokenSource();
 
             IsBusy = true;
 
@@ -349,7 +355,12 @@ namespace GarroVia.Core.ViewModels
                     SelectedInspectionOption.Value,
                     SelectedVehicleCategory?.Id,
                     null,
-                    cts.Token);
+                    tokenSource.Token);
+
+                // An answer can also come in just after a newer call cancelled this one; it is
+                // dropped the same way.
+                if (tokenSource.IsCancellationRequested)
+                    return true;
 
                 if (sites.IsSuccess)
                 {
@@ -363,9 +374,10 @@ namespace GarroVia.Core.ViewModels
                         {
                             if (vehicle.VehicleCategoryId.HasValue)
                             {
-                                // A category id with no matching entry in VehicleCategories leaves
-                                // the vehicle's Image unchanged.
-                                var category = VehicleCategories.FirstOrDefault(a => a.Id == vehicle.VehicleCategoryId);
+                                // A category id with no matching entry in VehicleCategories, or no
+                                // VehicleCategories after a failed fetch, leaves the vehicle's Image
+                                // unchanged.
+                                var category = VehicleCategories?.FirstOrDefault(a => a.Id == vehicle.VehicleCategoryId);
                                 if (category != null)
                                     vehicle.Image = category.Image;
                             }
@@ -382,8 +394,11 @@ namespace GarroVia.Core.ViewModels
             }
 
 
-            cts = null;
-            IsBusy = false;
+            if (cts == tokenSource)
+            {
+                cts = null;
+                IsBusy = false;
+            }
             return false;
         }
 

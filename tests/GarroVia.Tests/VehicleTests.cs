@@ -1,3 +1,4 @@
+using GarroVia.Core;
 using GarroVia.Core.Models.Vehicle;
 using GarroVia.Core.ViewModels;
 using GarroVia.Host;
@@ -158,6 +159,57 @@ namespace GarroVia.Tests
             t.Run("select lvVehicles 1");
             Assert.Empty(t.App.MainPage.Navigation.ModalStack);
             Assert.Equal("Scania R500", add.Vehicle.Name);
+        }
+
+        [Fact]
+        public void VehicleListsLoadWhenTheCategoriesDoNot()
+        {
+            var t = AppSession.Start();
+            var categories = GlobalSetting.Instance.VehicleCategoryEndpoint;
+            GlobalSetting.Instance.VehicleCategoryEndpoint = "http://127.0.0.1:1/vehiclecategories";
+            try
+            {
+                var output = t.Run("type \"User name\" admin", "type Password admin123", "tap Sign in");
+                var active = S.Vehicles.Count(v => v.IsActive);
+                Assert.DoesNotContain("error", output);
+                Assert.Contains($"list lvVehicles: {active} rows", output);
+                Assert.False(((VehiclesViewModel)t.CurrentPage.BindingContext).IsBusy);
+                output = t.Run("tab Tasks", "tap +", "tap Attach Vehicle");
+                Assert.DoesNotContain("error", output);
+                Assert.Contains($"list lvVehicles: {active} rows", output);
+                Assert.False(((VehicleSearchViewModel)t.CurrentPage.BindingContext).IsBusy);
+            }
+            finally { GlobalSetting.Instance.VehicleCategoryEndpoint = categories; }
+        }
+
+        [Fact]
+        public void ANextPageThatFailsLoadsOnTheNextScroll()
+        {
+            var more = Enumerable.Range(1, 31).Select(i => new Api.Vehicle { Id = 9200 + i, Name = $"Paged {i:00}", Registration = $"PG {i:00}" }).ToList();
+            S.Vehicles.AddRange(more);
+            var api = GlobalSetting.Instance.BaseEndpoint;
+            try
+            {
+                var t = AppSession.SignedIn();
+                var active = S.Vehicles.Count(v => v.IsActive);
+                void FailedThenLoaded()
+                {
+                    Assert.Contains("list lvVehicles: 30 rows", t.Show());
+                    GlobalSetting.Instance.BaseEndpoint = "http://127.0.0.1:1";
+                    t.Run("scroll lvVehicles");
+                    GlobalSetting.Instance.BaseEndpoint = api;
+                    Assert.Contains($"list lvVehicles: {active} rows", t.Run("scroll lvVehicles", "show"));
+                }
+                FailedThenLoaded();
+                t.Run("tab Tasks", "tap +", "tap Attach Vehicle");
+                Assert.IsType<VehicleSearchViewModel>(t.CurrentPage.BindingContext);
+                FailedThenLoaded();
+            }
+            finally
+            {
+                GlobalSetting.Instance.BaseEndpoint = api;
+                S.Vehicles.RemoveAll(more.Contains);
+            }
         }
     }
 }
