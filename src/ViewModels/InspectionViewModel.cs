@@ -290,7 +290,7 @@ namespace GarroVia.Core.ViewModels
                 // 92. Input that doesn't parse gives 0, and no recommended pressure gives null.
                 if (RecommendedPressure.HasValue)
                 {
-                    if (!double.TryParse(value.Replace(".", ","), out var pressure))
+                    if (!(TryParseNullableDouble(value) is double pressure))
                     {
                         PressurePercentage = 0;
                         return;

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using GarroVia.Api;
@@ -72,6 +73,22 @@ namespace GarroVia.Tests
             var admin = Position("Volvo", 103).Show();
             Assert.Contains("8,27 bar", admin);
             Assert.Contains("8 bar", admin);
+        }
+
+        [Fact]
+        public void APressureTypedWithADotOnADotCultureGivesItsPercentage()
+        {
+            var terminal = Position("Volvo", 103);
+            var culture = CultureInfo.DefaultThreadCurrentCulture;
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.GetCultureInfo("en-US");
+            try
+            {
+                Assert.Contains("106%", terminal.Run("tap Inspect", "type Pressure 8.5", "show"));
+            }
+            finally
+            {
+                CultureInfo.DefaultThreadCurrentCulture = culture;
+            }
         }
 
         [Fact]
