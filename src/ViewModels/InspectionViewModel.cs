@@ -831,15 +831,17 @@ namespace GarroVia.Core.ViewModels
             page = 1;
 
             DisplaySelection = new DisplaySelection();
-            // GetSelectionData returns true only when it catches TaskCanceledException, so IsBusy
-            // stays set in that case and is cleared on every other outcome.
-            IsBusy = await GetSelectionData();
+            // GetSelectionData returns true only when a newer load cancelled this one; that load
+            // then owns IsBusy, so it is cleared here on every other outcome.
+            if (!await GetSelectionData())
+                IsBusy = false;
         }
 
         /// <summary>
-        /// Called as the picker nears its end. It is skipped before initialization and while a
-        /// SetFilter load holds IsBusy. A page is requested only while the server's Total exceeds
-        /// the items shown. Example: Total 23 with 20 shown loads page 3, and 23 shown stops.
+        /// Called as the picker nears its end. It is skipped before initialization, while a
+        /// SetFilter load holds IsBusy and while a page is loading. A page is requested only while
+        /// the server's Total exceeds the items shown. Example: Total 23 with 20 shown loads page
+        /// 3, and 23 shown stops. A page that did not load is requested again the next time.
         /// IsPaging blocks saving while the page loads.
         /// </summary>
         public async Task LoadNext()
@@ -847,7 +849,7 @@ namespace GarroVia.Core.ViewModels
             if (!initialized)
                 return;
 
-            if (IsBusy)
+            if (IsBusy || IsPaging)
                 return;
 
             switch (InspectionNavigation.Type)
@@ -856,8 +858,10 @@ namespace GarroVia.Core.ViewModels
                     if (pageResultTyres != null && pageResultTyres.Total > DisplaySelection.Count)
                     {
                         IsPaging = true;
+                        var lastResult = pageResultTyres;
                         page++;
-                        await GetSelectionData();
+                        if (!await GetSelectionData() && pageResultTyres == lastResult)
+                            page--;
                         IsPaging = false;
                     }
                     break;
@@ -866,8 +870,10 @@ namespace GarroVia.Core.ViewModels
                     if (pageResultSites != null && pageResultSites.Total > DisplaySelection.Count)
                     {
                         IsPaging = true;
+                        var lastResult = pageResultSites;
                         page++;
-                        await GetSelectionData();
+                        if (!await GetSelectionData() && pageResultSites == lastResult)
+                            page--;
                         IsPaging = false;
                     }
                     break;
@@ -875,8 +881,10 @@ namespace GarroVia.Core.ViewModels
                     if (pageResultVehicles != null && pageResultVehicles.Total > DisplaySelection.Count)
                     {
                         IsPaging = true;
+                        var lastResult = pageResultVehicles;
                         page++;
-                        await GetSelectionData();
+                        if (!await GetSelectionData() && pageResultVehicles == lastResult)
+                            page--;
                         IsPaging = false;
                     }
                     break;
@@ -1316,7 +1324,7 @@ namespace GarroVia.Core.ViewModels
                 cts.Cancel();
             }
 
-            cts = new CancellationTokenSource();
+            var tokenSource = cts = new CancellationTokenSource();
 
             try
             {
@@ -1326,7 +1334,10 @@ namespace GarroVia.Core.ViewModels
                     case MountType.MovingToSite:
 
                         var sitesResult = await _sitesService.GetSites(_settingsService.AuthAccessToken, page, pageSize,
-                            Query, SelectedSiteType?.Id, true, SortOrders.NameAsc, SiteId == null ? null : new List<int>{ SiteId.Value});
+                            Query, SelectedSiteType?.Id, true, SortOrders.NameAsc, SiteId == null ? null : new List<int>{ SiteId.Value}, cancellationToken: tokenSource.Token);
+
+                        if (tokenSource.IsCancellationRequested)
+                            return true;
 
                         if (!sitesResult.IsSuccess)
                             break;
@@ -1346,7 +1357,10 @@ namespace GarroVia.Core.ViewModels
                     case MountType.MovingToSpare:
 
                         var vehicleResult = await _vehicleService.GetVehiclesOverviewAsync(_settingsService.AuthAccessToken, page, pageSize,
-                            Query, SelectedFleetFilter?.Id, true, null, _selectedVehicleCategory?.Id, VehicleId == null ? null : new List<int> { VehicleId.Value });
+                            Query, SelectedFleetFilter?.Id, true, null, _selectedVehicleCategory?.Id, VehicleId == null ? null : new List<int> { VehicleId.Value }, cancellationToken: tokenSource.Token);
+
+                        if (tokenSource.IsCancellationRequested)
+                            return true;
 
                         if (!vehicleResult.IsSuccess)
                             break;
@@ -1371,7 +1385,10 @@ namespace GarroVia.Core.ViewModels
                         }
                         break;
                     case MountType.Mounting://Tyre
-                        var tyreResult = await _tyreService.GetTyresOverview(_settingsService.AuthAccessToken, page, pageSize, search: Query, casingId: SelectedMake?.Id, patternId: SelectedPattern?.Id, sizeId: SelectedSize?.Id, vehicleId: SelectedVehicleFilter?.Id, active: true, siteId: SelectedSiteFilter?.Id);
+                        var tyreResult = await _tyreService.GetTyresOverview(_settingsService.AuthAccessToken, page, pageSize, search: Query, casingId: SelectedMake?.Id, patternId: SelectedPattern?.Id, sizeId: SelectedSize?.Id, vehicleId: SelectedVehicleFilter?.Id, active: true, siteId: SelectedSiteFilter?.Id, cancellationToken: tokenSource.Token);
+
+                        if (tokenSource.IsCancellationRequested)
+                            return true;
 
                         if (!tyreResult.IsSuccess)
                             break;
@@ -1392,7 +1409,7 @@ namespace GarroVia.Core.ViewModels
             }
             catch (TaskCanceledException)
             {
-                return true;
+                return tokenSource.IsCancellationRequested;
             }
 
             return false;

@@ -121,6 +121,22 @@ namespace GarroVia.Tests
         }
 
         [Fact]
+        public void OnlyTheLastOfTwoQuickSiteTypeFiltersFillsTheList()
+        {
+            var terminal = Position("Volvo", 101);
+            terminal.Run("tap Remove to Site", "ok");
+            var vm = (InspectionViewModel)terminal.CurrentPage.BindingContext;
+            terminal.OnUi(() =>
+            {
+                vm.SelectedSiteType = vm.SiteTypes.Single(t => t.Name == "Depot");
+                vm.SelectedSiteType = vm.SiteTypes.Single(t => t.Name == "Workshop");
+            });
+            var output = terminal.Show();
+            Assert.Contains("list lvSites: 1 row", output);
+            Assert.Contains("Durban", output);
+        }
+
+        [Fact]
         public void MoveATyreFromTheTyreScreenToASiteAndToSpare()
         {
             var terminal = AppSession.OpenTyre("MCH1008");
