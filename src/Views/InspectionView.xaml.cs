@@ -363,8 +363,7 @@ namespace GarroVia.Core.Views
                 // The cell's BindingContext is the item, so the type list is read from the page's
                 // view model through rootElement rather than from the item.
                 observationTypePicker.SetBinding(Picker.ItemsSourceProperty, new Binding("BindingContext.ObservationTypes", source: rootElement));
-                // All three pickers share this handler, so every choice triggers the scroll and
-                // the button pulse.
+                // All three pickers share this handler, so every choice recomputes CanSave.
                 observationTypePicker.SelectedIndexChanged += root.Picker_SelectedIndexChanged;
                 observationTypePicker.SetBinding(Picker.SelectedItemProperty, new Binding("ObservationType"));
 
