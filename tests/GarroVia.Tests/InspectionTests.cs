@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using GarroVia.Api;
@@ -75,6 +76,22 @@ namespace GarroVia.Tests
         }
 
         [Fact]
+        public void APressureTypedWithADotOnADotCultureGivesItsPercentage()
+        {
+            var terminal = Position("Volvo", 103);
+            var culture = CultureInfo.DefaultThreadCurrentCulture;
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.GetCultureInfo("en-US");
+            try
+            {
+                Assert.Contains("106%", terminal.Run("tap Inspect", "type Pressure 8.5", "show"));
+            }
+            finally
+            {
+                CultureInfo.DefaultThreadCurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void MountASiteTyreOnAnEmptyPositionPickedFromTheList()
         {
             var terminal = Position("CAT", 402);
@@ -101,6 +118,22 @@ namespace GarroVia.Tests
             terminal = Position("Volvo", 104);
             terminal.Run("tap Remove to Spare", "ok", "tap Save");
             Assert.Equal((LocationType.Spare, 1, null), (Location("BRG2002").Type, Location("BRG2002").VehicleId, Location("BRG2002").TyrePositionId));
+        }
+
+        [Fact]
+        public void OnlyTheLastOfTwoQuickSiteTypeFiltersFillsTheList()
+        {
+            var terminal = Position("Volvo", 101);
+            terminal.Run("tap Remove to Site", "ok");
+            var vm = (InspectionViewModel)terminal.CurrentPage.BindingContext;
+            terminal.OnUi(() =>
+            {
+                vm.SelectedSiteType = vm.SiteTypes.Single(t => t.Name == "Depot");
+                vm.SelectedSiteType = vm.SiteTypes.Single(t => t.Name == "Workshop");
+            });
+            var output = terminal.Show();
+            Assert.Contains("list lvSites: 1 row", output);
+            Assert.Contains("Durban", output);
         }
 
         [Fact]
