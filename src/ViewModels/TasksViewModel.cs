@@ -300,8 +300,10 @@ namespace GarroVia.Core.ViewModels
             if (pageResult != null && pageResult.Total > DisplayTasks.Count)
             {
                 IsPaging = true;
-                page++;
-                await GetTasks();
+                var next = ++page;
+                // A page that failed or was cancelled is asked for again on the next scroll,
+                // unless a newer filter has started again from page 1.
+                if (!await GetTasks() && page == next) page--;
                 IsPaging = false;
             }
         }
@@ -337,13 +339,14 @@ namespace GarroVia.Core.ViewModels
 
         /// <summary>
         /// Each call cancels the request still running, if any, so that only the latest filter or
-        /// page fills DisplayTasks. A cancelled or failing request is swallowed by the empty catch
-        /// and leaves the list as it stands.
+        /// page fills DisplayTasks. A cancelled request leaves the list as it stands; a failing one
+        /// shows the server's message. Returns whether the page was added.
         /// </summary>
         async Task<bool> GetTasks()
         {
             if (cts != null) cts.Cancel();
-            cts = new CancellationTokenSource();
+            var tokenSource = cts = new CancellationTokenSource();
+            var added = false;
 
             IsBusy = true;
 
@@ -364,7 +367,9 @@ namespace GarroVia.Core.ViewModels
                     StartedBy = Requestor?.Id,
                     TaskStatus = null,
                     TyreIds = null
-                }, _settingsService.AuthAccessToken, cts.Token);
+                }, _settingsService.AuthAccessToken, tokenSource.Token);
+
+                if (tokenSource.IsCancellationRequested) return false;
 
                 if (res.IsSuccess)
                 {
@@ -391,20 +396,26 @@ namespace GarroVia.Core.ViewModels
                             DisplayTasks.Add(task);
                         }
                     }
+                    added = true;
+                }
+                else
+                {
+                    await _dialogService.ShowAlertAsync(res.Message, "Could not load tasks", "Close");
                 }
             }
             catch
             {
             }
 
-            // This runs after any request, including one that was superseded, so cts may be
-            // cleared while a newer request is still in flight. A later call then has no source to
-            // cancel for that newer request.
-            cts = null;
-          
-            IsBusy = false;
+            // A superseded request leaves cts and IsBusy to the newer one still in flight.
+            if (cts == tokenSource)
+            {
+                cts = null;
 
-            return false;
+                IsBusy = false;
+            }
+
+            return added;
         }
 
         private async Task TaskDetailAsync(TaskItem task)

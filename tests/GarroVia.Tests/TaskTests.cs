@@ -1,3 +1,4 @@
+using GarroVia.Core;
 using GarroVia.Core.ViewModels;
 using GarroVia.Host;
 using GarroVia.Services;
@@ -31,6 +32,15 @@ namespace GarroVia.Tests
         }
 
         static Api.TaskItem Latest(string title) => AppSession.Store.Tasks.Last(x => x.Title == title);
+
+        /// <summary>Runs the lines with the app's server on a closed loopback port (a network failure); the server comes back after.</summary>
+        static string Offline(Terminal t, params string[] lines)
+        {
+            var server = GlobalSetting.Instance.BaseEndpoint;
+            GlobalSetting.Instance.BaseEndpoint = "http://127.0.0.1:1";
+            try { return t.Run(lines); }
+            finally { GlobalSetting.Instance.BaseEndpoint = server; }
+        }
 
         [Fact]
         public void OpenATaskFromTheTasksTab()
@@ -149,6 +159,27 @@ namespace GarroVia.Tests
             t.Run("type \"User name\" admin", "type Password admin123", "tap Sign in");
             Assert.Contains(title, t.Show());
             Assert.Null(ViewModelLocator.Resolve<INavigationService>().ProcessIdPushed);
+        }
+
+        [Fact]
+        public void ANextPageThatFailedIsLoadedOnTheNextScroll()
+        {
+            var admin = AppSession.Store.Users.First(u => u.UserName == "admin").Id;
+            var rows = Enumerable.Range(1, 31).Select(i => new Api.TaskItem { Id = 9500 + i, ProcessId = Guid.NewGuid(), Title = $"Paged {i:00}",
+                AssignedToId = admin, CreatedBy = admin, CreatedDate = AppSession.Store.DataDate }).ToList();
+            AppSession.Store.Tasks.AddRange(rows);
+            try
+            {
+                var t = AppSession.SignedIn();
+                t.Run("tab Tasks", "type Search Paged", "enter Search");
+                Assert.Contains("list lvlTasks: 30 rows", t.Show());
+
+                Offline(t, "scroll lvlTasks", "");
+                t.Run("scroll lvlTasks");
+
+                Assert.Contains("list lvlTasks: 31 rows", t.Show());
+            }
+            finally { AppSession.Store.Tasks.RemoveAll(rows.Contains); }
         }
     }
 }
