@@ -699,9 +699,8 @@ namespace GarroVia.Core.ViewModels
         }
 
         /// <summary>
-        /// The image is removed from the list before the server delete, and the delete result is
-        /// not checked. If the delete fails, the file stays on the server while the list no longer
-        /// shows it.
+        /// The image leaves the list only once the server has deleted it. If the delete fails, the
+        /// server's message is shown and the list keeps the image, as the server does.
         /// </summary>
         public async void RemoveImage(FileObject fileObject)
         {
@@ -709,14 +708,16 @@ namespace GarroVia.Core.ViewModels
 
             if (result)
             {
-                Images.Remove(fileObject);
-                await this.attachmentService.Delete(this._processId, fileObject.FileName, this.settingsService.AuthAccessToken);
+                var deleted = await this.attachmentService.Delete(this._processId, fileObject.FileName, this.settingsService.AuthAccessToken);
+                if (deleted.IsSuccess)
+                    Images.Remove(fileObject);
+                else
+                    await DialogService.ShowAlertAsync(deleted.Message, "Could not remove Image", "Close");
             }
         }
 
         /// <summary>
-        /// Same order as RemoveImage: the list entry goes first and the server delete is not
-        /// checked.
+        /// Same order as RemoveImage: the list entry goes only once the server delete succeeded.
         /// </summary>
         public async void RemoveAttachment(FileObject fileObject)
         {
@@ -724,8 +725,11 @@ namespace GarroVia.Core.ViewModels
 
             if (result)
             {
-                Attachments.Remove(fileObject);
-                await this.attachmentService.Delete(this._processId, fileObject.FileName, this.settingsService.AuthAccessToken);
+                var deleted = await this.attachmentService.Delete(this._processId, fileObject.FileName, this.settingsService.AuthAccessToken);
+                if (deleted.IsSuccess)
+                    Attachments.Remove(fileObject);
+                else
+                    await DialogService.ShowAlertAsync(deleted.Message, "Could not remove Attachment", "Close");
             }
         }
 

@@ -324,7 +324,8 @@ namespace GarroVia.Core.ViewModels
 
         /// <summary>
         /// Loads the users a task can be forwarded to, leaving out the signed-in user. A failed
-        /// call or an exception only writes to the console, and Users is left as it was.
+        /// call or an exception is written to the console, a failed call is also shown when
+        /// forwarding, and Users is left as it was.
         /// </summary>
         private async void FetchUsers()
         {
@@ -342,7 +343,11 @@ namespace GarroVia.Core.ViewModels
                     Users = new ObservableCollection<User>(users.Data);
                 }
                 else
+                {
                     Console.WriteLine(users.Message);
+                    if (ShowForwardData)
+                        await DialogService.ShowAlertAsync(users.Message, "Could not load users", "Close");
+                }
             }
             catch (Exception e)
             {
@@ -370,9 +375,14 @@ namespace GarroVia.Core.ViewModels
                 // catch.
                 UserDialogs.Instance.ShowLoading("Updating Task");
 
-                // Names of files uploaded on this screen are appended to the task's existing image
-                // and attachment lists. The combined lists are sent as one JSON string.
-                var attachments = TaskBundle.Task.TaskAttachments;
+                // Names of files uploaded on this screen are appended to copies of the task's
+                // existing image and attachment lists, so a Save tried again after a failure does
+                // not add them twice. The combined lists are sent as one JSON string.
+                var attachments = new TaskAttachments
+                {
+                    Images = new List<string>(TaskBundle.Task.TaskAttachments.Images),
+                    Attachments = new List<string>(TaskBundle.Task.TaskAttachments.Attachments)
+                };
                 foreach (var image in Images)
                 {
                     attachments.Images.Add(image.FileName);
@@ -577,16 +587,20 @@ namespace GarroVia.Core.ViewModels
         }
 
         /// <summary>
-        /// Runs only after the user confirms. The entry leaves the list first, then the file is
-        /// deleted on the server under the same ProcessId and stored name.
+        /// Runs only after the user confirms. The file is deleted on the server under the same
+        /// ProcessId and stored name, and the entry leaves the list only when that succeeded;
+        /// otherwise the server's message is shown.
         /// </summary>
         public async void RemoveImage(FileObject fileObject)
         {
             var confirmation = await UserDialogs.Instance.ConfirmAsync("Are you sure you want to remove this image?", "Remove Image", "Remove", "Cancel");
             if (confirmation == true)
             {
-                Images.Remove(fileObject);
-                await attachmentService.Delete(TaskBundle.Task.ProcessId, fileObject.FileName, settingsService.AuthAccessToken);
+                var deleted = await attachmentService.Delete(TaskBundle.Task.ProcessId, fileObject.FileName, settingsService.AuthAccessToken);
+                if (deleted.IsSuccess)
+                    Images.Remove(fileObject);
+                else
+                    await DialogService.ShowAlertAsync(deleted.Message, "Could not remove Image", "Close");
             }
         }
         
@@ -598,8 +612,11 @@ namespace GarroVia.Core.ViewModels
             var confirmation = await UserDialogs.Instance.ConfirmAsync("Are you sure you want to remove this attachment?", "Remove Attachment", "Remove", "Cancel");
             if (confirmation == true)
             {
-                Attachments.Remove(fileObject);
-                await attachmentService.Delete(TaskBundle.Task.ProcessId, fileObject.FileName, settingsService.AuthAccessToken);
+                var deleted = await attachmentService.Delete(TaskBundle.Task.ProcessId, fileObject.FileName, settingsService.AuthAccessToken);
+                if (deleted.IsSuccess)
+                    Attachments.Remove(fileObject);
+                else
+                    await DialogService.ShowAlertAsync(deleted.Message, "Could not remove Attachment", "Close");
             }
         }
     }

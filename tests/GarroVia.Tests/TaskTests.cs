@@ -42,6 +42,9 @@ namespace GarroVia.Tests
             finally { GlobalSetting.Instance.BaseEndpoint = server; }
         }
 
+        /// <summary>Drops the file uploaded last from the server's store, so that deleting it fails.</summary>
+        static void DropLastFile() => AppSession.Store.Files.RemoveAt(AppSession.Store.Files.Count - 1);
+
         [Fact]
         public void OpenATaskFromTheTasksTab()
         {
@@ -159,6 +162,38 @@ namespace GarroVia.Tests
             t.Run("type \"User name\" admin", "type Password admin123", "tap Sign in");
             Assert.Contains(title, t.Show());
             Assert.Null(ViewModelLocator.Resolve<INavigationService>().ProcessIdPushed);
+        }
+
+        [Fact]
+        public void AFileTheServerCannotDeleteStaysListedAndTheMessageShows()
+        {
+            var t = AppSession.SignedIn();
+            t.Run("tab Tasks", "tap +", "tap Attachments", Report);
+            DropLastFile();
+
+            var output = t.Run("select attachmentsCV 1", "ok", "");
+            Assert.Contains("[alert] Could not remove Attachment: File not found.", output);
+            Assert.Contains("list attachmentsCV: 1 row", t.Show());
+
+            Add(t, "Anele Dlamini");
+            t.Run("tap edit", "Save and Keep", "tap camera", Photo);
+            DropLastFile();
+            output = t.Run("select imagesCV 1", "ok", "");
+            Assert.Contains("[alert] Could not remove Image: File not found.", output);
+            Assert.Contains("list imagesCV: 1 row", t.Show());
+        }
+
+        [Fact]
+        public void ASaveTriedAgainAfterAFailureSendsEachNewFileOnce()
+        {
+            var t = AppSession.SignedIn();
+            Add(t, "Anele Dlamini");
+            t.Run("tap edit", "Save and Keep", "tap camera", Photo);
+
+            Assert.Contains("[alert] Could not update task", Offline(t, "tap save", ""));
+            t.Run("tap save");
+
+            Assert.Contains("Images" + Environment.NewLine + "list: 1 row", t.Show());
         }
 
         [Fact]
