@@ -23,12 +23,12 @@ namespace GarroVia.Core.Services.APIServices
         }
 
         /// <summary>
-        /// Builds the download URL for a stored file. The file name is inserted as given and is not
-        /// URL-encoded here.
+        /// Builds the download URL for a stored file. The file name is URL-encoded, so a name
+        /// with '&', '#' or '+' reaches the server as it is.
         /// </summary>
         public string GetFileUrl(Guid locationId, string fileName)
         {
-            return $"{GlobalSetting.Instance.AttachmentsEndpoint}/file?locationId={locationId}&fileName={fileName}";
+            return $"{GlobalSetting.Instance.AttachmentsEndpoint}/file?locationId={locationId}&fileName={Uri.EscapeDataString(fileName)}";
         }
 
         /// <summary>
@@ -88,7 +88,7 @@ namespace GarroVia.Core.Services.APIServices
             {
                 // Any exception, including a failed HTTP call, is converted into a ResponseObject
                 // whose only content is the message.
-                return await _requestProvider.DeleteAsync<ResponseObject<string>>($"{GlobalSetting.Instance.AttachmentsEndpoint}/file?locationId={locationId}&fileName={fileName}", token);
+                return await _requestProvider.DeleteAsync<ResponseObject<string>>($"{GlobalSetting.Instance.AttachmentsEndpoint}/file?locationId={locationId}&fileName={Uri.EscapeDataString(fileName)}", token);
             }
             catch (Exception ex)
             {
