@@ -297,8 +297,16 @@ namespace GarroVia.Core.ViewModels
             if (pageResult.Total > DisplaySites.Count)
             {
                 IsPaging = true;
+                var loaded = pageResult;
                 page = page + 1;
                 await GetSites();
+                // A page that failed or was cancelled leaves pageResult as it was, so page steps
+                // back and the next scroll asks for it again, unless a newer filter has meanwhile
+                // started again from page 1.
+                if (pageResult == loaded && page > 1)
+                {
+                    page--;
+                }
                 IsPaging = false;
             }
         }

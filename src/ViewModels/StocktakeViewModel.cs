@@ -509,6 +509,11 @@ namespace GarroVia.Core.ViewModels
                         }
                     }
                 }
+                else if (_uncheckedTyresPage > 1)
+                {
+                    // A next page that failed is asked for again on the next load.
+                    _uncheckedTyresPage--;
+                }
             }
             catch (TaskCanceledException) { }
             // Runs after success, failure and cancellation, but clears the loading flag only for
@@ -639,6 +644,11 @@ namespace GarroVia.Core.ViewModels
                         }
                     }
                 }
+                else if (_checkedTyresPage > 1)
+                {
+                    // A next page that failed is asked for again on the next load.
+                    _checkedTyresPage--;
+                }
             }
             catch (TaskCanceledException) { }
             if (checkedCts == tokenSource)
@@ -761,6 +771,11 @@ namespace GarroVia.Core.ViewModels
                             InvalidTyres.Add(tyre);
                         }
                     }
+                }
+                else if (_invalidTyresPage > 1)
+                {
+                    // A next page that failed is asked for again on the next load.
+                    _invalidTyresPage--;
                 }
             }
             catch (TaskCanceledException) { }

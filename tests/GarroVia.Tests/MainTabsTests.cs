@@ -117,7 +117,7 @@ namespace GarroVia.Tests
         }
 
         [Fact]
-        public void SitesNextPageWaitsForAFirstPageAndForThePageStillLoading()
+        public void SitesNextPageWaitsForAFirstPageAndForThePageStillLoadingAndComesAgainAfterAFailure()
         {
             WithMore(Store.Sites, i => new Site { Id = 9000 + i, Name = $"Bulk {i:00}", SiteTypeId = 1 }, () =>
             {
@@ -131,6 +131,9 @@ namespace GarroVia.Tests
 
                 Store.AccessTokens[token] = user;
                 Assert.Contains("list lvSites: 30 rows", Screen(t, "refresh lvSites"));
+                Store.AccessTokens.Remove(token);
+                t.Run("scroll lvSites");
+                Store.AccessTokens[token] = user;
                 t.OnUi(() => { vm.LoadNext(); vm.LoadNext(); });
                 Assert.Contains("list lvSites: " + Rows(Store.Sites.Count(x => x.IsActive)), t.Show());
             });
