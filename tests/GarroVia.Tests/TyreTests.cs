@@ -1,8 +1,15 @@
+using GarroVia.Core;
+using GarroVia.Core.Services.APIServices;
+using GarroVia.Core.Services.APIServices.Interfaces;
 using GarroVia.Core.ViewModels;
+using GarroVia.Core.ViewModels.Base;
 using GarroVia.Host;
+using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Xunit;
+using ApiTyre = GarroVia.Api.Tyre;
 
 namespace GarroVia.Tests
 {
@@ -15,6 +22,13 @@ namespace GarroVia.Tests
             AppSession.Store.TyreObservations.Add(o);
             return o;
         }
+
+        /// <summary>A tyre of the given serial in the store, with no location.</summary>
+        static ApiTyre Tyre(string serial) => new ApiTyre
+        {
+            Id = AppSession.Store.NextId(), Serial = serial, SizeId = 1, Lives = { new GarroVia.Api.Life { Id = AppSession.Store.NextId(), PatternId = 1 } },
+            Location = new GarroVia.Api.Loc { Type = GarroVia.Api.LocationType.None }
+        };
 
         [Fact]
         public void ATyreShowsItsDetailsAndObservationsAndOpensItsVehicle()
@@ -134,6 +148,22 @@ namespace GarroVia.Tests
 
             Assert.Empty(t.App.MainPage.Navigation.ModalStack);
             Assert.Equal("BRG2006", add.Tyre?.Serial);
+        }
+
+        [Fact]
+        public void ASearchWithAnAmpersandAndAPlusFindsTheTyreOfThatSerial()
+        {
+            var tyre = Tyre("T6 R&D+1");
+            AppSession.Store.Tyres.Add(tyre);
+            try
+            {
+                var t = AppSession.SignedIn();
+                t.Run("tab Tyres", "type Search R&D+1", "enter Search");
+                var screen = t.Show();
+                Assert.Contains("list lvTyres: 1 row", screen);
+                Assert.Contains("T6 R&D+1", screen);
+            }
+            finally { AppSession.Store.Tyres.Remove(tyre); }
         }
     }
 }

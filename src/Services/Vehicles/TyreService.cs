@@ -41,8 +41,9 @@ namespace GarroVia.Core.Services.Vehicles
                 uri += $"&page={page}";
             if (pageSize.HasValue)
                 uri += $"&pageSize={pageSize}";
+            // The search text is escaped, so "&", "#", "+" or "=" in it stay part of the term.
             if (!string.IsNullOrEmpty(search))
-                uri += $"&search={search}";
+                uri += $"&search={Uri.EscapeDataString(search)}";
             if (casingId.HasValue)
                 uri += $"&casingId={casingId}";
             if (patternId.HasValue)
