@@ -14,8 +14,8 @@ namespace GarroVia.Core.Services.APIServices
         private readonly IRequestProvider _requestProvider;
 
         /// <summary>
-        /// Set on the first successful fetch and never invalidated. Later calls ignore the token
-        /// and return this list.
+        /// Set on the first successful fetch and cleared when a pattern is added. While it is set,
+        /// calls ignore the token and return this list.
         /// </summary>
         public List<Pattern> PatternsCache { get; set; }
 
@@ -30,10 +30,11 @@ namespace GarroVia.Core.Services.APIServices
 
             try
             {
-                // Posted without a token. The new pattern is not added to PatternsCache, so cached
-                // lists stay stale.
+                // Posted without a token. The cache is cleared, so the next fetch includes the new
+                // pattern.
                 var result = await _requestProvider.PostAsync<Pattern>($"{GlobalSetting.Instance.PatternsEndpoint}", Pattern);
 
+                PatternsCache = null;
                 response.Data = result;
                 response.IsSuccess = true;
                 response.Message = "Pattern added.";
