@@ -7,6 +7,7 @@ using GarroVia.Core.ViewModels.Base;
 using Newtonsoft.Json;
 using System;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
@@ -139,8 +140,8 @@ namespace GarroVia.Core.ViewModels
                 _selectedMake = value;
                 RaisePropertyChanged(() => SelectedMake);
                 CanAddCalc();
-                // A new make rebuilds the pattern list. The current pattern is cleared only when
-                // the make is cleared, not when it changes to another make.
+                // A new make rebuilds the pattern list and clears the current pattern, so no
+                // pattern of another make stays chosen.
                 CalcPatterns();
             }
         }
@@ -418,36 +419,37 @@ namespace GarroVia.Core.ViewModels
 
         private void CanAddCalc()
         {
-            // Dots become commas before parsing, so with a comma-decimal culture "8.5" parses as
-            // 8,5. With a dot-decimal culture the comma may be read as a group separator instead.
-            // StartDate is a DateTime, so the null check always passes. OTD must not be null here.
-            CanAdd = !string.IsNullOrEmpty(Serial) && !(SelectedSize == null) && !(SelectedMake == null) && !(SelectedPattern == null) && !(StartDate == null) && !(SelectedSite == null) && !(SelectedSiteType == null) && double.TryParse(OTD.Replace(".", ","), out _);
+            // Commas become dots and parsing uses the invariant culture, so "8,5" and "8.5" both
+            // give 8.5 in any culture. StartDate is a DateTime, so the null check always passes.
+            // OTD must not be null here.
+            CanAdd = !string.IsNullOrEmpty(Serial) && !(SelectedSize == null) && !(SelectedMake == null) && !(SelectedPattern == null) && !(StartDate == null) && !(SelectedSite == null) && !(SelectedSiteType == null) && double.TryParse(OTD.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out _);
         }
 
         private void CalcPatterns()
         {
-            if (SelectedMake == null)
+            // No make, or no pattern list loaded, gives an empty list.
+            if (SelectedMake == null || _originalPatterns == null)
             {
                 Patterns = new ObservableCollection<Pattern>();
                 SelectedPattern = null;
             }
             else
             {
-                // This throws if the pattern load failed, because _originalPatterns is still null.
                 Patterns = new ObservableCollection<Pattern>(_originalPatterns.Where(x => x.MakeId == SelectedMake.Id));
+                SelectedPattern = null;
             }
         }
 
         private void CalcSites()
         {
-            if (SelectedSiteType == null)
+            // No site type, or no site list loaded, gives an empty list.
+            if (SelectedSiteType == null || _originalSites == null)
             {
                 Sites = new ObservableCollection<Site>();
                 SelectedSite = null;
             }
             else
             {
-                // This throws if the site load failed, because _originalSites is still null.
                 Sites = new ObservableCollection<Site>(_originalSites.Where(x => x.SiteTypeId == SelectedSiteType.Id));
             }
         }
@@ -467,7 +469,7 @@ namespace GarroVia.Core.ViewModels
             double originalTreadDepth = 0;
             if (!string.IsNullOrEmpty(OTD))
             {
-                if (double.TryParse(OTD.Replace(".", ","), out double depth))
+                if (double.TryParse(OTD.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out double depth))
                 {
                     originalTreadDepth = depth;
                 }
@@ -478,12 +480,12 @@ namespace GarroVia.Core.ViewModels
                 }
             }
 
-            // An empty purchase price is sent as 0 and goes through the same dot-to-comma parsing
+            // An empty purchase price is sent as 0 and goes through the same comma-to-dot parsing
             // as OTD.
             double purchasePrice = 0;
             if (!string.IsNullOrEmpty(PurchasePrice))
             {
-                if (double.TryParse(PurchasePrice.Replace(".", ","), out double cost))
+                if (double.TryParse(PurchasePrice.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out double cost))
                 {
                     purchasePrice = cost;
                 }

@@ -96,12 +96,12 @@ namespace GarroVia.Core.ViewModels
         public override async Task InitializeAsync(object navigationData)
         {
             IsBusy = true;
-            // Sizes must be loaded before the tyre's size is looked up in them. SingleOrDefault
-            // gives null when no size matches, which leaves CanEdit false.
+            // Sizes must be loaded before the tyre's size is looked up in them. A failed load, or
+            // no matching size, gives null, which leaves CanEdit false.
             await GetSizes();
             Tyre = navigationData as Tyre;
             Serial = Tyre.Serial;
-            SelectedSize = Sizes.SingleOrDefault(x => x.Id == Tyre.SizeId);
+            SelectedSize = Sizes?.SingleOrDefault(x => x.Id == Tyre.SizeId);
             IsBusy = false;
         }
 

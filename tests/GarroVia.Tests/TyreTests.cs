@@ -30,6 +30,14 @@ namespace GarroVia.Tests
             Location = new GarroVia.Api.Loc { Type = GarroVia.Api.LocationType.None }
         };
 
+        /// <summary>Runs work with the app's calls going to a closed loopback port, then points them back.</summary>
+        static void Offline(Action work)
+        {
+            GlobalSetting.Instance.BaseEndpoint = "http://127.0.0.1:1";
+            try { work(); }
+            finally { GlobalSetting.Instance.BaseEndpoint = AppSession.ApiBase.TrimEnd('/'); }
+        }
+
         [Fact]
         public void ATyreShowsItsDetailsAndObservationsAndOpensItsVehicle()
         {
@@ -164,6 +172,44 @@ namespace GarroVia.Tests
                 Assert.Contains("T6 R&D+1", screen);
             }
             finally { AppSession.Store.Tyres.Remove(tyre); }
+        }
+
+        [Fact]
+        public void AddingATyreWithDotDecimalsStoresTheDepthAndCostAsTyped()
+        {
+            var t = AppSession.SignedIn();
+            var culture = CultureInfo.DefaultThreadCurrentCulture;
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.GetCultureInfo("en-US");
+            try
+            {
+                t.Run("tab Tyres", "tap +", "type Serial T6-DOT", "pick Size 315", "pick Make Michelin", "pick Pattern X Multi D",
+                    "type \"Original Tread Depth\" 8.5", "pick \"Site Type\" Depot", "pick Site Cape Town Depot", "type R 1234.50", "tap save");
+            }
+            finally { CultureInfo.DefaultThreadCurrentCulture = culture; }
+
+            var life = AppSession.Store.Tyres.Single(x => x.Serial == "T6-DOT").Lives[0];
+            Assert.Equal((8.5, 1234.5), (life.OriginalTreadDepth, life.PurchaseCost));
+        }
+
+        [Fact]
+        public void EditAndAddTyreStayUsableWhenTheirListsFailToLoad()
+        {
+            var t = AppSession.OpenTyre("DUN3002");
+            ((SizeService)ViewModelLocator.Resolve<ISizeService>()).SizesCache = null;
+            Offline(() => t.Run("tap Edit"));
+            Assert.False(Assert.IsType<EditTyreViewModel>(t.CurrentPage.BindingContext).IsBusy);
+
+            AppSession.Store.Stocktakes.RemoveAll(x => x.SiteId == 2 && x.Status != GarroVia.Api.StockTakeStatus.Completed);
+            t = AppSession.SignedIn();
+            t.Run("tab Sites", "select lvSites Johannesburg Depot", "tap Start New Stocktake", "ok", "tab UncheckedView");
+            ((PatternService)ViewModelLocator.Resolve<IPatternService>()).PatternsCache = null;
+            string output = null;
+            try { Offline(() => output = t.Run("tap Add new stock", "pick Make Michelin")); }
+            finally { AppSession.Store.Stocktakes.RemoveAll(x => x.SiteId == 2 && x.Status == GarroVia.Api.StockTakeStatus.InProgress); }
+
+            Assert.DoesNotContain("error", output);
+            Assert.False(Assert.IsType<AddTyreViewModel>(t.CurrentPage.BindingContext).IsBusy);
+            Assert.Contains("picker Pattern: (none)  []", t.Show());
         }
     }
 }
