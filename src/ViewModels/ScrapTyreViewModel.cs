@@ -225,6 +225,8 @@ namespace GarroVia.Core.ViewModels
             // Goes through the setter, which runs CanScrapCalc. With the value true, CanScrap ends
             // up false until a type and a failure are chosen.
             MaintainHistory = true;
+            // The photo goes through its setter too, which also clears ImagePath.
+            MediaFile = null;
 
             // Both lists load in parallel. Each one is fetched only while still null, so later
             // visits reuse the cached lists.
@@ -288,9 +290,10 @@ namespace GarroVia.Core.ViewModels
                 return;
             }
 
-            // Filtered from the cached full list. The selected failure is kept even if it no
-            // longer belongs to the new type.
+            // Filtered from the cached full list. The selected failure is cleared, so a failure of
+            // the old type cannot remain selected.
             Failures = new ObservableCollection<Failure>(_originalFailures.Where(x => x.FailureTypeId == SelectedFailureType.Id));
+            SelectedFailure = null;
         }
 
         private async void TakePhoto()
