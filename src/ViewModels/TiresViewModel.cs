@@ -509,19 +509,26 @@ namespace GarroVia.Core.ViewModels
         /// </summary>
         public async void LoadNext()
         {
-            // Skipped while a full reload is running, so a page request cannot mix with a reset
-            // list. Before any successful fetch pageResult is null, which initialized normally
-            // rules out.
-            if (!initialized || IsBusy) { return; }
+            // Skipped while a full reload or another page is running, so a page request cannot mix
+            // with a reset list or advance the page twice.
+            if (!initialized || IsBusy || IsPaging) { return; }
 
-            // Requests more only while the server total is above the rows shown. With Total 75 and
-            // pageSize 30, pages 1 to 3 load 30, 30 and 15 rows, then 75 is not above 75 and
-            // paging stops.
-            if (pageResult.Total > DisplayTyres.Count)
+            // Before any successful fetch pageResult is null, and nothing is paged. Requests more
+            // only while the server total is above the rows shown and the last page was not the
+            // server's last. With Total 75 and pageSize 30, pages 1 to 3 load 30, 30 and 15 rows,
+            // then 75 is not above 75 and paging stops.
+            if (pageResult != null && pageResult.Total > DisplayTyres.Count && pageResult.Page < pageResult.PageCount)
             {
                 IsPaging = true;
                 page++;
+                var last = pageResult;
                 await GetTyres();
+                // A page that failed or was cancelled is asked for again on the next scroll, unless
+                // a newer SetFilter has started again from page one.
+                if (pageResult == last && page > 1)
+                {
+                    page--;
+                }
                 IsPaging = false;
             }
         }
@@ -538,7 +545,7 @@ namespace GarroVia.Core.ViewModels
             // filter result from reaching the list after a newer one.
             if (cts != null)
                 cts.Cancel(); // cancel any existing task
-            cts = new CancellationTokenSource();
+            var tokenSource = cts = new CancellationTokenSource();
 
             try
             {
@@ -555,7 +562,14 @@ namespace GarroVia.Core.ViewModels
                    siteId: SelectedSite?.Id,
                    locationType: SelectedLocationOption.Value,
                    inspected: SelectedInspectionOption.Value,
-                   cancellationToken: cts.Token);
+                   cancellationToken: tokenSource.Token);
+
+                // Cancelled by a newer request after the answer came: the newer one owns the list,
+                // cts and IsBusy.
+                if (tokenSource.IsCancellationRequested)
+                {
+                    return true;
+                }
 
                 if (result.IsSuccess)
                 {

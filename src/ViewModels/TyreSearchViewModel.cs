@@ -521,21 +521,29 @@ namespace GarroVia.Core.ViewModels
 
         public async Task LoadNext()
         {
-            // Paging is ignored until InitializeAsync finishes and while a filter reload is
-            // running. This stops a scroll from advancing the page on top of a reset to page 1.
-            if (!initialized || IsBusy)
+            // Paging is ignored until InitializeAsync finishes and while a filter reload or another
+            // page is running. This stops a scroll from advancing the page on top of a reset to
+            // page 1, or twice for one answer.
+            if (!initialized || IsBusy || IsPaging)
             {
                 return;
             }
 
-            // More pages exist only while the server's total exceeds what is shown. For example,
-            // with a total of 75 and a page size of 30, pages 1 to 3 load, and after that 75 is
-            // not greater than 75, so loading stops.
-            if (pageResult != null && pageResult.Total > DisplayTyres.Count)
+            // More pages exist only while the server's total exceeds what is shown and the last
+            // page was not the server's last. For example, with a total of 75 and a page size of
+            // 30, pages 1 to 3 load, and after that 75 is not greater than 75, so loading stops.
+            if (pageResult != null && pageResult.Total > DisplayTyres.Count && pageResult.Page < pageResult.PageCount)
             {
                 IsPaging = true;
                 page++;
+                var last = pageResult;
                 await GetTyres();
+                // A page that failed or was cancelled is asked for again on the next scroll, unless
+                // a newer SetFilter has started again from page 1.
+                if (pageResult == last && page > 1)
+                {
+                    page--;
+                }
                 IsPaging = false;
             }
         }
@@ -552,14 +560,21 @@ namespace GarroVia.Core.ViewModels
                 cts.Cancel();
             }
 
-            cts = new CancellationTokenSource();
+            var tokenSource = cts = new CancellationTokenSource();
             try
             {
                 var response = await _tyreService.GetTyresOverview(_settingsService.AuthAccessToken,
                     page, pageSize, SearchText, SelectedMake?.Id,
                     SelectedPattern?.Id, SelectedSize?.Id, SelectedVehicle?.Id,
                     SelectedActiveOption.Value, null, SelectedSite?.Id, SelectedLocationOption.Value,
-                    SelectedInspectionOption.Value, _stocktakeId, _stocktakeFound, _excludeSite, null, null, cts.Token);
+                    SelectedInspectionOption.Value, _stocktakeId, _stocktakeFound, _excludeSite, null, null, tokenSource.Token);
+
+                // Cancelled by a newer call after the answer came: the newer call owns the list,
+                // cts and IsBusy.
+                if (tokenSource.IsCancellationRequested)
+                {
+                    return true;
+                }
 
                 if (response.IsSuccess)
                 {

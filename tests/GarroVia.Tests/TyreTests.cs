@@ -211,5 +211,26 @@ namespace GarroVia.Tests
             Assert.False(Assert.IsType<AddTyreViewModel>(t.CurrentPage.BindingContext).IsBusy);
             Assert.Contains("picker Pattern: (none)  []", t.Show());
         }
+
+        [Fact]
+        public void TyreListsPageOnceForTwoScrollsAndAfterAFailedFirstLoad()
+        {
+            var bulk = Enumerable.Range(1, 31).Select(i => Tyre($"T6BULK{i:00}")).ToList();
+            AppSession.Store.Tyres.AddRange(bulk);
+            try
+            {
+                var t = AppSession.SignedIn();
+                Offline(() => t.Run("tab Tyres"));
+                var tires = (TiresViewModel)t.CurrentPage.BindingContext;
+                Assert.DoesNotContain("error", t.OnUi(() => tires.LoadNext()));
+
+                t.Run("tab Tasks", "tap +", "tap Attach Tyre");
+                var search = (TyreSearchViewModel)t.CurrentPage.BindingContext;
+                Assert.Contains("list lvTyres: 30 rows", t.Show());
+                t.OnUi(() => { _ = search.LoadNext(); _ = search.LoadNext(); });
+                Assert.Contains($"list lvTyres: {Math.Min(60, AppSession.Store.Tyres.Count(x => x.IsActive))} rows", t.Show());
+            }
+            finally { AppSession.Store.Tyres.RemoveAll(bulk.Contains); }
+        }
     }
 }
