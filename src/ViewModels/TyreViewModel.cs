@@ -309,9 +309,13 @@ namespace GarroVia.Core.ViewModels
                     new List<int> {TyreId}, _settingsService.AuthAccessToken);
                 if (tyreObservationRequest.IsSuccess)
                 {
-                    // An unsuccessful search keeps the previous collection, which is null after
-                    // Mark as resolved.
                     TyreObservations = new ObservableCollection<TyreObservation>(tyreObservationRequest.Data.Data);
+                }
+                else
+                {
+                    // The previous collection stays (null after Mark as resolved), so the service's
+                    // message says why no observations are shown.
+                    await DialogService.ShowAlertAsync(tyreObservationRequest.Message, "", "Close");
                 }
             }
             catch (Exception)
