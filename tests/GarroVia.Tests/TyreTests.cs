@@ -1,8 +1,15 @@
+using GarroVia.Core;
+using GarroVia.Core.Services.APIServices;
+using GarroVia.Core.Services.APIServices.Interfaces;
 using GarroVia.Core.ViewModels;
+using GarroVia.Core.ViewModels.Base;
 using GarroVia.Host;
+using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Xunit;
+using ApiTyre = GarroVia.Api.Tyre;
 
 namespace GarroVia.Tests
 {
@@ -14,6 +21,21 @@ namespace GarroVia.Tests
             var o = new GarroVia.Api.TyreObservation { Id = AppSession.Store.NextId(), TyreId = tyreId, ObservationActionId = 4 };
             AppSession.Store.TyreObservations.Add(o);
             return o;
+        }
+
+        /// <summary>A tyre of the given serial in the store, with no location.</summary>
+        static ApiTyre Tyre(string serial) => new ApiTyre
+        {
+            Id = AppSession.Store.NextId(), Serial = serial, SizeId = 1, Lives = { new GarroVia.Api.Life { Id = AppSession.Store.NextId(), PatternId = 1 } },
+            Location = new GarroVia.Api.Loc { Type = GarroVia.Api.LocationType.None }
+        };
+
+        /// <summary>Runs work with the app's calls going to a closed loopback port, then points them back.</summary>
+        static void Offline(Action work)
+        {
+            GlobalSetting.Instance.BaseEndpoint = "http://127.0.0.1:1";
+            try { work(); }
+            finally { GlobalSetting.Instance.BaseEndpoint = AppSession.ApiBase.TrimEnd('/'); }
         }
 
         [Fact]
@@ -134,6 +156,81 @@ namespace GarroVia.Tests
 
             Assert.Empty(t.App.MainPage.Navigation.ModalStack);
             Assert.Equal("BRG2006", add.Tyre?.Serial);
+        }
+
+        [Fact]
+        public void ASearchWithAnAmpersandAndAPlusFindsTheTyreOfThatSerial()
+        {
+            var tyre = Tyre("T6 R&D+1");
+            AppSession.Store.Tyres.Add(tyre);
+            try
+            {
+                var t = AppSession.SignedIn();
+                t.Run("tab Tyres", "type Search R&D+1", "enter Search");
+                var screen = t.Show();
+                Assert.Contains("list lvTyres: 1 row", screen);
+                Assert.Contains("T6 R&D+1", screen);
+            }
+            finally { AppSession.Store.Tyres.Remove(tyre); }
+        }
+
+        [Fact]
+        public void AddingATyreWithDotDecimalsStoresTheDepthAndCostAsTyped()
+        {
+            var t = AppSession.SignedIn();
+            var culture = CultureInfo.DefaultThreadCurrentCulture;
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.GetCultureInfo("en-US");
+            try
+            {
+                t.Run("tab Tyres", "tap +", "type Serial T6-DOT", "pick Size 315", "pick Make Michelin", "pick Pattern X Multi D",
+                    "type \"Original Tread Depth\" 8.5", "pick \"Site Type\" Depot", "pick Site Cape Town Depot", "type R 1234.50", "tap save");
+            }
+            finally { CultureInfo.DefaultThreadCurrentCulture = culture; }
+
+            var life = AppSession.Store.Tyres.Single(x => x.Serial == "T6-DOT").Lives[0];
+            Assert.Equal((8.5, 1234.5), (life.OriginalTreadDepth, life.PurchaseCost));
+        }
+
+        [Fact]
+        public void EditAndAddTyreStayUsableWhenTheirListsFailToLoad()
+        {
+            var t = AppSession.OpenTyre("DUN3002");
+            ((SizeService)ViewModelLocator.Resolve<ISizeService>()).SizesCache = null;
+            Offline(() => t.Run("tap Edit"));
+            Assert.False(Assert.IsType<EditTyreViewModel>(t.CurrentPage.BindingContext).IsBusy);
+
+            AppSession.Store.Stocktakes.RemoveAll(x => x.SiteId == 2 && x.Status != GarroVia.Api.StockTakeStatus.Completed);
+            t = AppSession.SignedIn();
+            t.Run("tab Sites", "select lvSites Johannesburg Depot", "tap Start New Stocktake", "ok", "tab UncheckedView");
+            ((PatternService)ViewModelLocator.Resolve<IPatternService>()).PatternsCache = null;
+            string output = null;
+            try { Offline(() => output = t.Run("tap Add new stock", "pick Make Michelin")); }
+            finally { AppSession.Store.Stocktakes.RemoveAll(x => x.SiteId == 2 && x.Status == GarroVia.Api.StockTakeStatus.InProgress); }
+
+            Assert.DoesNotContain("error", output);
+            Assert.False(Assert.IsType<AddTyreViewModel>(t.CurrentPage.BindingContext).IsBusy);
+            Assert.Contains("picker Pattern: (none)  []", t.Show());
+        }
+
+        [Fact]
+        public void TyreListsPageOnceForTwoScrollsAndAfterAFailedFirstLoad()
+        {
+            var bulk = Enumerable.Range(1, 31).Select(i => Tyre($"T6BULK{i:00}")).ToList();
+            AppSession.Store.Tyres.AddRange(bulk);
+            try
+            {
+                var t = AppSession.SignedIn();
+                Offline(() => t.Run("tab Tyres"));
+                var tires = (TiresViewModel)t.CurrentPage.BindingContext;
+                Assert.DoesNotContain("error", t.OnUi(() => tires.LoadNext()));
+
+                t.Run("tab Tasks", "tap +", "tap Attach Tyre");
+                var search = (TyreSearchViewModel)t.CurrentPage.BindingContext;
+                Assert.Contains("list lvTyres: 30 rows", t.Show());
+                t.OnUi(() => { _ = search.LoadNext(); _ = search.LoadNext(); });
+                Assert.Contains($"list lvTyres: {Math.Min(60, AppSession.Store.Tyres.Count(x => x.IsActive))} rows", t.Show());
+            }
+            finally { AppSession.Store.Tyres.RemoveAll(bulk.Contains); }
         }
     }
 }
