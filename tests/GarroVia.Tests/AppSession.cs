@@ -87,6 +87,15 @@ namespace GarroVia.Tests
             return terminal;
         }
 
+        /// <summary>Runs the lines with the app's server on a closed loopback port (a network failure); the server comes back after.</summary>
+        public static string Offline(this Terminal terminal, params string[] lines)
+        {
+            var server = Core.GlobalSetting.Instance.BaseEndpoint;
+            Core.GlobalSetting.Instance.BaseEndpoint = "http://127.0.0.1:1";
+            try { return terminal.Run(lines); }
+            finally { Core.GlobalSetting.Instance.BaseEndpoint = server; }
+        }
+
         /// <summary>Runs work on the app's UI thread and returns what the terminal printed meanwhile.</summary>
         public static string OnUi(this Terminal terminal, Action action)
         {

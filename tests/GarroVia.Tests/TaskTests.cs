@@ -1,4 +1,3 @@
-using GarroVia.Core;
 using GarroVia.Core.ViewModels;
 using GarroVia.Host;
 using GarroVia.Services;
@@ -32,15 +31,6 @@ namespace GarroVia.Tests
         }
 
         static Api.TaskItem Latest(string title) => AppSession.Store.Tasks.Last(x => x.Title == title);
-
-        /// <summary>Runs the lines with the app's server on a closed loopback port (a network failure); the server comes back after.</summary>
-        static string Offline(Terminal t, params string[] lines)
-        {
-            var server = GlobalSetting.Instance.BaseEndpoint;
-            GlobalSetting.Instance.BaseEndpoint = "http://127.0.0.1:1";
-            try { return t.Run(lines); }
-            finally { GlobalSetting.Instance.BaseEndpoint = server; }
-        }
 
         /// <summary>Drops the file uploaded last from the server's store, so that deleting it fails.</summary>
         static void DropLastFile() => AppSession.Store.Files.RemoveAt(AppSession.Store.Files.Count - 1);
@@ -190,7 +180,7 @@ namespace GarroVia.Tests
             Add(t, "Anele Dlamini");
             t.Run("tap edit", "Save and Keep", "tap camera", Photo);
 
-            Assert.Contains("[alert] Could not update task", Offline(t, "tap save", ""));
+            Assert.Contains("[alert] Could not update task", t.Offline("tap save", ""));
             t.Run("tap save");
 
             Assert.Contains("Images" + Environment.NewLine + "list: 1 row", t.Show());
@@ -209,7 +199,7 @@ namespace GarroVia.Tests
                 t.Run("tab Tasks", "type Search Paged", "enter Search");
                 Assert.Contains("list lvlTasks: 30 rows", t.Show());
 
-                Offline(t, "scroll lvlTasks", "");
+                t.Offline("scroll lvlTasks", "");
                 t.Run("scroll lvlTasks");
 
                 Assert.Contains("list lvlTasks: 31 rows", t.Show());

@@ -1,4 +1,3 @@
-using GarroVia.Core;
 using GarroVia.Core.Services.APIServices;
 using GarroVia.Core.Services.APIServices.Interfaces;
 using GarroVia.Core.ViewModels;
@@ -29,14 +28,6 @@ namespace GarroVia.Tests
             Id = AppSession.Store.NextId(), Serial = serial, SizeId = 1, Lives = { new GarroVia.Api.Life { Id = AppSession.Store.NextId(), PatternId = 1 } },
             Location = new GarroVia.Api.Loc { Type = GarroVia.Api.LocationType.None }
         };
-
-        /// <summary>Runs work with the app's calls going to a closed loopback port, then points them back.</summary>
-        static void Offline(Action work)
-        {
-            GlobalSetting.Instance.BaseEndpoint = "http://127.0.0.1:1";
-            try { work(); }
-            finally { GlobalSetting.Instance.BaseEndpoint = AppSession.ApiBase.TrimEnd('/'); }
-        }
 
         [Fact]
         public void ATyreShowsItsDetailsAndObservationsAndOpensItsVehicle()
@@ -196,7 +187,7 @@ namespace GarroVia.Tests
         {
             var t = AppSession.OpenTyre("DUN3002");
             ((SizeService)ViewModelLocator.Resolve<ISizeService>()).SizesCache = null;
-            Offline(() => t.Run("tap Edit"));
+            t.Offline("tap Edit");
             Assert.False(Assert.IsType<EditTyreViewModel>(t.CurrentPage.BindingContext).IsBusy);
 
             AppSession.Store.Stocktakes.RemoveAll(x => x.SiteId == 2 && x.Status != GarroVia.Api.StockTakeStatus.Completed);
@@ -204,7 +195,7 @@ namespace GarroVia.Tests
             t.Run("tab Sites", "select lvSites Johannesburg Depot", "tap Start New Stocktake", "ok", "tab UncheckedView");
             ((PatternService)ViewModelLocator.Resolve<IPatternService>()).PatternsCache = null;
             string output = null;
-            try { Offline(() => output = t.Run("tap Add new stock", "pick Make Michelin")); }
+            try { output = t.Offline("tap Add new stock", "pick Make Michelin"); }
             finally { AppSession.Store.Stocktakes.RemoveAll(x => x.SiteId == 2 && x.Status == GarroVia.Api.StockTakeStatus.InProgress); }
 
             Assert.DoesNotContain("error", output);
@@ -220,7 +211,7 @@ namespace GarroVia.Tests
             try
             {
                 var t = AppSession.SignedIn();
-                Offline(() => t.Run("tab Tyres"));
+                t.Offline("tab Tyres");
                 var tires = (TiresViewModel)t.CurrentPage.BindingContext;
                 Assert.DoesNotContain("error", t.OnUi(() => tires.LoadNext()));
 

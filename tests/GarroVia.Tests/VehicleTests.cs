@@ -187,7 +187,6 @@ namespace GarroVia.Tests
         {
             var more = Enumerable.Range(1, 31).Select(i => new Api.Vehicle { Id = 9200 + i, Name = $"Paged {i:00}", Registration = $"PG {i:00}" }).ToList();
             S.Vehicles.AddRange(more);
-            var api = GlobalSetting.Instance.BaseEndpoint;
             try
             {
                 var t = AppSession.SignedIn();
@@ -195,9 +194,7 @@ namespace GarroVia.Tests
                 void FailedThenLoaded()
                 {
                     Assert.Contains("list lvVehicles: 30 rows", t.Show());
-                    GlobalSetting.Instance.BaseEndpoint = "http://127.0.0.1:1";
-                    t.Run("scroll lvVehicles");
-                    GlobalSetting.Instance.BaseEndpoint = api;
+                    t.Offline("scroll lvVehicles");
                     Assert.Contains($"list lvVehicles: {active} rows", t.Run("scroll lvVehicles", "show"));
                 }
                 FailedThenLoaded();
@@ -205,11 +202,7 @@ namespace GarroVia.Tests
                 Assert.IsType<VehicleSearchViewModel>(t.CurrentPage.BindingContext);
                 FailedThenLoaded();
             }
-            finally
-            {
-                GlobalSetting.Instance.BaseEndpoint = api;
-                S.Vehicles.RemoveAll(more.Contains);
-            }
+            finally { S.Vehicles.RemoveAll(more.Contains); }
         }
     }
 }
