@@ -362,11 +362,9 @@ namespace GarroVia.Core.ViewModels
             }
             // Reached after success or a failed response. Both clear cts and IsBusy, so a failed
             // load does not leave the list stuck busy.
-            if (cts == tokenSource)
-            {
-                cts = null;
-                IsBusy = false;
-            }
+            cts = null;
+
+            IsBusy = false;
             return false;
         }
         #endregion

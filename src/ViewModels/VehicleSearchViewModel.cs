@@ -382,13 +382,8 @@ namespace GarroVia.Core.ViewModels
             {
                 return true;
             }
-            // A newer call owns cts and IsBusy from the moment it starts, so only the newest call
-            // clears them.
-            if (cts == tokenSource)
-            {
-                cts = null;
-                IsBusy = false;
-            }
+            cts = null;
+            IsBusy = false;
             return false;
         }
     }

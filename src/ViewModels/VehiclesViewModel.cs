@@ -394,11 +394,8 @@ namespace GarroVia.Core.ViewModels
             }
 
 
-            if (cts == tokenSource)
-            {
-                cts = null;
-                IsBusy = false;
-            }
+            cts = null;
+            IsBusy = false;
             return false;
         }
 
