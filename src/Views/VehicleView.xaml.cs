@@ -236,7 +236,7 @@ namespace GarroVia.Core.Views
                     old?.Dispose();
             bitmaps = new Dictionary<string, SKBitmap>();
 
-            var client = new HttpClient();
+            using var client = new HttpClient();
 
             foreach (var item in vehicle.Axles)
             {

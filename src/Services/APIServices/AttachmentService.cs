@@ -46,11 +46,11 @@ namespace GarroVia.Core.Services.APIServices
 
             try
             {
-                HttpClient client = new HttpClient();
+                using HttpClient client = new HttpClient();
 
                 client.DefaultRequestHeaders.Add("Authorization", "Bearer " + token);
 
-                MultipartFormDataContent data = new MultipartFormDataContent();
+                using MultipartFormDataContent data = new MultipartFormDataContent();
 
                 ByteArrayContent byteContent = new ByteArrayContent(content);
 
@@ -62,7 +62,7 @@ namespace GarroVia.Core.Services.APIServices
 
                 string url = $"{GlobalSetting.Instance.AttachmentsEndpoint}/file?locationId={locationId}";
 
-                var response = await client.PostAsync(url, data);
+                using var response = await client.PostAsync(url, data);
 
                 // A non-success status throws here, so the catch turns it into a failed result
                 // instead of attempting to parse an error body.

@@ -22,7 +22,8 @@ namespace GarroVia.Core.Services.AudioManager
                 case Sound.ScanBeep:
                     filename = "scan_sound.wav";
                     // The stream is reopened from the embedded resource on every play and replaces
-                    // the previous one.
+                    // the previous one, which the player has already read and which is disposed.
+                    ScanSoundStream?.Dispose();
                     ScanSoundStream = GetStreamFromFile(filename);
                     player.Load(ScanSoundStream);
 

@@ -74,11 +74,11 @@ namespace GarroVia.Core.Services.Identity
                 System.Collections.Generic.Dictionary<string, string>()
             {
                 {"grant_type", "refresh_token" },
-                {"refresh_token", RefreshToken },
+                {"refresh_token", WebUtility.UrlEncode(RefreshToken) },
                 {"scope", "openid email phone profile offline_access roles" }
             };
 
-            // Joins the pairs as key=value with "&". The refresh token is not encoded.
+            // Joins the pairs as key=value with "&". The refresh token is URL-encoded, as the body is sent form-encoded.
             var resultString = string.Join("&", authRequest.Select(x => $"{x.Key}={x.Value}"));
 
             try
