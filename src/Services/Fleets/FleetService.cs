@@ -29,7 +29,7 @@ namespace GarroVia.Core.Services.Fleets
             try
             {
                 // Page 1 with PageSize int.MaxValue asks for every fleet in a single page.
-                APIServices.FleetSearchBinding fleetSearchBinding = new APIServices.FleetSearchBinding()
+                Models.APIModels.FleetSearchBinding fleetSearchBinding = new Models.APIModels.FleetSearchBinding()
                 {
                     Page = 1,
                     PageSize = int.MaxValue

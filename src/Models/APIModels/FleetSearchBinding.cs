@@ -4,7 +4,7 @@ using GarroVia.Core.Services.APIServices.Interfaces;
 using GarroVia.Core.Services.RequestProvider;
 using System.Collections.Generic;
 
-namespace GarroVia.Core.Services.APIServices
+namespace GarroVia.Core.Models.APIModels
 {
     /// <summary>
     /// Paging request body. Null values leave paging to the server. Exclude lists ids to leave out
