@@ -90,19 +90,19 @@ namespace GarroVia
         /// </summary>
         private async void UpdateToken(string token)
         {
-            var _settingsService = ViewModelLocator.Resolve<ISettingsService>();
-            var _notificationTokenService = ViewModelLocator.Resolve<INotificationTokenService>();
+            var settingsService = ViewModelLocator.Resolve<ISettingsService>();
+            var notificationTokenService = ViewModelLocator.Resolve<INotificationTokenService>();
 
             // With no access token the refreshed push token is dropped; nothing here re-sends it
             // after a later sign-in.
-            if (!string.IsNullOrEmpty(_settingsService.AuthAccessToken))
+            if (!string.IsNullOrEmpty(settingsService.AuthAccessToken))
             {
-                await _notificationTokenService.AddOrUpdate(new AddNotificationToken()
+                await notificationTokenService.AddOrUpdate(new AddNotificationToken()
                 {
                     Token = token,
                     DeviceId = CrossDeviceInfo.Current.Id,
                     DeviceName = CrossDeviceInfo.Current.DeviceName
-                }, _settingsService.AuthAccessToken);
+                }, settingsService.AuthAccessToken);
             }
         }
 
