@@ -46,11 +46,11 @@ namespace GarroVia.Core.Services.Identity
                 { "scope", "openid email phone profile offline_access roles" }
             };
 
-            var resultString = string.Join("&", authRequest.Select(x => $"{x.Key}={x.Value}"));
+            var requestBody = string.Join("&", authRequest.Select(x => $"{x.Key}={x.Value}"));
 
             try
             {
-                var result = await _requestProvider.PostAsync<OpenIdConnectResponse>(GlobalSetting.Instance.TokenEndpoint, resultString, "", "");
+                var result = await _requestProvider.PostAsync<OpenIdConnectResponse>(GlobalSetting.Instance.TokenEndpoint, requestBody, "", "");
                 responseObject.Message = result.error;
                 responseObject.Data = result;
                 responseObject.IsSuccess = true;
@@ -79,11 +79,11 @@ namespace GarroVia.Core.Services.Identity
             };
 
             // Joins the pairs as key=value with "&". The refresh token is URL-encoded, as the body is sent form-encoded.
-            var resultString = string.Join("&", authRequest.Select(x => $"{x.Key}={x.Value}"));
+            var requestBody = string.Join("&", authRequest.Select(x => $"{x.Key}={x.Value}"));
 
             try
             {
-                var result = await _requestProvider.PostAsync<OpenIdConnectResponse>(GlobalSetting.Instance.TokenEndpoint, resultString, "", "");
+                var result = await _requestProvider.PostAsync<OpenIdConnectResponse>(GlobalSetting.Instance.TokenEndpoint, requestBody, "", "");
                 responseObject.Message = result.error;
                 responseObject.Data = result;
                 responseObject.IsSuccess = !string.IsNullOrEmpty(result.access_token);
@@ -127,13 +127,13 @@ namespace GarroVia.Core.Services.Identity
             // A 64-character verifier falls inside the 43 to 128 characters PKCE allows.
             _codeVerifier = RandomNumberGenerator.CreateUniqueId(64);
 
-            var challengeBytes = WinRTCrypto.HashAlgorithmProvider.OpenAlgorithm(HashAlgorithm.Sha256)
+            var challengeBuffer = WinRTCrypto.HashAlgorithmProvider.OpenAlgorithm(HashAlgorithm.Sha256)
                 .HashData(WinRTCrypto.CryptographicBuffer.CreateFromByteArray(Encoding.UTF8.GetBytes(_codeVerifier)));
 
-            byte[] formsChallengeBytes;
-            WinRTCrypto.CryptographicBuffer.CopyToByteArray(challengeBytes, out formsChallengeBytes);
+            byte[] challengeBytes;
+            WinRTCrypto.CryptographicBuffer.CopyToByteArray(challengeBuffer, out challengeBytes);
 
-            return Base64Url.Encode(formsChallengeBytes);
+            return Base64Url.Encode(challengeBytes);
         }
     }
 }
