@@ -40,8 +40,7 @@ namespace GarroVia.Core.Services.AudioManager
             var assembly = typeof(App).GetTypeInfo().Assembly;
             // The wav must be embedded under Assets in this assembly. Otherwise
             // GetManifestResourceStream returns null.
-            Stream s = assembly.GetManifestResourceStream("GarroVia.Core.Assets." + filename);
-            return s;
+            return assembly.GetManifestResourceStream("GarroVia.Core.Assets." + filename);
         }
     }
 }

@@ -230,8 +230,7 @@ namespace GarroVia.Core.Services.Settings
 
             var decoder = new JWT.JwtDecoder(serializer, urlEncoder);
 
-            IDictionary<string, object> data = decoder.DecodeToObject<IDictionary<string, object>>(token);
-            return data;
+            return decoder.DecodeToObject<IDictionary<string, object>>(token);
         }
     }
 }
