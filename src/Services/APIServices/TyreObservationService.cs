@@ -37,7 +37,7 @@ namespace GarroVia.Core.Services.APIServices
                 // string.
                 return await _requestProvider.PostAsync<ResponseObject<PagedResult<TyreObservation>>>(
                     GlobalSetting.Instance.TyreObservationEndpoint + "/search",
-                    new TyreObservationSearchViewModel { InspectionId = InspectionId, LocationId = LocationId, Page = Page, PageSize = PageSize, Resolved = Resolved, TyreIds = tyreIds, TyreLifeId = TyreLifeId },
+                    new TyreObservationSearchBinding { InspectionId = InspectionId, LocationId = LocationId, Page = Page, PageSize = PageSize, Resolved = Resolved, TyreIds = tyreIds, TyreLifeId = TyreLifeId },
                     token);
             }
             catch (Exception ex)

@@ -1,12 +1,12 @@
 using System.Collections.Generic;
 
-namespace GarroVia.Core.ViewModels
+namespace GarroVia.Core.Models.APIModels
 {
     /// <summary>
     /// Query criteria for tyre observations; every member is nullable so an unset value can mean no
     /// filter on that field.
     /// </summary>
-    public class TyreObservationSearchViewModel
+    public class TyreObservationSearchBinding
     {
         public int? Page { get; set; }
 
