@@ -562,8 +562,6 @@ namespace GarroVia.Core.ViewModels
                 if (fileData is null)
                     return;
 
-
-                var fileName = fileData.FileName;
                 UserDialogs.Instance.ShowLoading("Uploading Attachment");
                 var uploadResult = await attachmentService.UploadFile(fileData.DataArray, fileData.FileName,
                     TaskBundle.Task.ProcessId, settingsService.AuthAccessToken);

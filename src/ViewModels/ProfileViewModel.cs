@@ -56,8 +56,6 @@ namespace GarroVia.Core.ViewModels
         {
             IsBusy = true;
 
-            string token = _settingsService.AuthAccessToken;
-
             IsBusy = false;
         }
 

@@ -239,8 +239,6 @@ namespace GarroVia.Core.ViewModels
                     new KeyValuePair<string, Priority?>("Priority: Low", Priority.Low)
                 };
             _selectedPriority = PriorityOptions[0];
-
-            var x = _settingsService.ProfileSettings;
         }
 
 
