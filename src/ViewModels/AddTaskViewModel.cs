@@ -461,9 +461,6 @@ namespace GarroVia.Core.ViewModels
                 var result = await accountService.GetUsers(null, null, settingsService.AuthAccessToken);
                 if (result.IsSuccess)
                 {
-                    // Assigns the value to itself and has no effect.
-                    result.Data = result.Data;
-
                     Users = new ObservableCollection<User>(result.Data);
                     IsBusy = false;
                     return;
