@@ -29,13 +29,7 @@ namespace GarroVia.Core.ViewModels
         private bool _loadingObservations;
         private ObservableCollection<TyreObservation> _tyreObservations;
 
-        private readonly IMakeService _makeService;
-        private readonly IPatternService _patternService;
-        private readonly ISizeService _sizeService;
         private readonly ISettingsService _settingsService;
-        private readonly ITyreService _tyreService;
-        private readonly IDialogService _dialogService;
-        private readonly IVehicleService _vehicleService;
         private readonly ITyreObservationService _tyreObservationService;
 
         public TirePosition TirePosition
@@ -145,15 +139,9 @@ namespace GarroVia.Core.ViewModels
 
         public ICommand OnInspect => new Command(async () => await Inspect());
 
-        public TirePositionViewModel(IVehicleService vehicleService, IDialogService dialogService, ITyreService tyreService, ISettingsService settingsService, IMakeService makeService, IPatternService patternService, ISizeService sizeService, ITyreObservationService tyreObservationService)
+        public TirePositionViewModel(ISettingsService settingsService, ITyreObservationService tyreObservationService)
         {
-            _vehicleService = vehicleService;
-            _dialogService = dialogService;
             _settingsService = settingsService;
-            _tyreService = tyreService;
-            _makeService = makeService;
-            _patternService = patternService;
-            _sizeService = sizeService;
             _tyreObservationService = tyreObservationService;
         }
 
