@@ -418,9 +418,9 @@ namespace GarroVia.Core.ViewModels
         {
             if ((navigationData != null))
             {
-                var tyre = ((AddTaskParameter)(navigationData));
-                this.Tyre = tyre.Tyre;
-                this.TyreObservationId = tyre.TyreObservationId;
+                var parameter = ((AddTaskParameter)(navigationData));
+                this.Tyre = parameter.Tyre;
+                this.TyreObservationId = parameter.TyreObservationId;
             }
 
             // Image previews load file URLs that need the bearer token, so the shared image loader

@@ -1340,13 +1340,13 @@ namespace GarroVia.Core.ViewModels
 
                         pageResultSites = sitesResult.Data;
 
-                        foreach (var tyre in sitesResult.Data.Data)
+                        foreach (var site in sitesResult.Data.Data)
                         {
                             // Items are matched by a dynamic Id lookup, so every object put into
                             // DisplaySelection must expose an Id. LoadNext compares the resulting
                             // Count with the server's Total.
-                            if (DisplaySelection.FirstOrDefault(x => ((dynamic)x).Id == tyre.Id) == null) //Needed for paging to know offset
-                                DisplaySelection.Add(tyre);
+                            if (DisplaySelection.FirstOrDefault(x => ((dynamic)x).Id == site.Id) == null) //Needed for paging to know offset
+                                DisplaySelection.Add(site);
                         }
 
                         break;

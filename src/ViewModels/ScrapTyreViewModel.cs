@@ -357,7 +357,7 @@ namespace GarroVia.Core.ViewModels
             {
                 // SelectedFailure and Tyre must be set here. CanScrap only enables this path once
                 // a failure is chosen.
-                ScrapDataBindingModel tyreAddBinding = new ScrapDataBindingModel
+                ScrapDataBindingModel scrapBinding = new ScrapDataBindingModel
                 {
                     Buffed = Buffed,
                     Comments = Comments,
@@ -370,10 +370,10 @@ namespace GarroVia.Core.ViewModels
                 {
                     // The photo is sent as Base64 inside the same request, not uploaded
                     // separately.
-                    tyreAddBinding.ImageUpload = await FilesHelper.MediaFileToBase64(MediaFile);
+                    scrapBinding.ImageUpload = await FilesHelper.MediaFileToBase64(MediaFile);
                 }
 
-                wasSuccessful = (await _tyreService.ScrapTyre(tyreAddBinding, _settingsService.AuthAccessToken)).IsSuccess;
+                wasSuccessful = (await _tyreService.ScrapTyre(scrapBinding, _settingsService.AuthAccessToken)).IsSuccess;
             }
             else
             {

@@ -188,9 +188,9 @@ namespace GarroVia.Core.ViewModels
             Reload();
         });
 
-        public ICommand OnSelect => new Command<Site>(async (Site) =>
+        public ICommand OnSelect => new Command<Site>(async (site) =>
         {
-            await NavigationService.NavigateToAsync<SiteViewModel>(Site.Id);
+            await NavigationService.NavigateToAsync<SiteViewModel>(site.Id);
         });
 
         public ICommand OnRefresh => new Command(() =>
@@ -343,13 +343,13 @@ namespace GarroVia.Core.ViewModels
                 if (response.IsSuccess)
                 {
                     pageResult = response.Data;
-                    foreach (var tyre in response.Data.Data)
+                    foreach (var site in response.Data.Data)
                     {
                         // Skips ids already shown. A page boundary can shift between requests,
                         // which could otherwise repeat a site.
-                        if (DisplaySites.FirstOrDefault(x => x.Id == tyre.Id) == null)
+                        if (DisplaySites.FirstOrDefault(x => x.Id == site.Id) == null)
                         {
-                            DisplaySites.Add(tyre);
+                            DisplaySites.Add(site);
                         }
                     }
                 }

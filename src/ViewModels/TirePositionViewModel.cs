@@ -161,19 +161,19 @@ namespace GarroVia.Core.ViewModels
             {
                 Tyre = navigation.Tyre;
                 TyreInspection inspection = TirePosition.CurrentLocation.LastInspection;
-                var distanceAverage = inspection.TreadInner + inspection.TreadCenter + inspection.TreadOuter;
+                var treadTotal = inspection.TreadInner + inspection.TreadCenter + inspection.TreadOuter;
                 var divider = 3;
 
                 // If any of the three tread readings is null, the lifted sum is null and the
                 // average falls back to 0. Dividing by the int 3 still gives a double result, so 6
                 // + 7 + 8 = 21 gives an average of 7.0.
-                TreadAverage = Math.Round((distanceAverage / divider).GetValueOrDefault(), 1);
+                TreadAverage = Math.Round((treadTotal / divider).GetValueOrDefault(), 1);
 
-                var distanceParts = new List<double?>() { inspection.TreadCenter, inspection.TreadInner, inspection.TreadOuter };
+                var treadReadings = new List<double?>() { inspection.TreadCenter, inspection.TreadInner, inspection.TreadOuter };
 
                 // Min over nullable doubles skips nulls, so readings of 5, null and 7 give 5. The
                 // value is 0 only when all three readings are null.
-                TreadMin = distanceParts.Min().GetValueOrDefault();
+                TreadMin = treadReadings.Min().GetValueOrDefault();
                 // Pressure is shown as a whole percentage of the axle's recommended value, so 8.5
                 // against 10 gives 85. A null reading counts as 0 and gives 0%.
                 Preasure = (int)Math.Round(inspection.Preasure.GetValueOrDefault() / Axle.RecommendedPressure * 100, 0);

@@ -179,9 +179,9 @@ namespace GarroVia.Core.ViewModels
         /// <summary>
         /// The command parameter is the tapped item and is cast to VehicleOverview.
         /// </summary>
-        public ICommand OnSelect => new Command((tyre) =>
+        public ICommand OnSelect => new Command((vehicle) =>
         {
-            select?.Invoke((VehicleOverview)tyre);
+            select?.Invoke((VehicleOverview)vehicle);
         });
         public ICommand OnRefresh => new Command(() =>
         {

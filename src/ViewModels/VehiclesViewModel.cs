@@ -345,7 +345,7 @@ namespace GarroVia.Core.ViewModels
 
             try
             {
-                ResponseObject<PagedResult<VehicleOverview>> sites = await _vehicleService.GetVehiclesOverviewAsync(
+                ResponseObject<PagedResult<VehicleOverview>> response = await _vehicleService.GetVehiclesOverviewAsync(
                     _settingsService.AuthAccessToken,
                     page,
                     pageSize,
@@ -362,11 +362,11 @@ namespace GarroVia.Core.ViewModels
                 if (tokenSource.IsCancellationRequested)
                     return true;
 
-                if (sites.IsSuccess)
+                if (response.IsSuccess)
                 {
-                    pageResult = sites.Data;
+                    pageResult = response.Data;
 
-                    foreach (VehicleOverview vehicle in sites.Data.Data)
+                    foreach (VehicleOverview vehicle in response.Data.Data)
                     {
                         // Skips any vehicle already listed, so a page that overlaps rows already
                         // shown adds no duplicates.
