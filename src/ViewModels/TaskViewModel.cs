@@ -344,7 +344,7 @@ namespace GarroVia.Core.ViewModels
             CanEditTask = TaskBundle?.Task?.IsActive == true && TaskBundle?.Task?.AssignedToId == settingsService.ProfileSettings?.Id.ToString();
         }
 
-        const string ACTION_DESTROY = "Close";
+        const string ACTION_CLOSE = "Close";
         const string ACTION_FORWARD = "Forward to another person";
         const string ACTION_SAFE = "Save and Keep";
         const string ACTION_CANCEL = "Cancel";
@@ -354,7 +354,7 @@ namespace GarroVia.Core.ViewModels
         {
             // The ActionSheetAsync call passes "Close" as the cancel button, so dismissing the
             // sheet returns "Close" and leaves the screen without navigating.
-            var action = await UserDialogs.Instance.ActionSheetAsync("Action to take", ACTION_DESTROY, null, default, new String[] { ACTION_FORWARD, ACTION_SAFE, ACTION_COMPLETE, ACTION_CANCEL});
+            var action = await UserDialogs.Instance.ActionSheetAsync("Action to take", ACTION_CLOSE, null, default, new String[] { ACTION_FORWARD, ACTION_SAFE, ACTION_COMPLETE, ACTION_CANCEL});
             var param = new EditTaskParameter
             {
                 TaskBundle = TaskBundle
@@ -363,7 +363,7 @@ namespace GarroVia.Core.ViewModels
             // edit screen.
             switch (action)
             {
-                case ACTION_DESTROY:
+                case ACTION_CLOSE:
                     return;
                 case ACTION_FORWARD:
                     param.TaskOutcome = TaskOutcome.Reassign;
