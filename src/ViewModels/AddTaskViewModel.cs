@@ -77,6 +77,8 @@ namespace GarroVia.Core.ViewModels
         
         private readonly IAttachmentService attachmentService;
         
+        private readonly IDownloaderService downloaderService = DependencyService.Get<IDownloaderService>();
+        
         public int? TyreObservationId
         {
             get

@@ -639,10 +639,12 @@ namespace GarroVia.Core.ViewModels
         #region IN/OUT
         private readonly ITyreService _tyreService;
         private readonly ISettingsService _settingsService;
+        private readonly IDialogService _dialogService;
         private readonly ISizeService _sizeService;
         private readonly ILocationService _locationService;
         private readonly IBluetoothScanner _bluetoothScanner;
         private readonly IObservationService _observationService;
+        private readonly IActionService _actionService;
         private readonly IObservationTypeService _observationTypeService;
         private readonly IAudioManager _audioManager;
         private readonly IMakeService _makeService;
@@ -659,13 +661,15 @@ namespace GarroVia.Core.ViewModels
         private PagedResult<VehicleOverview> pageResultVehicles;
 
         public InspectionViewModel(IAudioManager audioManager, IBluetoothScanner bluetoothScanner, ILocationService locationService,
-            ISizeService sizeService, ITyreService tyreService, ISettingsService settingsService, IObservationService observationService, IObservationTypeService observationTypeService, IMakeService makeService, IPatternService patternService, ISiteTypesService siteTypesService, ISitesService sitesService, IVehicleService vehicleService, IVehicleCategoryService vehicleCategoryService, IFleetService fleetsService)
+            ISizeService sizeService, ITyreService tyreService, ISettingsService settingsService, IDialogService dialogService, IObservationService observationService, IActionService actionService, IObservationTypeService observationTypeService, IMakeService makeService, IPatternService patternService, ISiteTypesService siteTypesService, ISitesService sitesService, IVehicleService vehicleService, IVehicleCategoryService vehicleCategoryService, IFleetService fleetsService)
         {
             _tyreService = tyreService;
             _settingsService = settingsService;
+            _dialogService = dialogService;
             _sizeService = sizeService;
             _locationService = locationService;
             _observationService = observationService;
+            _actionService = actionService;
             _observationTypeService = observationTypeService;
             _bluetoothScanner = bluetoothScanner;
             _audioManager = audioManager;

@@ -29,7 +29,13 @@ namespace GarroVia.Core.ViewModels
         private bool _loadingObservations;
         private ObservableCollection<TyreObservation> _tyreObservations;
 
+        private readonly IMakeService _makeService;
+        private readonly IPatternService _patternService;
+        private readonly ISizeService _sizeService;
         private readonly ISettingsService _settingsService;
+        private readonly ITyreService _tyreService;
+        private readonly IDialogService _dialogService;
+        private readonly IVehicleService _vehicleService;
         private readonly ITyreObservationService _tyreObservationService;
 
         public TirePosition TirePosition
@@ -139,9 +145,15 @@ namespace GarroVia.Core.ViewModels
 
         public ICommand OnInspect => new Command(async () => await Inspect());
 
-        public TirePositionViewModel(ISettingsService settingsService, ITyreObservationService tyreObservationService)
+        public TirePositionViewModel(IVehicleService vehicleService, IDialogService dialogService, ITyreService tyreService, ISettingsService settingsService, IMakeService makeService, IPatternService patternService, ISizeService sizeService, ITyreObservationService tyreObservationService)
         {
+            _vehicleService = vehicleService;
+            _dialogService = dialogService;
             _settingsService = settingsService;
+            _tyreService = tyreService;
+            _makeService = makeService;
+            _patternService = patternService;
+            _sizeService = sizeService;
             _tyreObservationService = tyreObservationService;
         }
 

@@ -294,6 +294,7 @@ namespace GarroVia.Core.ViewModels
 
         private readonly ITyreService _tyreService;
         private readonly ISettingsService _settingsService;
+        private readonly IDialogService _dialogService;
         private readonly IMakeService _makeService;
         private readonly ISizeService _sizeService;
         private readonly IPatternService _patternService;
@@ -307,6 +308,7 @@ namespace GarroVia.Core.ViewModels
         public TiresViewModel(
             ITyreService tyreService,
             ISettingsService settingsService,
+            IDialogService dialogService,
             IMakeService makeService,
             ISizeService sizeService,
             IPatternService patternService,
@@ -315,6 +317,7 @@ namespace GarroVia.Core.ViewModels
         {
             _tyreService = tyreService;
             _settingsService = settingsService;
+            _dialogService = dialogService;
             _makeService = makeService;
             _sizeService = sizeService;
             _patternService = patternService;
