@@ -420,9 +420,9 @@ namespace GarroVia.Core.ViewModels
         {
             if ((navigationData != null))
             {
-                var tyre = ((AddTaskParameter)(navigationData));
-                this.Tyre = tyre.Tyre;
-                this.TyreObservationId = tyre.TyreObservationId;
+                var parameter = ((AddTaskParameter)(navigationData));
+                this.Tyre = parameter.Tyre;
+                this.TyreObservationId = parameter.TyreObservationId;
             }
 
             // Image previews load file URLs that need the bearer token, so the shared image loader
@@ -461,9 +461,6 @@ namespace GarroVia.Core.ViewModels
                 var result = await accountService.GetUsers(null, null, settingsService.AuthAccessToken);
                 if (result.IsSuccess)
                 {
-                    // Assigns the value to itself and has no effect.
-                    result.Data = result.Data;
-
                     Users = new ObservableCollection<User>(result.Data);
                     IsBusy = false;
                     return;
