@@ -51,7 +51,7 @@ public static partial class ApiServer
         api.MapGet("/tyres/overview", ([AsParameters] TyreQuery q) =>
         {
             var st = s.Stocktakes.FirstOrDefault(x => x.Id == q.StockTakeId);
-            Line L(Tyre t) => st?.Lines.FirstOrDefault(l => l.TyreId == t.Id);
+            StocktakeLine L(Tyre t) => st?.Lines.FirstOrDefault(l => l.TyreId == t.Id);
             IEnumerable<Tyre> l = s.Tyres;
             if (!string.IsNullOrWhiteSpace(q.Search))
             {
@@ -108,7 +108,7 @@ public static partial class ApiServer
             if (!t.IsActive) return Bad("This tyre is already scrapped.");
             if (Store.Get(s.Failures, q.I("FailureId")) == null) return Bad("Choose a failure reason.");
             t.IsActive = false;
-            t.Location = new Loc { Id = s.NextId(), Type = LocationType.None };
+            t.Location = new TyreLocation { Id = s.NextId(), Type = LocationType.None };
             (t.FailureId, t.Buffed, t.Rejected, t.Comments, t.ScrapImage) = (q.I("FailureId"), q.B("Buffed") ?? false, q.B("Rejected") ?? false, q.S("Comments"), q.S("ImageUpload"));
             (t.UpdatedBy, t.UpdatedDate) = (Me(c).Id, DateTime.UtcNow);
             return Results.Json(s.TyreDto(t));
@@ -130,20 +130,20 @@ public static partial class ApiServer
                     var (v, _, p) = s.FindPos(q.I("TyrePositionId"));
                     if (p == null) return Bad("Choose a tyre position.");
                     if (s.Occupant(p.Id) is Tyre o && o != t) return Bad($"Position #{p.Position} already holds tyre {o.Serial}.");
-                    loc = new Loc { Type = LocationType.TyrePosition, VehicleId = v.Id, TyrePositionId = p.Id };
+                    loc = new TyreLocation { Type = LocationType.TyrePosition, VehicleId = v.Id, TyrePositionId = p.Id };
                     break;
                 case MountType.RemovingToSite or MountType.MovingToSite:
                     if (Store.Get(s.Sites, siteId) == null) return Bad("Choose a site.");
-                    loc = new Loc { Type = LocationType.Site, SiteId = siteId };
+                    loc = new TyreLocation { Type = LocationType.Site, SiteId = siteId };
                     break;
                 case MountType.RemovingToSpare or MountType.MovingToSpare:
                     if (Store.Get(s.Vehicles, vehicleId) == null) return Bad("Choose a vehicle.");
-                    loc = new Loc { Type = LocationType.Spare, VehicleId = vehicleId };
+                    loc = new TyreLocation { Type = LocationType.Spare, VehicleId = vehicleId };
                     break;
             }
             var rows = q["TyreObservations"] as JsonArray ?? [];
             var actions = rows.OfType<JsonObject>().Select(o => o.I("ObservationActionId")).ToList();
-            if (actions.Any(a => a == null || s.ObsActionDto(a.Value) == null)) return Bad("Every observation needs an action.");
+            if (actions.Any(a => a == null || s.ObservationActionDto(a.Value) == null)) return Bad("Every observation needs an action.");
             if (loc != old) { loc.Id = s.NextId(); t.Location = loc; }
             var me = Me(c).Id; var now = DateTime.UtcNow;
             var ins = new Inspection
@@ -205,7 +205,7 @@ public static partial class ApiServer
         {
             Id = s.NextId(), Serial = serial, SizeId = q.I("SizeId").Value, IsActive = q.B("IsActive") ?? true, Note = q.S("Note"), CreatedBy = me.Id, CreatedDate = now,
             Lives = [new Life { Id = s.NextId(), PatternId = q.I("PatternId").Value, Start = q.T("Start") ?? now, OriginalTreadDepth = s.In("TreadDepth", q.D("OriginalTreadDepth")) ?? 0, PurchaseCost = q.D("PurchaseCost") ?? 0 }],
-            Location = new Loc { Id = s.NextId(), Type = LocationType.Site, SiteId = q.I("SiteId") }
+            Location = new TyreLocation { Id = s.NextId(), Type = LocationType.Site, SiteId = q.I("SiteId") }
         };
         s.Tyres.Add(t);
         return null;

@@ -15,11 +15,11 @@ public enum TaskOutcome { SaveAndKeep, Reassign, Complete, Cancel, Claim }
 public enum OdometerMetric { Distance, WorkHours }
 public enum SortOrders { NameAsc, NameDesc, RegistrationAsc, RegistrationDesc, FleetAsc, FleetDesc, LastInspectedAsc, LastInspectedDesc, TypeAsc, TypeDesc, SerialAsc, SerialDesc, LifeAsc, LifeDesc, CasingAsc, CasingDesc, PatternAsc, PatternDesc, SizeAsc, SizeDesc }
 
-public interface IId { int Id { get; } }
-public class Named : IId { public int Id { get; set; } public string Name { get; set; } }
-public class Pattern : Named { public int MakeId { get; set; } }
-public class Failure : Named { public int FailureTypeId { get; set; } }
-public class AxleType : Named { public string Layout { get; set; } public string IconUrl { get; set; } public bool TiresRounded { get; set; } }
+public interface IHasId { int Id { get; } }
+public class NamedItem : IHasId { public int Id { get; set; } public string Name { get; set; } }
+public class Pattern : NamedItem { public int MakeId { get; set; } }
+public class Failure : NamedItem { public int FailureTypeId { get; set; } }
+public class AxleType : NamedItem { public string Layout { get; set; } public string IconUrl { get; set; } public bool TiresRounded { get; set; } }
 public class VehicleCategory { public Guid Id { get; set; } public string Name { get; set; } public string Image { get; set; } public bool AllowManualDeviceInput { get; set; } }
 public class User
 {
@@ -28,7 +28,7 @@ public class User
     public string JobTitle { get; set; } public int CompanyId { get; set; }
     public List<string> Permissions { get; set; } = []; public JsonObject Settings { get; set; }
 }
-public class Vehicle : IId
+public class Vehicle : IHasId
 {
     public int Id { get; set; } public string Name { get; set; } public string Registration { get; set; } public string FleetNumber { get; set; }
     public int? FleetId { get; set; } public Guid? VehicleCategoryId { get; set; } public bool IsActive { get; set; } = true;
@@ -36,47 +36,47 @@ public class Vehicle : IId
 }
 public class Axle { public int Id { get; set; } public int AxleTypeId { get; set; } public int SizeId { get; set; } public double RecommendedPressure { get; set; } public List<TirePosition> Positions { get; set; } = []; }
 public class TirePosition { public int Id { get; set; } public int Index { get; set; } public int Position { get; set; } }
-public class Site : IId
+public class Site : IHasId
 {
     public int Id { get; set; } public string Name { get; set; } public string Description { get; set; } public string FormattedAddress { get; set; }
     public int SiteTypeId { get; set; } public bool IsActive { get; set; } = true; public DateTime? LastStockTakeDate { get; set; }
 }
 public class Life { public int Id { get; set; } public int PatternId { get; set; } public DateTime Start { get; set; } public double OriginalTreadDepth { get; set; } public double PurchaseCost { get; set; } }
-public class Loc { public int Id { get; set; } public LocationType Type { get; set; } public int? SiteId { get; set; } public int? VehicleId { get; set; } public int? TyrePositionId { get; set; } }
-public class Tyre : IId
+public class TyreLocation { public int Id { get; set; } public LocationType Type { get; set; } public int? SiteId { get; set; } public int? VehicleId { get; set; } public int? TyrePositionId { get; set; } }
+public class Tyre : IHasId
 {
     public int Id { get; set; } public string Serial { get; set; } public bool IsActive { get; set; } = true; public int SizeId { get; set; } public string Note { get; set; }
-    public List<Life> Lives { get; set; } = []; public Loc Location { get; set; }
+    public List<Life> Lives { get; set; } = []; public TyreLocation Location { get; set; }
     public int? FailureId { get; set; } public bool Buffed { get; set; } public bool Rejected { get; set; } public string Comments { get; set; } public string ScrapImage { get; set; }
     public string CreatedBy { get; set; } public DateTime CreatedDate { get; set; } public string UpdatedBy { get; set; } public DateTime? UpdatedDate { get; set; }
 }
-public class Inspection : IId
+public class Inspection : IHasId
 {
     public int Id { get; set; } public int TyreId { get; set; } public int TyreLifeId { get; set; } public int? LocationId { get; set; } public int? VehicleId { get; set; }
     public DateTime Date { get; set; } public int? Odometer { get; set; } public double? TreadInner { get; set; } public double? TreadCenter { get; set; } public double? TreadOuter { get; set; } public double? Preasure { get; set; }
     public string CreatedBy { get; set; }
 }
-public class ObsAction { public int Id { get; set; } public int ActionId { get; set; } }
-public class Observation : Named { public bool IsActive { get; set; } = true; public bool Notifyable { get; set; } public int TypeId { get; set; } public List<ObsAction> Actions { get; set; } = []; }
-public class TyreObservation : IId
+public class ObservationAction { public int Id { get; set; } public int ActionId { get; set; } }
+public class Observation : NamedItem { public bool IsActive { get; set; } = true; public bool Notifyable { get; set; } public int TypeId { get; set; } public List<ObservationAction> Actions { get; set; } = []; }
+public class TyreObservation : IHasId
 {
     public int Id { get; set; } public int TyreId { get; set; } public int TyreLifeId { get; set; } public int? LocationId { get; set; } public int? InspectionId { get; set; }
     public int ObservationActionId { get; set; } public bool Resolved { get; set; } public DateTime CreatedDate { get; set; } public string CreatedBy { get; set; }
     public DateTime? ResolvedDate { get; set; } public string ResolvedBy { get; set; }
 }
-public class Line { public int TyreId { get; set; } public int TyreLifeId { get; set; } public bool Checked { get; set; } public bool IncorrectLocation { get; set; } public string CreatedBy { get; set; } public DateTime CreatedDate { get; set; } }
-public class ToAdd
+public class StocktakeLine { public int TyreId { get; set; } public int TyreLifeId { get; set; } public bool Checked { get; set; } public bool IncorrectLocation { get; set; } public string CreatedBy { get; set; } public DateTime CreatedDate { get; set; } }
+public class TyreToAdd
 {
     public int? TyreId { get; set; } public bool IsActive { get; set; } = true; public double OriginalTreadDepth { get; set; } public int PatternId { get; set; } public string Serial { get; set; }
     public int SizeId { get; set; } public DateTime Start { get; set; } public int SiteId { get; set; } public string Note { get; set; } public double PurchaseCost { get; set; }
-    public ToAdd Copy() => (ToAdd)MemberwiseClone();
+    public TyreToAdd Copy() => (TyreToAdd)MemberwiseClone();
 }
 public class Stocktake
 {
     public Guid Id { get; set; } public int SiteId { get; set; } public StockTakeStatus Status { get; set; } public DateTime CreatedDate { get; set; } public string CreatedBy { get; set; }
-    public DateTime? SubmittedDate { get; set; } public string SubmittedBy { get; set; } public List<Line> Lines { get; set; } = []; public List<ToAdd> TyresToAdd { get; set; } = [];
+    public DateTime? SubmittedDate { get; set; } public string SubmittedBy { get; set; } public List<StocktakeLine> Lines { get; set; } = []; public List<TyreToAdd> TyresToAdd { get; set; } = [];
 }
-public class TaskItem : IId
+public class TaskItem : IHasId
 {
     public int Id { get; set; } public Guid ProcessId { get; set; } public string Title { get; set; } public string Notes { get; set; } public Priority Priority { get; set; } = Priority.Normal;
     public DateTime? StartDate { get; set; } public DateTime? DueDate { get; set; } public bool IsActive { get; set; } = true; public TaskState TaskStatus { get; set; }
@@ -98,13 +98,13 @@ public class Store
     public const int InspectedDays = 30;
     public DateTime DataDate { get; set; }
     public List<User> Users { get; set; } = [];
-    public List<Named> Fleets { get; set; } = [];
-    public List<Named> SiteTypes { get; set; } = [];
-    public List<Named> Makes { get; set; } = [];
-    public List<Named> Sizes { get; set; } = [];
-    public List<Named> FailureTypes { get; set; } = [];
-    public List<Named> Actions { get; set; } = [];
-    public List<Named> ObservationTypes { get; set; } = [];
+    public List<NamedItem> Fleets { get; set; } = [];
+    public List<NamedItem> SiteTypes { get; set; } = [];
+    public List<NamedItem> Makes { get; set; } = [];
+    public List<NamedItem> Sizes { get; set; } = [];
+    public List<NamedItem> FailureTypes { get; set; } = [];
+    public List<NamedItem> Actions { get; set; } = [];
+    public List<NamedItem> ObservationTypes { get; set; } = [];
     public List<Pattern> Patterns { get; set; } = [];
     public List<Failure> Failures { get; set; } = [];
     public List<AxleType> AxleTypes { get; set; } = [];
@@ -149,13 +149,13 @@ public class Store
     }
 
     #region Lookups
-    public static T Get<T>(List<T> l, int? id) where T : IId => l.FirstOrDefault(x => x.Id == id);
+    public static T Get<T>(List<T> l, int? id) where T : IHasId => l.FirstOrDefault(x => x.Id == id);
     public User UserById(string id) => Users.FirstOrDefault(u => string.Equals(u.Id, id, StringComparison.OrdinalIgnoreCase));
     public static string Words(string s) => System.Text.RegularExpressions.Regex.Replace(s, "(?<=[a-z])(?=[A-Z])", " ");
     public static string Display(User u) => u == null ? null : u.FullName ?? u.UserName;
     public static Life Cur(Tyre t) => t.Lives[^1];
     public static string LifeName(Tyre t, Life l) { var i = t.Lives.IndexOf(l); return i == 0 ? "New" : $"Recap {i}"; }
-    public Named MakeOf(Life l) => Get(Makes, Get(Patterns, l.PatternId)?.MakeId);
+    public NamedItem MakeOf(Life l) => Get(Makes, Get(Patterns, l.PatternId)?.MakeId);
     public Tyre TyreByLife(int lifeId) => Tyres.FirstOrDefault(t => t.Lives.Any(l => l.Id == lifeId));
     public Inspection LastInspection(Tyre t) => Inspections.Where(i => i.TyreLifeId == Cur(t).Id).OrderBy(i => i.Date).ThenBy(i => i.Id).LastOrDefault();
     public static bool Recent(DateTime? d) => d > DateTime.UtcNow.AddDays(-InspectedDays);
@@ -169,7 +169,7 @@ public class Store
     public string ProcessCreator(Guid p) => Tasks.Where(t => t.ProcessId == p).OrderBy(t => t.Id).FirstOrDefault()?.CreatedBy;
     public TaskItem LatestTask(Guid p) => Tasks.Where(t => t.ProcessId == p).OrderBy(t => t.Id).LastOrDefault();
 
-    public string LocationText(Loc l)
+    public string LocationText(TyreLocation l)
     {
         var v = Get(Vehicles, l?.VehicleId);
         return l?.Type switch
@@ -205,7 +205,7 @@ public class Store
     public object UserDto(User u) => new { u.Id, u.UserName, u.FullName, u.Email, u.Phone, u.JobTitle, DisplayName = Display(u) };
     public object SiteDto(Site s) => s == null ? null : new { s.Id, s.Name, s.Description, s.FormattedAddress, s.SiteTypeId, SiteType = Get(SiteTypes, s.SiteTypeId), s.IsActive, s.LastStockTakeDate };
     public object PatternDto(Pattern p) => p == null ? null : new { p.Id, p.Name, p.MakeId, Make = Get(Makes, p.MakeId) };
-    public object ObsActionDto(int id, bool withObservation = false)
+    public object ObservationActionDto(int id, bool withObservation = false)
     {
         var o = Observations.FirstOrDefault(o => o.Actions.Any(a => a.Id == id));
         var a = o?.Actions.First(a => a.Id == id);
@@ -213,7 +213,7 @@ public class Store
     }
     public object ObservationDto(Observation o, bool actions = true)
     {
-        var list = actions ? o.Actions.Select(a => ObsActionDto(a.Id)).ToList() : null;
+        var list = actions ? o.Actions.Select(a => ObservationActionDto(a.Id)).ToList() : null;
         return new { o.Id, o.Name, o.IsActive, o.Notifyable, ObservationTypeId = o.TypeId, Type = Get(ObservationTypes, o.TypeId), AvailableActions = list, ObservationActions = list };
     }
 
@@ -288,7 +288,7 @@ public class Store
         var task = Tasks.Where(t => t.TyreObservationId == o.Id).Select(t => LatestTask(t.ProcessId)).FirstOrDefault();
         return new
         {
-            o.Id, o.TyreId, o.TyreLifeId, o.LocationId, o.InspectionId, o.ObservationActionId, ObservationAction = ObsActionDto(o.ObservationActionId, true),
+            o.Id, o.TyreId, o.TyreLifeId, o.LocationId, o.InspectionId, o.ObservationActionId, ObservationAction = ObservationActionDto(o.ObservationActionId, true),
             o.Resolved, o.ResolvedDate, o.ResolvedBy, o.CreatedDate, o.CreatedBy, Task = task == null ? null : TaskDto(task)
         };
     }

@@ -27,7 +27,7 @@ namespace GarroVia.Tests
 
         static Tyre Tyre(string serial) => AppSession.Store.Tyres.Single(t => t.Serial == serial);
 
-        static Loc Location(string serial) => Tyre(serial).Location;
+        static TyreLocation Location(string serial) => Tyre(serial).Location;
 
         [Fact]
         public async Task InspectAFittedTyreByHandAndGaugeWithAnObservation()

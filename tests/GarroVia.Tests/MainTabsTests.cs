@@ -84,7 +84,7 @@ namespace GarroVia.Tests
         [Fact]
         public void TyresListSearchPagingAndAddOnlyWithTyresManage()
         {
-            WithMore(Store.Tyres, i => new Tyre { Id = 9000 + i, Serial = $"BULK{i:00}", SizeId = 1, Lives = { new Life { Id = 9000 + i, PatternId = 1 } }, Location = new Loc { Type = LocationType.None } }, () =>
+            WithMore(Store.Tyres, i => new Tyre { Id = 9000 + i, Serial = $"BULK{i:00}", SizeId = 1, Lives = { new Life { Id = 9000 + i, PatternId = 1 } }, Location = new TyreLocation { Type = LocationType.None } }, () =>
             {
                 var t = AppSession.SignedIn();
                 Assert.Contains("[+]", Screen(t, "tab Tyres"));

@@ -26,7 +26,7 @@ namespace GarroVia.Tests
         static ApiTyre Tyre(string serial) => new ApiTyre
         {
             Id = AppSession.Store.NextId(), Serial = serial, SizeId = 1, Lives = { new GarroVia.Api.Life { Id = AppSession.Store.NextId(), PatternId = 1 } },
-            Location = new GarroVia.Api.Loc { Type = GarroVia.Api.LocationType.None }
+            Location = new GarroVia.Api.TyreLocation { Type = GarroVia.Api.LocationType.None }
         };
 
         [Fact]
