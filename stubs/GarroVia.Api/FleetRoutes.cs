@@ -51,15 +51,15 @@ public static partial class ApiServer
         api.MapGet("/tyres/overview", ([AsParameters] TyreQuery q) =>
         {
             var st = s.Stocktakes.FirstOrDefault(x => x.Id == q.StockTakeId);
-            StocktakeLine L(Tyre t) => st?.Lines.FirstOrDefault(l => l.TyreId == t.Id);
+            StocktakeLine LineOf(Tyre t) => st?.Lines.FirstOrDefault(l => l.TyreId == t.Id);
             IEnumerable<Tyre> l = s.Tyres;
             if (!string.IsNullOrWhiteSpace(q.Search))
             {
                 var term = q.Search.Trim();
-                l = l.Where(t => Has(t.Serial, term) || Has(s.MakeOf(t.Lives[0])?.Name, term) || Has(Store.Get(s.Patterns, Store.Cur(t).PatternId)?.Name, term) || Has(Store.Get(s.Sizes, t.SizeId)?.Name, term));
+                l = l.Where(t => Has(t.Serial, term) || Has(s.MakeOf(t.Lives[0])?.Name, term) || Has(Store.Get(s.Patterns, Store.CurrentLife(t).PatternId)?.Name, term) || Has(Store.Get(s.Sizes, t.SizeId)?.Name, term));
             }
             if (q.CasingId != null) l = l.Where(t => s.MakeOf(t.Lives[0])?.Id == q.CasingId);
-            if (q.PatternId != null) l = l.Where(t => Store.Cur(t).PatternId == q.PatternId);
+            if (q.PatternId != null) l = l.Where(t => Store.CurrentLife(t).PatternId == q.PatternId);
             if (q.SizeId != null) l = l.Where(t => t.SizeId == q.SizeId);
             if (q.VehicleId != null) l = l.Where(t => t.Location?.VehicleId == q.VehicleId);
             if (q.Active != null) l = l.Where(t => t.IsActive == q.Active);
@@ -75,11 +75,11 @@ public static partial class ApiServer
                 });
             if (q.Inspected != null) l = l.Where(t => Store.Recent(s.LastInspection(t)?.Date) == q.Inspected);
             if (q.SiteId != null) l = l.Where(t => (t.Location?.SiteId == q.SiteId) != (q.ExcludeSite == true));
-            if (q.StockTakeId != null && q.StockTakeLineFound != null) l = l.Where(t => (L(t) != null) == q.StockTakeLineFound);
-            if (q.StockTakeId != null && q.StockTakeLineChecked != null) l = l.Where(t => L(t)?.Checked == q.StockTakeLineChecked);
-            if (q.StockTakeId != null && q.StockTakeLineIncorrectLocation != null) l = l.Where(t => L(t)?.IncorrectLocation == q.StockTakeLineIncorrectLocation);
+            if (q.StockTakeId != null && q.StockTakeLineFound != null) l = l.Where(t => (LineOf(t) != null) == q.StockTakeLineFound);
+            if (q.StockTakeId != null && q.StockTakeLineChecked != null) l = l.Where(t => LineOf(t)?.Checked == q.StockTakeLineChecked);
+            if (q.StockTakeId != null && q.StockTakeLineIncorrectLocation != null) l = l.Where(t => LineOf(t)?.IncorrectLocation == q.StockTakeLineIncorrectLocation);
             l = Sort(l, q.SortOrder, t => t.Id, ("Serial", t => t.Serial), ("Life", t => t.Lives.Count), ("Casing", t => s.MakeOf(t.Lives[0])?.Name),
-                ("Pattern", t => Store.Get(s.Patterns, Store.Cur(t).PatternId)?.Name), ("Size", t => Store.Get(s.Sizes, t.SizeId)?.Name));
+                ("Pattern", t => Store.Get(s.Patterns, Store.CurrentLife(t).PatternId)?.Name), ("Size", t => Store.Get(s.Sizes, t.SizeId)?.Name));
             return Page(l.Select(s.TyreOverview), q.Page, q.PageSize);
         });
         api.MapGet("/tyres", () => s.Tyres.Select(s.TyreDto));
@@ -127,7 +127,7 @@ public static partial class ApiServer
             switch (q.En<MountType>("MountType") ?? MountType.Inspecting)
             {
                 case MountType.Mounting or MountType.Rotating:
-                    var (v, _, p) = s.FindPos(q.I("TyrePositionId"));
+                    var (v, _, p) = s.FindPosition(q.I("TyrePositionId"));
                     if (p == null) return Bad("Choose a tyre position.");
                     if (s.Occupant(p.Id) is Tyre o && o != t) return Bad($"Position #{p.Position} already holds tyre {o.Serial}.");
                     loc = new TyreLocation { Type = LocationType.TyrePosition, VehicleId = v.Id, TyrePositionId = p.Id };
@@ -148,7 +148,7 @@ public static partial class ApiServer
             var me = Me(c).Id; var now = DateTime.UtcNow;
             var ins = new Inspection
             {
-                Id = s.NextId(), TyreId = t.Id, TyreLifeId = Store.Cur(t).Id, LocationId = loc?.Id, VehicleId = loc?.VehicleId ?? old?.VehicleId, Date = q.T("Date") ?? now,
+                Id = s.NextId(), TyreId = t.Id, TyreLifeId = Store.CurrentLife(t).Id, LocationId = loc?.Id, VehicleId = loc?.VehicleId ?? old?.VehicleId, Date = q.T("Date") ?? now,
                 TreadInner = s.In("TreadDepth", q.D("TreadInner")), TreadCenter = s.In("TreadDepth", q.D("TreadCenter")),
                 TreadOuter = s.In("TreadDepth", q.D("TreadOuter")), Preasure = s.In("Pressure", q.D("Pressure")), CreatedBy = me
             };

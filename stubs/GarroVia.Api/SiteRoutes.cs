@@ -59,7 +59,7 @@ public static partial class ApiServer
             {
                 if (Store.Get(s.Tyres, q.I("TyreId")) is not Tyre t) return "Tyre not found.";
                 if (x.Lines.Any(l => l.TyreId == t.Id)) return $"Tyre {t.Serial} is already checked." + Refresh;
-                x.Lines.Add(new StocktakeLine { TyreId = t.Id, TyreLifeId = q.I("TyreLifeId") ?? Store.Cur(t).Id, Checked = true, IncorrectLocation = q.B("IncorrectLocation") ?? false, CreatedBy = Me(c).Id, CreatedDate = DateTime.UtcNow });
+                x.Lines.Add(new StocktakeLine { TyreId = t.Id, TyreLifeId = q.I("TyreLifeId") ?? Store.CurrentLife(t).Id, Checked = true, IncorrectLocation = q.B("IncorrectLocation") ?? false, CreatedBy = Me(c).Id, CreatedDate = DateTime.UtcNow });
                 return null;
             });
         });
@@ -91,7 +91,7 @@ public static partial class ApiServer
                 q["SiteId"] = x.SiteId;
                 if (NewTyre(s, Me(c), q, out var t) is string err) return err;
                 e.TyreId = t.Id;
-                x.Lines.Add(new StocktakeLine { TyreId = t.Id, TyreLifeId = Store.Cur(t).Id, Checked = true, CreatedBy = Me(c).Id, CreatedDate = DateTime.UtcNow });
+                x.Lines.Add(new StocktakeLine { TyreId = t.Id, TyreLifeId = Store.CurrentLife(t).Id, Checked = true, CreatedBy = Me(c).Id, CreatedDate = DateTime.UtcNow });
                 return null;
             });
         });
@@ -112,7 +112,7 @@ public static partial class ApiServer
         st.MapPost("/{id:guid}/submit", (HttpContext c, Guid id) => Change(id, x =>
         {
             foreach (var t in s.TyresAt(x.SiteId).Where(t => x.Lines.All(l => l.TyreId != t.Id)).ToList())
-                x.Lines.Add(new StocktakeLine { TyreId = t.Id, TyreLifeId = Store.Cur(t).Id, CreatedBy = Me(c).Id, CreatedDate = DateTime.UtcNow });
+                x.Lines.Add(new StocktakeLine { TyreId = t.Id, TyreLifeId = Store.CurrentLife(t).Id, CreatedBy = Me(c).Id, CreatedDate = DateTime.UtcNow });
             (x.Status, x.SubmittedDate, x.SubmittedBy) = (StockTakeStatus.Completed, DateTime.UtcNow, Me(c).Id);
             Store.Get(s.Sites, x.SiteId).LastStockTakeDate = x.SubmittedDate;
             return null;

@@ -132,11 +132,11 @@ public class Store
 
     public static Store Load(string path)
     {
-        var o = new JsonSerializerOptions(JsonSerializerDefaults.Web) { Converters = { new JsonStringEnumConverter() } };
-        var s = JsonSerializer.Deserialize<Store>(File.ReadAllText(path), o);
-        Shift(s, DateTime.UtcNow.Date - s.DataDate.Date);
-        s._next = 1000;
-        return s;
+        var options = new JsonSerializerOptions(JsonSerializerDefaults.Web) { Converters = { new JsonStringEnumConverter() } };
+        var store = JsonSerializer.Deserialize<Store>(File.ReadAllText(path), options);
+        Shift(store, DateTime.UtcNow.Date - store.DataDate.Date);
+        store._next = 1000;
+        return store;
     }
 
     // The data file's dates are written as of DataDate; they move so that "recent" stays recent.
@@ -153,13 +153,13 @@ public class Store
     public User UserById(string id) => Users.FirstOrDefault(u => string.Equals(u.Id, id, StringComparison.OrdinalIgnoreCase));
     public static string Words(string s) => System.Text.RegularExpressions.Regex.Replace(s, "(?<=[a-z])(?=[A-Z])", " ");
     public static string Display(User u) => u == null ? null : u.FullName ?? u.UserName;
-    public static Life Cur(Tyre t) => t.Lives[^1];
+    public static Life CurrentLife(Tyre t) => t.Lives[^1];
     public static string LifeName(Tyre t, Life l) { var i = t.Lives.IndexOf(l); return i == 0 ? "New" : $"Recap {i}"; }
     public NamedItem MakeOf(Life l) => Get(Makes, Get(Patterns, l.PatternId)?.MakeId);
     public Tyre TyreByLife(int lifeId) => Tyres.FirstOrDefault(t => t.Lives.Any(l => l.Id == lifeId));
-    public Inspection LastInspection(Tyre t) => Inspections.Where(i => i.TyreLifeId == Cur(t).Id).OrderBy(i => i.Date).ThenBy(i => i.Id).LastOrDefault();
+    public Inspection LastInspection(Tyre t) => Inspections.Where(i => i.TyreLifeId == CurrentLife(t).Id).OrderBy(i => i.Date).ThenBy(i => i.Id).LastOrDefault();
     public static bool Recent(DateTime? d) => d > DateTime.UtcNow.AddDays(-InspectedDays);
-    public (Vehicle v, Axle a, TirePosition p) FindPos(int? posId) =>
+    public (Vehicle v, Axle a, TirePosition p) FindPosition(int? posId) =>
         Vehicles.SelectMany(v => v.Axles.SelectMany(a => a.Positions.Where(p => p.Id == posId).Select(p => (v, a, p)))).FirstOrDefault();
     public Tyre Occupant(int posId) => Tyres.FirstOrDefault(t => t.IsActive && t.Location?.Type == LocationType.TyrePosition && t.Location.TyrePositionId == posId);
     public DateTime? LastInspected(Vehicle v) => Inspections.Where(i => i.VehicleId == v.Id).Max(i => (DateTime?)i.Date);
@@ -174,7 +174,7 @@ public class Store
         var v = Get(Vehicles, l?.VehicleId);
         return l?.Type switch
         {
-            LocationType.TyrePosition => $"{v?.Name} ({v?.Registration}) #{FindPos(l.TyrePositionId).p?.Position}",
+            LocationType.TyrePosition => $"{v?.Name} ({v?.Registration}) #{FindPosition(l.TyrePositionId).p?.Position}",
             LocationType.Spare => $"Spare on {v?.Name} ({v?.Registration})",
             LocationType.Site => Get(Sites, l.SiteId)?.Name,
             _ => "None"
@@ -241,10 +241,10 @@ public class Store
     {
         var l = t.Location;
         if (l == null) return null;
-        var (v, a, p) = FindPos(l.TyrePositionId);
+        var (v, a, p) = FindPosition(l.TyrePositionId);
         return new
         {
-            l.Id, LocationType = l.Type, l.SiteId, Site = SiteDto(Get(Sites, l.SiteId)), l.VehicleId, l.TyrePositionId, TyreId = t.Id, TyreLifeId = Cur(t).Id, Name = LocationText(l),
+            l.Id, LocationType = l.Type, l.SiteId, Site = SiteDto(Get(Sites, l.SiteId)), l.VehicleId, l.TyrePositionId, TyreId = t.Id, TyreLifeId = CurrentLife(t).Id, Name = LocationText(l),
             TyrePosition = withPosition && p != null ? new
             {
                 p.Id, AxleId = a.Id, p.Index, p.Position,
@@ -263,18 +263,18 @@ public class Store
     public object LifeDto(Tyre t, Life l) => new
     {
         l.Id, TyreId = t.Id, l.PatternId, Pattern = PatternDto(Get(Patterns, l.PatternId)), l.Start, OriginalTreadDepth = Out("TreadDepth", l.OriginalTreadDepth), l.PurchaseCost, Name = LifeName(t, l),
-        CurrentLocation = l == Cur(t) ? LocationDto(t, true) : null
+        CurrentLocation = l == CurrentLife(t) ? LocationDto(t, true) : null
     };
 
     public object TyreDto(Tyre t) => new
     {
-        t.Id, t.Serial, t.IsActive, t.SizeId, Size = Get(Sizes, t.SizeId), t.Note, CurrentLifeName = LifeName(t, Cur(t)), CurrentLife = LifeDto(t, Cur(t)), FirstLife = LifeDto(t, t.Lives[0]),
+        t.Id, t.Serial, t.IsActive, t.SizeId, Size = Get(Sizes, t.SizeId), t.Note, CurrentLifeName = LifeName(t, CurrentLife(t)), CurrentLife = LifeDto(t, CurrentLife(t)), FirstLife = LifeDto(t, t.Lives[0]),
         Lives = t.Lives.Select(l => LifeDto(t, l)), t.FailureId, t.Buffed, t.Rejected, t.Comments, t.CreatedBy, t.CreatedDate, t.UpdatedBy, t.UpdatedDate
     };
 
     public object TyreOverview(Tyre t)
     {
-        var l = Cur(t);
+        var l = CurrentLife(t);
         return new
         {
             t.Id, LifeId = l.Id, t.Serial, Casing = MakeOf(t.Lives[0])?.Name, Pattern = Get(Patterns, l.PatternId)?.Name, Size = Get(Sizes, t.SizeId)?.Name, Life = LifeName(t, l),
