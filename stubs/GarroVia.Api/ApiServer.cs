@@ -59,22 +59,22 @@ public static partial class ApiServer
     static IResult Bad(string message, int status = 400) => Results.Text(message, statusCode: status);
     static bool Has(string s, string term) => s != null && s.Contains(term, StringComparison.OrdinalIgnoreCase);
 
-    static readonly JsonNodeOptions Ci = new() { PropertyNameCaseInsensitive = true };
+    static readonly JsonNodeOptions CaseInsensitive = new() { PropertyNameCaseInsensitive = true };
     static async Task<JsonObject> Body(HttpRequest r)
     {
         var s = await new StreamReader(r.Body).ReadToEndAsync();
-        return (string.IsNullOrWhiteSpace(s) ? null : JsonNode.Parse(s, Ci)) as JsonObject ?? new JsonObject(Ci);
+        return (string.IsNullOrWhiteSpace(s) ? null : JsonNode.Parse(s, CaseInsensitive)) as JsonObject ?? new JsonObject(CaseInsensitive);
     }
-    static string S(this JsonObject o, string k) => o.TryGetPropertyValue(k, out var v) && v is JsonValue ? v.ToString() : null;
-    static int? I(this JsonObject o, string k) => int.TryParse(o.S(k), NumberStyles.Integer, CultureInfo.InvariantCulture, out var i) ? i : null;
-    static double? D(this JsonObject o, string k) => double.TryParse(o.S(k), NumberStyles.Float, CultureInfo.InvariantCulture, out var d) ? d : null;
-    static bool? B(this JsonObject o, string k) => bool.TryParse(o.S(k), out var b) ? b : null;
-    static Guid? G(this JsonObject o, string k) => Guid.TryParse(o.S(k), out var g) && g != Guid.Empty ? g : null;
-    static DateTime? T(this JsonObject o, string k) =>
-        DateTime.TryParse(o.S(k), CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out var t) ? t : null;
-    static E? En<E>(this JsonObject o, string k) where E : struct, Enum => Enum.TryParse<E>(o.S(k), true, out var e) && Enum.IsDefined(e) ? e : null;
+    static string GetText(this JsonObject o, string k) => o.TryGetPropertyValue(k, out var v) && v is JsonValue ? v.ToString() : null;
+    static int? GetInt(this JsonObject o, string k) => int.TryParse(o.GetText(k), NumberStyles.Integer, CultureInfo.InvariantCulture, out var i) ? i : null;
+    static double? GetDouble(this JsonObject o, string k) => double.TryParse(o.GetText(k), NumberStyles.Float, CultureInfo.InvariantCulture, out var d) ? d : null;
+    static bool? GetBool(this JsonObject o, string k) => bool.TryParse(o.GetText(k), out var b) ? b : null;
+    static Guid? GetGuid(this JsonObject o, string k) => Guid.TryParse(o.GetText(k), out var g) && g != Guid.Empty ? g : null;
+    static DateTime? GetDate(this JsonObject o, string k) =>
+        DateTime.TryParse(o.GetText(k), CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out var t) ? t : null;
+    static E? GetEnum<E>(this JsonObject o, string k) where E : struct, Enum => Enum.TryParse<E>(o.GetText(k), true, out var e) && Enum.IsDefined(e) ? e : null;
     static List<int> Ints(this JsonObject o, string k) => o[k] is JsonArray a ? a.Select(x => int.TryParse(x?.ToString(), out var i) ? i : (int?)null).OfType<int>().ToList() : null;
-    static string Str(this JsonObject o, string k) => string.IsNullOrWhiteSpace(o.S(k)) ? null : o.S(k).Trim();
+    static string Str(this JsonObject o, string k) => string.IsNullOrWhiteSpace(o.GetText(k)) ? null : o.GetText(k).Trim();
 
     /// <summary>One page (1-based) of the matches; with no page or pageSize, all of them.</summary>
     static List<X> Slice<X>(IEnumerable<X> src, int? page, int? size)
@@ -94,7 +94,7 @@ public static partial class ApiServer
         return new { data, total = all.Count, page, pageSize = size, pageCount = (int)Math.Ceiling(all.Count / (double)size.Value) };
     }
 
-    static readonly Comparer<object> Cmp = Comparer<object>.Create((a, b) =>
+    static readonly Comparer<object> KeyComparer = Comparer<object>.Create((a, b) =>
         a is string x && b is string y ? string.Compare(x, y, StringComparison.OrdinalIgnoreCase) : Comparer<object>.Default.Compare(a, b));
 
     /// <summary>Sorts by the field a SortOrders value names (falling back to the first key), then by id, so pages stay stable.</summary>
@@ -103,7 +103,7 @@ public static partial class ApiServer
         var name = (order ?? SortOrders.NameAsc).ToString();
         var desc = name.EndsWith("Desc");
         var key = keys.FirstOrDefault(k => k.field == name[..^(desc ? 4 : 3)]).key ?? keys[0].key;
-        return (desc ? src.OrderByDescending(key, Cmp) : src.OrderBy(key, Cmp)).ThenBy(id);
+        return (desc ? src.OrderByDescending(key, KeyComparer) : src.OrderBy(key, KeyComparer)).ThenBy(id);
     }
     #endregion
 }

@@ -25,7 +25,7 @@ public static partial class ApiServer
         api.MapPost("/fleets/search", async (HttpRequest r) =>
         {
             var q = await Body(r); var ex = q.Ints("Exclude") ?? [];
-            return Page(Sort(s.Fleets.Where(f => !ex.Contains(f.Id)), null, f => f.Id, ("Name", f => f.Name)), q.I("Page"), q.I("PageSize"));
+            return Page(Sort(s.Fleets.Where(f => !ex.Contains(f.Id)), null, f => f.Id, ("Name", f => f.Name)), q.GetInt("Page"), q.GetInt("PageSize"));
         });
         #endregion
 
@@ -33,15 +33,15 @@ public static partial class ApiServer
         api.MapPost("/vehicles/overview", async (HttpRequest r) =>
         {
             var q = await Body(r);
-            string search = q.Str("Search"); int? fleet = q.I("FleetId"); bool? active = q.B("Active"), inspected = q.B("Inspected");
-            var cat = q.G("VehicleCategoryId"); var ex = q.Ints("Exclude") ?? [];
+            string search = q.Str("Search"); int? fleet = q.GetInt("FleetId"); bool? active = q.GetBool("Active"), inspected = q.GetBool("Inspected");
+            var cat = q.GetGuid("VehicleCategoryId"); var ex = q.Ints("Exclude") ?? [];
             var list = s.Vehicles.Where(v => (search == null || Has(v.Name, search) || Has(v.Registration, search) || Has(v.FleetNumber, search))
                 && (fleet == null || v.FleetId == fleet) && (active == null || v.IsActive == active) && (cat == null || v.VehicleCategoryId == cat)
                 && (inspected == null || Store.Recent(s.LastInspected(v)) == inspected) && !ex.Contains(v.Id));
-            list = Sort(list, q.En<SortOrders>("SortOrder"), v => v.Id, ("Name", v => v.Name), ("Registration", v => v.Registration),
+            list = Sort(list, q.GetEnum<SortOrders>("SortOrder"), v => v.Id, ("Name", v => v.Name), ("Registration", v => v.Registration),
                 ("Fleet", v => Store.Get(s.Fleets, v.FleetId)?.Name), ("LastInspected", v => s.LastInspected(v)),
                 ("Type", v => s.VehicleCategories.FirstOrDefault(c => c.Id == v.VehicleCategoryId)?.Name));
-            return Page(list.Select(s.VehicleOverview), q.I("Page"), q.I("PageSize"));
+            return Page(list.Select(s.VehicleOverview), q.GetInt("Page"), q.GetInt("PageSize"));
         });
         api.MapGet("/vehicles", () => s.Vehicles.Select(s.VehicleDto));
         api.MapGet("/vehicles/{id:int}", (int id) => Store.Get(s.Vehicles, id) is Vehicle v ? Results.Json(s.VehicleDto(v)) : Bad("Vehicle not found.", 404));
@@ -95,9 +95,9 @@ public static partial class ApiServer
             if (Store.Get(s.Tyres, id) is not Tyre t) return Bad("Tyre not found.", 404);
             var serial = q.Str("Serial") ?? t.Serial;
             if (s.Tyres.Any(x => x != t && x.Serial.Equals(serial, StringComparison.OrdinalIgnoreCase))) return Bad($"A tyre with serial {serial} already exists.");
-            var size = q.I("SizeId") ?? t.SizeId;
+            var size = q.GetInt("SizeId") ?? t.SizeId;
             if (Store.Get(s.Sizes, size) == null) return Bad("Choose a size.");
-            (t.Serial, t.SizeId, t.IsActive, t.UpdatedBy, t.UpdatedDate) = (serial, size, q.B("IsActive") ?? t.IsActive, Me(c).Id, DateTime.UtcNow);
+            (t.Serial, t.SizeId, t.IsActive, t.UpdatedBy, t.UpdatedDate) = (serial, size, q.GetBool("IsActive") ?? t.IsActive, Me(c).Id, DateTime.UtcNow);
             return Results.Json(s.TyreDto(t));
         });
         api.MapDelete("/tyres/{id:int}", (int id) => s.Tyres.RemoveAll(t => t.Id == id) > 0 ? Results.Ok() : Bad("Tyre not found.", 404));
@@ -106,10 +106,10 @@ public static partial class ApiServer
             var q = await Body(c.Request);
             if (Store.Get(s.Tyres, id) is not Tyre t) return Bad("Tyre not found.", 404);
             if (!t.IsActive) return Bad("This tyre is already scrapped.");
-            if (Store.Get(s.Failures, q.I("FailureId")) == null) return Bad("Choose a failure reason.");
+            if (Store.Get(s.Failures, q.GetInt("FailureId")) == null) return Bad("Choose a failure reason.");
             t.IsActive = false;
             t.Location = new TyreLocation { Id = s.NextId(), Type = LocationType.None };
-            (t.FailureId, t.Buffed, t.Rejected, t.Comments, t.ScrapImage) = (q.I("FailureId"), q.B("Buffed") ?? false, q.B("Rejected") ?? false, q.S("Comments"), q.S("ImageUpload"));
+            (t.FailureId, t.Buffed, t.Rejected, t.Comments, t.ScrapImage) = (q.GetInt("FailureId"), q.GetBool("Buffed") ?? false, q.GetBool("Rejected") ?? false, q.GetText("Comments"), q.GetText("ImageUpload"));
             (t.UpdatedBy, t.UpdatedDate) = (Me(c).Id, DateTime.UtcNow);
             return Results.Json(s.TyreDto(t));
         });
@@ -119,15 +119,15 @@ public static partial class ApiServer
         api.MapPost("/locations", async (HttpContext c) =>
         {
             var q = await Body(c.Request);
-            var lifeId = q.I("TyreLifeId");
+            var lifeId = q.GetInt("TyreLifeId");
             if ((lifeId == null ? null : s.TyreByLife(lifeId.Value)) is not Tyre t) return Bad("Tyre not found.", 404);
             if (!t.IsActive) return Bad("This tyre has been scrapped.");
             var old = t.Location; var loc = old;
-            int? siteId = q.I("SiteId"), vehicleId = q.I("VehicleId");
-            switch (q.En<MountType>("MountType") ?? MountType.Inspecting)
+            int? siteId = q.GetInt("SiteId"), vehicleId = q.GetInt("VehicleId");
+            switch (q.GetEnum<MountType>("MountType") ?? MountType.Inspecting)
             {
                 case MountType.Mounting or MountType.Rotating:
-                    var (v, _, p) = s.FindPosition(q.I("TyrePositionId"));
+                    var (v, _, p) = s.FindPosition(q.GetInt("TyrePositionId"));
                     if (p == null) return Bad("Choose a tyre position.");
                     if (s.Occupant(p.Id) is Tyre o && o != t) return Bad($"Position #{p.Position} already holds tyre {o.Serial}.");
                     loc = new TyreLocation { Type = LocationType.TyrePosition, VehicleId = v.Id, TyrePositionId = p.Id };
@@ -142,17 +142,17 @@ public static partial class ApiServer
                     break;
             }
             var rows = q["TyreObservations"] as JsonArray ?? [];
-            var actions = rows.OfType<JsonObject>().Select(o => o.I("ObservationActionId")).ToList();
+            var actions = rows.OfType<JsonObject>().Select(o => o.GetInt("ObservationActionId")).ToList();
             if (actions.Any(a => a == null || s.ObservationActionDto(a.Value) == null)) return Bad("Every observation needs an action.");
             if (loc != old) { loc.Id = s.NextId(); t.Location = loc; }
             var me = Me(c).Id; var now = DateTime.UtcNow;
             var ins = new Inspection
             {
-                Id = s.NextId(), TyreId = t.Id, TyreLifeId = Store.CurrentLife(t).Id, LocationId = loc?.Id, VehicleId = loc?.VehicleId ?? old?.VehicleId, Date = q.T("Date") ?? now,
-                TreadInner = s.In("TreadDepth", q.D("TreadInner")), TreadCenter = s.In("TreadDepth", q.D("TreadCenter")),
-                TreadOuter = s.In("TreadDepth", q.D("TreadOuter")), Preasure = s.In("Pressure", q.D("Pressure")), CreatedBy = me
+                Id = s.NextId(), TyreId = t.Id, TyreLifeId = Store.CurrentLife(t).Id, LocationId = loc?.Id, VehicleId = loc?.VehicleId ?? old?.VehicleId, Date = q.GetDate("Date") ?? now,
+                TreadInner = s.In("TreadDepth", q.GetDouble("TreadInner")), TreadCenter = s.In("TreadDepth", q.GetDouble("TreadCenter")),
+                TreadOuter = s.In("TreadDepth", q.GetDouble("TreadOuter")), Preasure = s.In("Pressure", q.GetDouble("Pressure")), CreatedBy = me
             };
-            ins.Odometer = s.Reading(Store.Get(s.Vehicles, ins.VehicleId), q.I("Odometer"), true);
+            ins.Odometer = s.Reading(Store.Get(s.Vehicles, ins.VehicleId), q.GetInt("Odometer"), true);
             s.Inspections.Add(ins);
             foreach (var a in actions)
                 s.TyreObservations.Add(new TyreObservation
@@ -166,7 +166,7 @@ public static partial class ApiServer
         api.MapPost("/v1/locations", async (HttpContext c) =>
         {
             var q = await Body(c.Request);
-            s.UserLocations.Add(new JsonObject { ["UserId"] = Me(c).Id, ["Latitude"] = q.D("Latitude"), ["Longitude"] = q.D("Longitude"), ["Date"] = DateTime.UtcNow });
+            s.UserLocations.Add(new JsonObject { ["UserId"] = Me(c).Id, ["Latitude"] = q.GetDouble("Latitude"), ["Longitude"] = q.GetDouble("Longitude"), ["Date"] = DateTime.UtcNow });
             return Results.Json(q);
         });
         #endregion
@@ -175,10 +175,10 @@ public static partial class ApiServer
         api.MapPost("/tyreobservations/search", async (HttpRequest r) =>
         {
             var q = await Body(r);
-            int? life = q.I("TyreLifeId"), loc = q.I("LocationId"), ins = q.I("InspectionId"); var resolved = q.B("Resolved"); var tyres = q.Ints("TyreIds");
+            int? life = q.GetInt("TyreLifeId"), loc = q.GetInt("LocationId"), ins = q.GetInt("InspectionId"); var resolved = q.GetBool("Resolved"); var tyres = q.Ints("TyreIds");
             var l = s.TyreObservations.Where(o => (life == null || o.TyreLifeId == life) && (loc == null || o.LocationId == loc) && (ins == null || o.InspectionId == ins)
                 && (resolved == null || o.Resolved == resolved) && (tyres is not { Count: > 0 } || tyres.Contains(o.TyreId)));
-            return Ok(Page(l.OrderByDescending(o => o.CreatedDate).ThenByDescending(o => o.Id).Select(s.TyreObservationDto), q.I("Page"), q.I("PageSize")));
+            return Ok(Page(l.OrderByDescending(o => o.CreatedDate).ThenByDescending(o => o.Id).Select(s.TyreObservationDto), q.GetInt("Page"), q.GetInt("PageSize")));
         });
         api.MapPut("/tyreobservations/{id:int}/resolve", (HttpContext c, int id) =>
         {
@@ -197,15 +197,15 @@ public static partial class ApiServer
         var serial = q.Str("Serial");
         if (serial == null) return "A serial number is required.";
         if (s.Tyres.Any(x => x.Serial.Equals(serial, StringComparison.OrdinalIgnoreCase))) return $"A tyre with serial {serial} already exists.";
-        if (Store.Get(s.Patterns, q.I("PatternId")) == null) return "Choose a pattern.";
-        if (Store.Get(s.Sizes, q.I("SizeId")) == null) return "Choose a size.";
-        if (Store.Get(s.Sites, q.I("SiteId")) == null) return "Choose a site.";
+        if (Store.Get(s.Patterns, q.GetInt("PatternId")) == null) return "Choose a pattern.";
+        if (Store.Get(s.Sizes, q.GetInt("SizeId")) == null) return "Choose a size.";
+        if (Store.Get(s.Sites, q.GetInt("SiteId")) == null) return "Choose a site.";
         var now = DateTime.UtcNow;
         t = new Tyre
         {
-            Id = s.NextId(), Serial = serial, SizeId = q.I("SizeId").Value, IsActive = q.B("IsActive") ?? true, Note = q.S("Note"), CreatedBy = me.Id, CreatedDate = now,
-            Lives = [new Life { Id = s.NextId(), PatternId = q.I("PatternId").Value, Start = q.T("Start") ?? now, OriginalTreadDepth = s.In("TreadDepth", q.D("OriginalTreadDepth")) ?? 0, PurchaseCost = q.D("PurchaseCost") ?? 0 }],
-            Location = new TyreLocation { Id = s.NextId(), Type = LocationType.Site, SiteId = q.I("SiteId") }
+            Id = s.NextId(), Serial = serial, SizeId = q.GetInt("SizeId").Value, IsActive = q.GetBool("IsActive") ?? true, Note = q.GetText("Note"), CreatedBy = me.Id, CreatedDate = now,
+            Lives = [new Life { Id = s.NextId(), PatternId = q.GetInt("PatternId").Value, Start = q.GetDate("Start") ?? now, OriginalTreadDepth = s.In("TreadDepth", q.GetDouble("OriginalTreadDepth")) ?? 0, PurchaseCost = q.GetDouble("PurchaseCost") ?? 0 }],
+            Location = new TyreLocation { Id = s.NextId(), Type = LocationType.Site, SiteId = q.GetInt("SiteId") }
         };
         s.Tyres.Add(t);
         return null;

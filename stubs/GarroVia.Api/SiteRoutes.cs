@@ -13,11 +13,11 @@ public static partial class ApiServer
         api.MapPost("/sites/search", async (HttpRequest r) =>
         {
             var q = await Body(r);
-            string search = q.Str("Search"); int? type = q.I("SiteTypeId"); bool? active = q.B("Active"), inspected = q.B("Inspected"); var ex = q.Ints("Exclude") ?? [];
+            string search = q.Str("Search"); int? type = q.GetInt("SiteTypeId"); bool? active = q.GetBool("Active"), inspected = q.GetBool("Inspected"); var ex = q.Ints("Exclude") ?? [];
             var l = s.Sites.Where(x => (search == null || Has(x.Name, search) || Has(x.Description, search)) && (type == null || x.SiteTypeId == type)
                 && (active == null || x.IsActive == active) && (inspected == null || Store.Recent(x.LastStockTakeDate) == inspected) && !ex.Contains(x.Id));
-            l = Sort(l, q.En<SortOrders>("SortOrder"), x => x.Id, ("Name", x => x.Name), ("Type", x => Store.Get(s.SiteTypes, x.SiteTypeId)?.Name), ("LastInspected", x => x.LastStockTakeDate));
-            return Page(l.Select(s.SiteDto), q.I("Page"), q.I("PageSize"));
+            l = Sort(l, q.GetEnum<SortOrders>("SortOrder"), x => x.Id, ("Name", x => x.Name), ("Type", x => Store.Get(s.SiteTypes, x.SiteTypeId)?.Name), ("LastInspected", x => x.LastStockTakeDate));
+            return Page(l.Select(s.SiteDto), q.GetInt("Page"), q.GetInt("PageSize"));
         });
         api.MapGet("/sites/{id:int}", (int id) => Store.Get(s.Sites, id) is Site x ? Results.Json(s.SiteDto(x)) : Bad("Site not found.", 404));
 
@@ -31,8 +31,8 @@ public static partial class ApiServer
         }
         TyreToAdd Entry(JsonObject q, Stocktake x) => new()
         {
-            TyreId = q.I("TyreId"), IsActive = q.B("IsActive") ?? true, OriginalTreadDepth = s.In("TreadDepth", q.D("OriginalTreadDepth")) ?? 0, PatternId = q.I("PatternId") ?? 0, Serial = q.Str("Serial"),
-            SizeId = q.I("SizeId") ?? 0, Start = q.T("Start") ?? DateTime.UtcNow, SiteId = x.SiteId, Note = q.S("Note"), PurchaseCost = q.D("PurchaseCost") ?? 0
+            TyreId = q.GetInt("TyreId"), IsActive = q.GetBool("IsActive") ?? true, OriginalTreadDepth = s.In("TreadDepth", q.GetDouble("OriginalTreadDepth")) ?? 0, PatternId = q.GetInt("PatternId") ?? 0, Serial = q.Str("Serial"),
+            SizeId = q.GetInt("SizeId") ?? 0, Start = q.GetDate("Start") ?? DateTime.UtcNow, SiteId = x.SiteId, Note = q.GetText("Note"), PurchaseCost = q.GetDouble("PurchaseCost") ?? 0
         };
         TyreToAdd Listed(Stocktake x, string serial) => x.TyresToAdd.FirstOrDefault(e => string.Equals(e.Serial, serial, StringComparison.OrdinalIgnoreCase));
 
@@ -57,9 +57,9 @@ public static partial class ApiServer
             var q = await Body(c.Request);
             return Change(id, x =>
             {
-                if (Store.Get(s.Tyres, q.I("TyreId")) is not Tyre t) return "Tyre not found.";
+                if (Store.Get(s.Tyres, q.GetInt("TyreId")) is not Tyre t) return "Tyre not found.";
                 if (x.Lines.Any(l => l.TyreId == t.Id)) return $"Tyre {t.Serial} is already checked." + Refresh;
-                x.Lines.Add(new StocktakeLine { TyreId = t.Id, TyreLifeId = q.I("TyreLifeId") ?? Store.CurrentLife(t).Id, Checked = true, IncorrectLocation = q.B("IncorrectLocation") ?? false, CreatedBy = Me(c).Id, CreatedDate = DateTime.UtcNow });
+                x.Lines.Add(new StocktakeLine { TyreId = t.Id, TyreLifeId = q.GetInt("TyreLifeId") ?? Store.CurrentLife(t).Id, Checked = true, IncorrectLocation = q.GetBool("IncorrectLocation") ?? false, CreatedBy = Me(c).Id, CreatedDate = DateTime.UtcNow });
                 return null;
             });
         });

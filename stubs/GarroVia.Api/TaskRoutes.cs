@@ -33,34 +33,34 @@ public static partial class ApiServer
         {
             var q = await Body(r);
             IEnumerable<TaskItem> l = s.Tasks;
-            if (q.B("Latest") != false) l = l.GroupBy(t => t.ProcessId).Select(g => g.MaxBy(t => t.Id));
-            bool? active = q.B("Active"), assigned = q.B("Assigned"); string to = q.Str("AssignedTo"), by = q.Str("StartedBy");
-            var priority = q.En<Priority>("Priority"); var status = q.En<TaskState>("TaskStatus"); var process = q.G("ProcessId"); var tyres = q.Ints("TyreIds");
+            if (q.GetBool("Latest") != false) l = l.GroupBy(t => t.ProcessId).Select(g => g.MaxBy(t => t.Id));
+            bool? active = q.GetBool("Active"), assigned = q.GetBool("Assigned"); string to = q.Str("AssignedTo"), by = q.Str("StartedBy");
+            var priority = q.GetEnum<Priority>("Priority"); var status = q.GetEnum<TaskState>("TaskStatus"); var process = q.GetGuid("ProcessId"); var tyres = q.Ints("TyreIds");
             var words = q.Str("Search")?.Split(' ', StringSplitOptions.RemoveEmptyEntries) ?? [];
-            var any = q.I("SearchOperator") == 1;
+            var any = q.GetInt("SearchOperator") == 1;
             bool Word(TaskItem t, string w) => Has(t.Title, w) || Has(t.Notes, w);
             l = l.Where(t => (active == null || t.IsActive == active) && (assigned == null || (t.AssignedToId != null) == assigned)
                 && (to == null || string.Equals(t.AssignedToId, to, StringComparison.OrdinalIgnoreCase)) && (by == null || string.Equals(s.ProcessCreator(t.ProcessId), by, StringComparison.OrdinalIgnoreCase))
                 && (priority == null || t.Priority == priority) && (status == null || t.TaskStatus == status) && (process == null || t.ProcessId == process)
                 && (tyres is not { Count: > 0 } || tyres.Contains(t.TyreId ?? 0))
                 && (words.Length == 0 || (any ? words.Any(w => Word(t, w)) : words.All(w => Word(t, w)))));
-            return Ok(Page(l.OrderByDescending(t => t.Id).Select(s.TaskDto), q.I("Page"), q.I("PageSize")));
+            return Ok(Page(l.OrderByDescending(t => t.Id).Select(s.TaskDto), q.GetInt("Page"), q.GetInt("PageSize")));
         });
         api.MapPost("/tasks", async (HttpContext c) =>
         {
             var q = await Body(c.Request); var me = Me(c);
-            var title = q.Str("Title"); var to = q.Str("AssignedToId"); var pid = q.G("SuggestedProcessId") ?? Guid.NewGuid();
+            var title = q.Str("Title"); var to = q.Str("AssignedToId"); var pid = q.GetGuid("SuggestedProcessId") ?? Guid.NewGuid();
             if (title == null) return Fail("A title is required.");
             if (to != null && s.UserById(to) == null) return Fail("The assigned user does not exist.");
-            if (q.I("TyreId") is int tid && Store.Get(s.Tyres, tid) == null) return Fail("Tyre not found.");
-            if (q.I("VehicleId") is int vid && Store.Get(s.Vehicles, vid) == null) return Fail("Vehicle not found.");
+            if (q.GetInt("TyreId") is int tid && Store.Get(s.Tyres, tid) == null) return Fail("Tyre not found.");
+            if (q.GetInt("VehicleId") is int vid && Store.Get(s.Vehicles, vid) == null) return Fail("Vehicle not found.");
             if (s.Tasks.Any(t => t.ProcessId == pid)) return Fail("A task already exists for this process.");
             var now = DateTime.UtcNow;
             var n = new TaskItem
             {
-                Id = s.NextId(), ProcessId = pid, Title = title, Notes = q.S("Notes"), Priority = q.En<Priority>("Priority") ?? Priority.Normal, StartDate = q.T("StartDate") ?? now,
-                DueDate = q.T("DueDate"), AssignedToId = s.UserById(to)?.Id, CreatedBy = me.Id, CreatedDate = now, TyreId = q.I("TyreId"), VehicleId = q.I("VehicleId"),
-                TyreObservationId = q.I("TyreObservationId"), AttachmentsJSON = q.S("AttachmentsJSON"), TaskStatus = TaskState.NotStarted
+                Id = s.NextId(), ProcessId = pid, Title = title, Notes = q.GetText("Notes"), Priority = q.GetEnum<Priority>("Priority") ?? Priority.Normal, StartDate = q.GetDate("StartDate") ?? now,
+                DueDate = q.GetDate("DueDate"), AssignedToId = s.UserById(to)?.Id, CreatedBy = me.Id, CreatedDate = now, TyreId = q.GetInt("TyreId"), VehicleId = q.GetInt("VehicleId"),
+                TyreObservationId = q.GetInt("TyreObservationId"), AttachmentsJSON = q.GetText("AttachmentsJSON"), TaskStatus = TaskState.NotStarted
             };
             s.Tasks.Add(n);
             Log(n, me, null, n.Notes);
@@ -69,8 +69,8 @@ public static partial class ApiServer
         api.MapPut("/tasks/{id:int}", async (HttpContext c, int id) =>
         {
             var q = await Body(c.Request); var me = Me(c);
-            var outcome = q.En<TaskOutcome>("TaskOutcome") ?? TaskOutcome.SaveAndKeep;
-            return Advance(id, me, outcome, q.S("Notes"), n =>
+            var outcome = q.GetEnum<TaskOutcome>("TaskOutcome") ?? TaskOutcome.SaveAndKeep;
+            return Advance(id, me, outcome, q.GetText("Notes"), n =>
             {
                 if (outcome == TaskOutcome.Reassign)
                 {
@@ -78,15 +78,15 @@ public static partial class ApiServer
                     n.AssignedToId = to.Id;
                 }
                 if (outcome == TaskOutcome.Claim) n.AssignedToId = me.Id;
-                (n.Title, n.Notes, n.Priority) = (q.Str("Title") ?? n.Title, q.S("Notes") ?? n.Notes, q.En<Priority>("Priority") ?? n.Priority);
-                (n.StartDate, n.DueDate, n.AttachmentsJSON) = (q.T("StartDate") ?? n.StartDate, q.T("DueDate") ?? n.DueDate, q.S("AttachmentsJSON") ?? n.AttachmentsJSON);
+                (n.Title, n.Notes, n.Priority) = (q.Str("Title") ?? n.Title, q.GetText("Notes") ?? n.Notes, q.GetEnum<Priority>("Priority") ?? n.Priority);
+                (n.StartDate, n.DueDate, n.AttachmentsJSON) = (q.GetDate("StartDate") ?? n.StartDate, q.GetDate("DueDate") ?? n.DueDate, q.GetText("AttachmentsJSON") ?? n.AttachmentsJSON);
                 return null;
             });
         });
         api.MapPut("/tasks/{id:int}/claim", async (HttpContext c, int id) =>
         {
             var q = await Body(c.Request); var me = Me(c);
-            return Advance(id, me, TaskOutcome.Claim, q.S("Note"), n =>
+            return Advance(id, me, TaskOutcome.Claim, q.GetText("Note"), n =>
             {
                 if (n.AssignedToId == me.Id) return "This task is already yours.";
                 n.AssignedToId = me.Id;
@@ -96,7 +96,7 @@ public static partial class ApiServer
         api.MapPut("/tasks/{id:int}/claim/{userId}", async (HttpContext c, int id, string userId) =>
         {
             var q = await Body(c.Request);
-            return Advance(id, Me(c), TaskOutcome.Reassign, q.S("Note") ?? q.S("Notes"), n =>
+            return Advance(id, Me(c), TaskOutcome.Reassign, q.GetText("Note") ?? q.GetText("Notes"), n =>
             {
                 if (s.UserById(userId) is not User u) return "User not found.";
                 n.AssignedToId = u.Id;
@@ -151,7 +151,7 @@ public static partial class ApiServer
             var device = q.Str("DeviceId");
             var n = s.NotificationTokens.FirstOrDefault(x => device != null ? x.DeviceId == device : x.Token == token);
             if (n == null) s.NotificationTokens.Add(n = new NotificationToken { Id = s.NextId() });
-            (n.UserId, n.Token, n.DeviceId, n.DeviceName) = (Me(c).Id, token, device, q.S("DeviceName"));
+            (n.UserId, n.Token, n.DeviceId, n.DeviceName) = (Me(c).Id, token, device, q.GetText("DeviceName"));
             return Ok(n, "Token saved");
         });
         api.MapDelete("/notificationtokens/device/{deviceId}", (string deviceId) =>
