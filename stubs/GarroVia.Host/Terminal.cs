@@ -99,7 +99,7 @@ an option (text or number), empty = cancel; prompt: the text, empty = cancel.";
             MessagingCenter.Subscribe<Page, AlertArguments>(_platform, Page.AlertSignalName, (_, a) => _current?.Alert(a));
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(_platform, Page.ActionSheetSignalName, (_, a) => _current?.Sheet(a));
             MessagingCenter.Subscribe<Page, PromptArguments>(_platform, Page.PromptSignalName, (_, a) => _current?.Prompt(a));
-            Trace.Listeners.Add(new SayListener());
+            Trace.Listeners.Add(new TerminalTraceListener());
         }
         var gauges = Environment.GetEnvironmentVariable("GARROVIA_GAUGES")?.Split(',', StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries);
         DependencyService.RegisterSingleton<ISettingsServiceImplementation>(new FileSettings(settingsFile));
@@ -213,7 +213,7 @@ an option (text or number), empty = cancel; prompt: the text, empty = cancel.";
 
     static void Say(string text) => _current?.WriteLine(text);
 
-    class SayListener : TraceListener
+    class TerminalTraceListener : TraceListener
     {
         public override void Write(string message) => Say(message);
         public override void WriteLine(string message) => Say(message);
@@ -276,21 +276,21 @@ an option (text or number), empty = cancel; prompt: the text, empty = cancel.";
             case "quit": Stopped = true; break;
             case "type":
                 (t, rest) = Find(arg, "entry editor search");
-                if (t.El is InputView { IsReadOnly: true }) { WriteLine("(read-only: it takes no typing)"); break; }
-                ((InputView)t.El).Text = Regex.IsMatch(rest, @"^[-+]?\d+[.,]\d+$") ? Regex.Replace(rest, "[.,]", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator) : rest;
+                if (t.Element is InputView { IsReadOnly: true }) { WriteLine("(read-only: it takes no typing)"); break; }
+                ((InputView)t.Element).Text = Regex.IsMatch(rest, @"^[-+]?\d+[.,]\d+$") ? Regex.Replace(rest, "[.,]", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator) : rest;
                 break;
             case "enter":
                 (t, _) = Find(arg, "entry editor search", true);
-                if (t.El is Entry entry) entry.SendCompleted();
-                else if (t.El is SearchBar search) search.OnSearchButtonPressed();
-                else ((Editor)t.El).SendCompleted();
+                if (t.Element is Entry entry) entry.SendCompleted();
+                else if (t.Element is SearchBar search) search.OnSearchButtonPressed();
+                else ((Editor)t.Element).SendCompleted();
                 break;
             case "tap": Tap(Find(arg, null, true).Item1); break;
             case "pick":
                 (t, rest) = Find(arg, "picker date time");
-                if (t.El is Picker picker) picker.SelectedIndex = Choose(picker.Items, rest);
-                else if (t.El is DatePicker date) date.Date = DateTime.ParseExact(rest, "yyyy-MM-dd", CultureInfo.InvariantCulture);
-                else ((TimePicker)t.El).Time = TimeSpan.Parse(rest, CultureInfo.InvariantCulture);
+                if (t.Element is Picker picker) picker.SelectedIndex = Choose(picker.Items, rest);
+                else if (t.Element is DatePicker date) date.Date = DateTime.ParseExact(rest, "yyyy-MM-dd", CultureInfo.InvariantCulture);
+                else ((TimePicker)t.Element).Time = TimeSpan.Parse(rest, CultureInfo.InvariantCulture);
                 break;
             case "select":
                 (t, rest) = Find(arg, "list");
@@ -298,14 +298,14 @@ an option (text or number), empty = cancel; prompt: the text, empty = cancel.";
                 break;
             case "refresh":
                 (t, _) = Find(arg, "list", true);
-                if (t.El is ListView refreshList) refreshList.SendRefreshing();
-                else if (Ancestors(t.El).OfType<RefreshView>().FirstOrDefault() is RefreshView refreshView) refreshView.IsRefreshing = true;
+                if (t.Element is ListView refreshList) refreshList.SendRefreshing();
+                else if (Ancestors(t.Element).OfType<RefreshView>().FirstOrDefault() is RefreshView refreshView) refreshView.IsRefreshing = true;
                 else WriteLine("(no pull to refresh there)");
                 break;
             case "scroll":
                 (t, _) = Find(arg, "list", true);
-                if (t.El is ListView scrollList && t.Rows.Count > 0) scrollList.SendCellAppearing((Cell)t.Rows[^1].Content);
-                else if (t.El is ItemsView items) items.SendRemainingItemsThresholdReached();
+                if (t.Element is ListView scrollList && t.Rows.Count > 0) scrollList.SendCellAppearing((Cell)t.Rows[^1].Content);
+                else if (t.Element is ItemsView items) items.SendRemainingItemsThresholdReached();
                 break;
             case "toggle": Tap(Find(arg, "switch", true).Item1); break;
             case "tab": Tap(Find(arg, "tab", true).Item1); break;
@@ -337,7 +337,7 @@ an option (text or number), empty = cancel; prompt: the text, empty = cancel.";
     (Target, string) Find(string arg, string kinds, bool whole = false)
     {
         var all = Walk().Targets.Where(t => kinds == null || kinds.Split(' ').Contains(t.Kind));
-        var targets = (kinds == null ? all.OrderBy(t => t.Kind == "tab" || TapHost(t.El) != null ? 0 : 1) : all).ToList();
+        var targets = (kinds == null ? all.OrderBy(t => t.Kind == "tab" || TapHost(t.Element) != null ? 0 : 1) : all).ToList();
         if (arg.StartsWith('"') && arg.IndexOf('"', 1) is var close && close > 0)
             return (Match(targets, arg[1..close], true) ?? Match(targets, arg[1..close], false) ?? throw NotFound(arg[1..close], kinds), arg[(close + 1)..].Trim());
         var words = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
@@ -369,7 +369,7 @@ an option (text or number), empty = cancel; prompt: the text, empty = cancel.";
 
     void Tap(Target t)
     {
-        var host = t.Kind == "tab" ? (Element)t.El : TapHost(t.El);
+        var host = t.Kind == "tab" ? (Element)t.Element : TapHost(t.Element);
         if (host is VisualElement { IsEnabled: false }) { WriteLine("(disabled)"); return; }
         switch (host)
         {
@@ -389,9 +389,9 @@ an option (text or number), empty = cancel; prompt: the text, empty = cancel.";
     void Select(Target list, int row)
     {
         var (_, content, item) = list.Rows[row];
-        if (list.El is ListView listView) listView.NotifyRowTapped(row, (Cell)content);
-        else if (list.El is SelectableItemsView { SelectionMode: not SelectionMode.None } selectable) selectable.SelectedItem = item;
-        else if (new[] { content }.Concat(Descendants(content)).FirstOrDefault(Tappable) is Element tappable) Tap(new Target { El = tappable });
+        if (list.Element is ListView listView) listView.NotifyRowTapped(row, (Cell)content);
+        else if (list.Element is SelectableItemsView { SelectionMode: not SelectionMode.None } selectable) selectable.SelectedItem = item;
+        else if (new[] { content }.Concat(Descendants(content)).FirstOrDefault(Tappable) is Element tappable) Tap(new Target { Element = tappable });
         else WriteLine("(the row takes no tap)");
     }
 
@@ -410,7 +410,7 @@ an option (text or number), empty = cancel; prompt: the text, empty = cancel.";
 
     void Canvas(string arg)
     {
-        var view = Walk().Targets.FirstOrDefault(t => t.Kind == "canvas")?.El as SKCanvasView ?? throw new HostException("no canvas on the page");
+        var view = Walk().Targets.FirstOrDefault(t => t.Kind == "canvas")?.Element as SKCanvasView ?? throw new HostException("no canvas on the page");
         if (arg.StartsWith("save "))
         {
             var file = Path.GetFullPath(arg[5..].Trim());
@@ -429,7 +429,7 @@ an option (text or number), empty = cancel; prompt: the text, empty = cancel.";
 
     class Target
     {
-        public object El;
+        public object Element;
         public string Kind;
         public string[] Keys;
         public Target List;
@@ -449,7 +449,7 @@ an option (text or number), empty = cancel; prompt: the text, empty = cancel.";
         public Target Add(object element, string kind, string line, params string[] keys)
         {
             if (line != null) Lines.Add(line);
-            var t = new Target { El = element, Kind = kind, Keys = keys.Where(k => !string.IsNullOrEmpty(k)).ToArray(), List = List, Row = Row };
+            var t = new Target { Element = element, Kind = kind, Keys = keys.Where(k => !string.IsNullOrEmpty(k)).ToArray(), List = List, Row = Row };
             Targets.Add(t);
             return t;
         }
