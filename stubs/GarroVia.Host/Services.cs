@@ -25,15 +25,15 @@ class FileSettings : ISettingsServiceImplementation
     public FileSettings(string file) => _file = Path.GetFullPath(file);
 
     // Read from the file each time, so the file is the store: a run or test that clears it starts signed out.
-    Dictionary<string, string> _values => File.Exists(_file) ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(_file)) : new();
+    Dictionary<string, string> Values => File.Exists(_file) ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(_file)) : new();
 
-    public bool GetValueOrDefault(string key, bool defaultValue) => _values.TryGetValue(key, out var v) && bool.TryParse(v, out var b) ? b : defaultValue;
-    public string GetValueOrDefault(string key, string defaultValue) => _values.TryGetValue(key, out var v) ? v : defaultValue;
+    public bool GetValueOrDefault(string key, bool defaultValue) => Values.TryGetValue(key, out var v) && bool.TryParse(v, out var b) ? b : defaultValue;
+    public string GetValueOrDefault(string key, string defaultValue) => Values.TryGetValue(key, out var v) ? v : defaultValue;
     public bool AddOrUpdateValue(string key, bool value) => AddOrUpdateValue(key, value.ToString());
 
     public bool AddOrUpdateValue(string key, string value)
     {
-        var values = _values;
+        var values = Values;
         if (value == null) values.Remove(key);
         else values[key] = value;
         Save(values);
