@@ -12,13 +12,13 @@ namespace GarroVia.Tests
 {
     public class VehicleTests
     {
-        static Api.Store S => AppSession.Store;
-        static Api.Vehicle Volvo => S.Vehicles.First(v => v.Name == "Volvo FH16");
+        static Api.Store Store => AppSession.Store;
+        static Api.Vehicle Volvo => Store.Vehicles.First(v => v.Name == "Volvo FH16");
 
         static (Api.TirePosition Empty, Api.TirePosition Fitted) Positions()
         {
             var all = Volvo.Axles.SelectMany(a => a.Positions).ToList();
-            return (all.First(p => S.Occupant(p.Id) == null), all.OrderByDescending(p => S.TyreObservations.Count(o => !o.Resolved && o.TyreId == S.Occupant(p.Id)?.Id)).First(p => S.Occupant(p.Id) != null));
+            return (all.First(p => Store.Occupant(p.Id) == null), all.OrderByDescending(p => Store.TyreObservations.Count(o => !o.Resolved && o.TyreId == Store.Occupant(p.Id)?.Id)).First(p => Store.Occupant(p.Id) != null));
         }
 
         static InspectionNavigation Inspection(Terminal t) => Assert.IsType<InspectionViewModel>(t.CurrentPage.BindingContext).InspectionNavigation;
@@ -38,14 +38,14 @@ namespace GarroVia.Tests
             Assert.Equal(Volvo.Axles.Sum(a => a.Positions.Count), wheels.Count);
             foreach (var (rect, p) in wheels)
             {
-                Assert.Equal(S.Occupant(p.Id)?.Location.Id, p.CurrentLocation?.Id);
+                Assert.Equal(Store.Occupant(p.Id)?.Location.Id, p.CurrentLocation?.Id);
                 Assert.NotEqual(SKColors.LightGray, image.GetPixel((int)rect.Left + 6, (int)rect.MidY));
             }
 
             t.Run("tap Spares");
             screen = t.Show();
             Assert.Contains("toolbar: [Layout]", screen);
-            foreach (var spare in S.Tyres.Where(x => x.Location?.Type == Api.LocationType.Spare && x.Location.VehicleId == Volvo.Id))
+            foreach (var spare in Store.Tyres.Where(x => x.Location?.Type == Api.LocationType.Spare && x.Location.VehicleId == Volvo.Id))
                 Assert.Contains(spare.Serial, screen);
         }
 
@@ -54,16 +54,16 @@ namespace GarroVia.Tests
         {
             var t = AppSession.OpenVehicle("thabo", "thabo123", "Volvo FH16");
             var (empty, fitted) = Positions();
-            var tyre = S.Occupant(fitted.Id);
+            var tyre = Store.Occupant(fitted.Id);
 
             var screen = t.TapPosition(fitted.Id);
             Assert.Contains($"== #{fitted.Position} ==", screen);
             Assert.Contains("toolbar: [Inspect Tyre] [Remove to Site] [Remove to Spare]", screen);
             Assert.Contains(tyre.Serial, screen);
-            var i = S.LastInspection(tyre);
+            var i = Store.LastInspection(tyre);
             Assert.Equal(new[] { i.TreadInner, i.TreadCenter, i.TreadOuter }.Min(), ((TirePositionViewModel)t.CurrentPage.BindingContext).TreadMin);
-            foreach (var o in S.TyreObservations.Where(o => !o.Resolved && o.TyreId == tyre.Id))
-                Assert.Contains(S.Observations.First(x => x.Actions.Any(a => a.Id == o.ObservationActionId)).Name, screen);
+            foreach (var o in Store.TyreObservations.Where(o => !o.Resolved && o.TyreId == tyre.Id))
+                Assert.Contains(Store.Observations.First(x => x.Actions.Any(a => a.Id == o.ObservationActionId)).Name, screen);
 
             t.Run("back");
             screen = t.TapPosition(empty.Id);
@@ -76,7 +76,7 @@ namespace GarroVia.Tests
         {
             var t = AppSession.OpenVehicle("thabo", "thabo123", "Volvo FH16");
             var (empty, fitted) = Positions();
-            var tyre = S.Occupant(fitted.Id);
+            var tyre = Store.Occupant(fitted.Id);
 
             t.TapPosition(empty.Id);
             t.Run("tap Mount Tyre");
@@ -97,21 +97,21 @@ namespace GarroVia.Tests
             t.Run("type Inner 12", "type Center 12", "type Outer 12", "type Pressure 8", "tap Save");
             Assert.IsType<VehicleViewModel>(t.CurrentPage.BindingContext);
             Assert.Equal(2, t.App.MainPage.Navigation.NavigationStack.Count);
-            Assert.Null(S.Occupant(fitted.Id));
+            Assert.Null(Store.Occupant(fitted.Id));
             Assert.Null(t.Wheels().First(w => w.Value.Id == fitted.Id).Value.CurrentLocation);
             t.TapPosition(fitted.Id);
             t.Run("tap Mount Tyre", $"type Search {tyre.Serial}", "enter Search");
             Assert.Contains("1. Serial# -  | " + tyre.Serial, t.Show());
             t.Run("select lvTyres 1", "type Inner 12", "type Center 12", "type Outer 12", "type Pressure 8", "tap Save");
-            Assert.Equal(tyre, S.Occupant(fitted.Id));
+            Assert.Equal(tyre, Store.Occupant(fitted.Id));
             Assert.Equal(2, t.App.MainPage.Navigation.NavigationStack.Count);
         }
 
         [Fact]
         public void SpareActions()
         {
-            var spare = S.Tyres.First(x => x.IsActive && x.Location?.Type == Api.LocationType.Spare);
-            var vehicle = Api.Store.Get(S.Vehicles, spare.Location.VehicleId);
+            var spare = Store.Tyres.First(x => x.IsActive && x.Location?.Type == Api.LocationType.Spare);
+            var vehicle = Api.Store.Get(Store.Vehicles, spare.Location.VehicleId);
             var t = AppSession.OpenVehicle("admin", "admin123", vehicle.Name);
 
             var output = t.Run("tap Spares", $"select lvTyres {spare.Serial}", "View Tyre");
@@ -170,7 +170,7 @@ namespace GarroVia.Tests
             try
             {
                 var output = t.Run("type \"User name\" admin", "type Password admin123", "tap Sign in");
-                var active = S.Vehicles.Count(v => v.IsActive);
+                var active = Store.Vehicles.Count(v => v.IsActive);
                 Assert.DoesNotContain("error", output);
                 Assert.Contains($"list lvVehicles: {active} rows", output);
                 Assert.False(((VehiclesViewModel)t.CurrentPage.BindingContext).IsBusy);
@@ -186,11 +186,11 @@ namespace GarroVia.Tests
         public void ANextPageThatFailsLoadsOnTheNextScroll()
         {
             var more = Enumerable.Range(1, 31).Select(i => new Api.Vehicle { Id = 9200 + i, Name = $"Paged {i:00}", Registration = $"PG {i:00}" }).ToList();
-            S.Vehicles.AddRange(more);
+            Store.Vehicles.AddRange(more);
             try
             {
                 var t = AppSession.SignedIn();
-                var active = S.Vehicles.Count(v => v.IsActive);
+                var active = Store.Vehicles.Count(v => v.IsActive);
                 void FailedThenLoaded()
                 {
                     Assert.Contains("list lvVehicles: 30 rows", t.Show());
@@ -202,7 +202,7 @@ namespace GarroVia.Tests
                 Assert.IsType<VehicleSearchViewModel>(t.CurrentPage.BindingContext);
                 FailedThenLoaded();
             }
-            finally { S.Vehicles.RemoveAll(more.Contains); }
+            finally { Store.Vehicles.RemoveAll(more.Contains); }
         }
     }
 }
