@@ -57,6 +57,9 @@ namespace GarroVia.Tests
 
         public static Terminal SignedIn() => Start("admin", "admin123");
 
+        /// <summary>The id of the admin user in the backend stand-in's store.</summary>
+        public static string AdminId => Store.Users.First(u => u.UserName == "admin").Id;
+
         /// <summary>The wheel cells the vehicle page on top hit-tests, as its last paint left them.</summary>
         public static List<KeyValuePair<SKRect, Core.Models.Vehicle.TirePosition>> Wheels(this Terminal terminal) =>
             (List<KeyValuePair<SKRect, Core.Models.Vehicle.TirePosition>>)typeof(VehicleView)

@@ -16,7 +16,6 @@ namespace GarroVia.Tests
     public class MainTabsTests
     {
         static Store Store => AppSession.Store;
-        static string Admin => Store.Users.First(u => u.UserName == "admin").Id;
 
         static string Screen(Terminal t, params string[] lines)
         {
@@ -96,7 +95,7 @@ namespace GarroVia.Tests
         [Fact]
         public void TasksListSearchPagingAndAddOnlyWithTasksCreate()
         {
-            WithMore(Store.Tasks, i => new TaskItem { Id = 9000 + i, ProcessId = Guid.NewGuid(), Title = $"Bulk {i:00}", AssignedToId = Admin, CreatedBy = Admin, CreatedDate = Store.DataDate }, () =>
+            WithMore(Store.Tasks, i => new TaskItem { Id = 9000 + i, ProcessId = Guid.NewGuid(), Title = $"Bulk {i:00}", AssignedToId = AppSession.AdminId, CreatedBy = AppSession.AdminId, CreatedDate = Store.DataDate }, () =>
             {
                 var t = AppSession.SignedIn();
                 Assert.Contains("[+]", Screen(t, "tab Tasks"));

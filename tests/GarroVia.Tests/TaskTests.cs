@@ -189,7 +189,7 @@ namespace GarroVia.Tests
         [Fact]
         public void ANextPageThatFailedIsLoadedOnTheNextScroll()
         {
-            var admin = AppSession.Store.Users.First(u => u.UserName == "admin").Id;
+            var admin = AppSession.AdminId;
             var rows = Enumerable.Range(1, 31).Select(i => new Api.TaskItem { Id = 9500 + i, ProcessId = Guid.NewGuid(), Title = $"Paged {i:00}",
                 AssignedToId = admin, CreatedBy = admin, CreatedDate = AppSession.Store.DataDate }).ToList();
             AppSession.Store.Tasks.AddRange(rows);
