@@ -15,22 +15,22 @@ public static partial class ApiServer
     {
         app.MapPost("/connect/token", async (HttpRequest r) =>
         {
-            var f = QueryHelpers.ParseQuery(await new StreamReader(r.Body).ReadToEndAsync());
-            string F(string k) => f.TryGetValue(k, out var v) ? v.ToString() : null;
-            var grant = F("grant_type");
+            var form = QueryHelpers.ParseQuery(await new StreamReader(r.Body).ReadToEndAsync());
+            string Field(string k) => form.TryGetValue(k, out var v) ? v.ToString() : null;
+            var grant = Field("grant_type");
             var u = grant switch
             {
-                "password" => s.Users.FirstOrDefault(x => (string.Equals(x.UserName, F("username"), StringComparison.OrdinalIgnoreCase)
-                    || string.Equals(x.Email, F("username"), StringComparison.OrdinalIgnoreCase)) && x.Password == F("password")),
-                "refresh_token" => s.RefreshTokens.GetValueOrDefault(F("refresh_token") ?? ""),
+                "password" => s.Users.FirstOrDefault(x => (string.Equals(x.UserName, Field("username"), StringComparison.OrdinalIgnoreCase)
+                    || string.Equals(x.Email, Field("username"), StringComparison.OrdinalIgnoreCase)) && x.Password == Field("password")),
+                "refresh_token" => s.RefreshTokens.GetValueOrDefault(Field("refresh_token") ?? ""),
                 _ => null
             };
             if (u == null)
                 return Results.Json(grant is "password" or "refresh_token"
                     ? new { error = "invalid_grant", error_description = grant == "password" ? "Invalid username or password." : "The refresh token is not valid." }
                     : new { error = "unsupported_grant_type", error_description = $"Grant type '{grant}' is not supported." }, statusCode: 400);
-            string Random() => Base64UrlTextEncoder.Encode(RandomNumberGenerator.GetBytes(32));
-            var access = Random(); var refresh = Random();
+            string NewToken() => Base64UrlTextEncoder.Encode(RandomNumberGenerator.GetBytes(32));
+            var access = NewToken(); var refresh = NewToken();
             s.AccessTokens[access] = u; s.RefreshTokens[refresh] = u;
             var now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
             var id = Jwt(new
@@ -38,7 +38,7 @@ public static partial class ApiServer
                 iss = $"{r.Scheme}://{r.Host}", aud = "garrovia.xamarin", iat = now, nbf = now, exp = now + 30 * 86400, sub = u.Id.ToLowerInvariant(),
                 name = u.UserName, fullname = u.FullName, jobtitle = u.JobTitle, companyid = u.CompanyId, email = u.Email, phone = u.Phone, settings = u.Settings, permission = u.Permissions
             });
-            return Results.Json(new { access_token = access, refresh_token = refresh, id_token = id, token_type = "Bearer", expires_in = 30 * 86400, scope = F("scope") });
+            return Results.Json(new { access_token = access, refresh_token = refresh, id_token = id, token_type = "Bearer", expires_in = 30 * 86400, scope = Field("scope") });
         });
         app.MapGet("/connect/userinfo", (HttpContext c) =>
         {
