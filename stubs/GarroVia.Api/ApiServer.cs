@@ -14,17 +14,17 @@ public static partial class ApiServer
     /// <summary>Starts the server (port 0 = a free one; read the bound address from app.Urls) and returns it running.</summary>
     public static WebApplication Start(string url = "http://127.0.0.1:0", string dataFile = null)
     {
-        var b = WebApplication.CreateBuilder(new WebApplicationOptions { ContentRootPath = AppContext.BaseDirectory, Args = ["--hostBuilder:reloadConfigOnChange=false"] });
-        b.WebHost.UseUrls(url);
-        b.Logging.ClearProviders().AddConsole().SetMinimumLevel(LogLevel.Warning);
+        var builder = WebApplication.CreateBuilder(new WebApplicationOptions { ContentRootPath = AppContext.BaseDirectory, Args = ["--hostBuilder:reloadConfigOnChange=false"] });
+        builder.WebHost.UseUrls(url);
+        builder.Logging.ClearProviders().AddConsole().SetMinimumLevel(LogLevel.Warning);
         var store = Store = Store.Load(dataFile ?? Path.Combine(Path.GetDirectoryName(typeof(ApiServer).Assembly.Location)!, "data.json"));
-        b.Services.AddSingleton(store);
-        var app = b.Build();
+        builder.Services.AddSingleton(store);
+        var app = builder.Build();
         var gate = new SemaphoreSlim(1);
         app.Use(async (c, next) =>
         {
-            var p = Regex.Replace(c.Request.Path.Value ?? "/", "/{2,}", "/");
-            c.Request.Path = p.Length > 1 ? p.TrimEnd('/') : p;
+            var path = Regex.Replace(c.Request.Path.Value ?? "/", "/{2,}", "/");
+            c.Request.Path = path.Length > 1 ? path.TrimEnd('/') : path;
             await gate.WaitAsync();
             try
             {
