@@ -54,10 +54,10 @@ namespace GarroVia.Tests
             var open = Assert.Single(observations, o => !o.Resolved);
             t.Run("tap more", "Create new task");
             Assert.Contains("MCH1002", t.Show());
-            t.Run("type Title T6 task", "pick \"Assigned To\" Thabo", "tap save");
+            t.Run("type Title Test task", "pick \"Assigned To\" Thabo", "tap save");
             open.Resolved = true;
 
-            var task = AppSession.Store.Tasks.Single(x => x.Title == "T6 task");
+            var task = AppSession.Store.Tasks.Single(x => x.Title == "Test task");
             Assert.Equal((2, open.Id), (task.TyreId, task.TyreObservationId));
         }
 
@@ -65,7 +65,7 @@ namespace GarroVia.Tests
         public void AddingATyreStoresItAndOpensIt()
         {
             var t = AppSession.SignedIn();
-            t.Run("tab Tyres", "tap +", "type Serial T6-ADD", "pick Size 315", "pick Make Michelin", "pick Pattern X Multi D",
+            t.Run("tab Tyres", "tap +", "type Serial TEST-ADD", "pick Size 315", "pick Make Michelin", "pick Pattern X Multi D",
                 "type \"Original Tread Depth\" 8.5", "pick \"Site Type\" Depot");
 
             var screen = t.Show();
@@ -76,8 +76,8 @@ namespace GarroVia.Tests
             Assert.Contains("[alert] Invalid Purchase Cost: Invalid purchase cost value", t.Run("tap save", "ok"));
             t.Run("type R 1234.50", "tap save");
 
-            Assert.Contains("== T6-ADD ==", t.Show());
-            var tyre = AppSession.Store.Tyres.Single(x => x.Serial == "T6-ADD");
+            Assert.Contains("== TEST-ADD ==", t.Show());
+            var tyre = AppSession.Store.Tyres.Single(x => x.Serial == "TEST-ADD");
             Assert.Equal((8.5, 1234.5, 1), (tyre.Lives[0].OriginalTreadDepth, tyre.Lives[0].PurchaseCost, tyre.Location.SiteId));
         }
 
@@ -85,7 +85,7 @@ namespace GarroVia.Tests
         public void AddTyreOffersSaveOnlyForACompleteFormWithAReadableDepth()
         {
             var t = AppSession.SignedIn();
-            t.Run("tab Tyres", "tap +", "type Serial T6-CHK", "pick Size 315", "pick Make Dunlop", "pick Pattern 1", "pick \"Site Type\" Workshop", "pick Site 1");
+            t.Run("tab Tyres", "tap +", "type Serial TEST-CHK", "pick Size 315", "pick Make Dunlop", "pick Pattern 1", "pick \"Site Type\" Workshop", "pick Site 1");
             Assert.DoesNotContain("{save}", t.Show());
 
             Assert.Contains("{save}", t.Run("type \"Original Tread Depth\" 8.5", "show"));
@@ -152,7 +152,7 @@ namespace GarroVia.Tests
         [Fact]
         public void ASearchWithAnAmpersandAndAPlusFindsTheTyreOfThatSerial()
         {
-            var tyre = Tyre("T6 R&D+1");
+            var tyre = Tyre("TEST R&D+1");
             AppSession.Store.Tyres.Add(tyre);
             try
             {
@@ -160,7 +160,7 @@ namespace GarroVia.Tests
                 t.Run("tab Tyres", "type Search R&D+1", "enter Search");
                 var screen = t.Show();
                 Assert.Contains("list lvTyres: 1 row", screen);
-                Assert.Contains("T6 R&D+1", screen);
+                Assert.Contains("TEST R&D+1", screen);
             }
             finally { AppSession.Store.Tyres.Remove(tyre); }
         }
@@ -173,12 +173,12 @@ namespace GarroVia.Tests
             CultureInfo.DefaultThreadCurrentCulture = CultureInfo.GetCultureInfo("en-US");
             try
             {
-                t.Run("tab Tyres", "tap +", "type Serial T6-DOT", "pick Size 315", "pick Make Michelin", "pick Pattern X Multi D",
+                t.Run("tab Tyres", "tap +", "type Serial TEST-DOT", "pick Size 315", "pick Make Michelin", "pick Pattern X Multi D",
                     "type \"Original Tread Depth\" 8.5", "pick \"Site Type\" Depot", "pick Site Cape Town Depot", "type R 1234.50", "tap save");
             }
             finally { CultureInfo.DefaultThreadCurrentCulture = culture; }
 
-            var life = AppSession.Store.Tyres.Single(x => x.Serial == "T6-DOT").Lives[0];
+            var life = AppSession.Store.Tyres.Single(x => x.Serial == "TEST-DOT").Lives[0];
             Assert.Equal((8.5, 1234.5), (life.OriginalTreadDepth, life.PurchaseCost));
         }
 
