@@ -18,8 +18,6 @@ namespace GarroVia.Core.Views
         {
             InitializeComponent();
 
-            var x = BindingContext;
-
             SlideMenu = _filtersView;
 
             MessagingCenter.Subscribe<InspectionViewModel>(this, "Filter", (sender) => Filter());
@@ -30,7 +28,7 @@ namespace GarroVia.Core.Views
             lvTyres.ItemTemplate = CreateInspectionItemTemplate();
             lvSites.ItemTemplate = CreateSiteItemTemplate();
             lvSpares.ItemTemplate = CreateVehicleItemTemplate();
-            lvObservationTasks.ItemTemplate = new DataTemplate(new aw(this).LoadDataTemplate);
+            lvObservationTasks.ItemTemplate = new DataTemplate(new ObservationTaskCellTemplate(this).LoadDataTemplate);
         }
 
         protected override void OnDisappearing()
@@ -345,11 +343,10 @@ namespace GarroVia.Core.Views
             return null;
         }
 
-        private sealed partial class aw
+        private sealed class ObservationTaskCellTemplate
         {
             readonly InspectionView root;
-            readonly object[] parentValues;
-            internal aw(InspectionView root) { this.root = root; parentValues = new object[] { root }; }
+            internal ObservationTaskCellTemplate(InspectionView root) { this.root = root; }
 
             internal object LoadDataTemplate()
             {
@@ -421,14 +418,11 @@ namespace GarroVia.Core.Views
 
             private IValueConverter FindConverter(string key)
             {
-                // Resources are searched nearest parent first, then the application; the first
-                // match wins. If no level holds the key, null is returned and the binding runs
+                // The page's resources are searched first, then the application's; the first
+                // match wins. If neither holds the key, null is returned and the binding runs
                 // without a converter.
-                foreach (var parent in parentValues.OfType<VisualElement>())
-                {
-                    if (parent.Resources != null && parent.Resources.TryGetValue(key, out var value))
-                        return (IValueConverter)value;
-                }
+                if (root.Resources != null && root.Resources.TryGetValue(key, out var value))
+                    return (IValueConverter)value;
 
                 object appValue = null;
                 Application.Current?.Resources?.TryGetValue(key, out appValue);
