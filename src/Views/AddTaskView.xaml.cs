@@ -1,4 +1,5 @@
 using FFImageLoading.Forms;
+using FontAwesome;
 using GarroVia.Core.ViewModels.Base;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -59,7 +60,7 @@ namespace GarroVia.Core.Views
                     FontFamily = "FA-S",
                     FontSize = Device.GetNamedSize(NamedSize.Large, typeof(Label)),
                     HorizontalOptions = LayoutOptions.Center,
-                    Text = "\uF15B"
+                    Text = FontAwesomeIcons.File
                 };
 
                 var fileName = new Label

@@ -1,4 +1,5 @@
 using FFImageLoading.Forms;
+using FontAwesome;
 using GarroVia.Core.Controls;
 using GarroVia.Core.ViewModels;
 using Newtonsoft.Json.Linq;
@@ -393,7 +394,7 @@ namespace GarroVia.Core.Views
                     BackgroundColor = Color.Transparent,
                     FontFamily = "FA-S",
                     HorizontalOptions = LayoutOptions.End,
-                    Text = "\uF00D",
+                    Text = FontAwesomeIcons.Times,
                     TextColor = Color.Black,
                     WidthRequest = 50d
                 };

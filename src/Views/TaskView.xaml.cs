@@ -1,4 +1,5 @@
 using FFImageLoading.Forms;
+using FontAwesome;
 using GarroVia.Core.Controls;
 using GarroVia.Core.Converters;
 using GarroVia.Core.ViewModels.Base;
@@ -307,7 +308,7 @@ namespace GarroVia.Core.Views
                 FontFamily = "FA-S",
                 FontSize = Device.GetNamedSize(NamedSize.Large, typeof(Label)),
                 HorizontalOptions = LayoutOptions.Center,
-                Text = "\uF15B"
+                Text = FontAwesomeIcons.File
             };
 
             var fileName = new Label
