@@ -22,11 +22,6 @@ namespace GarroVia.Core.Views
     public partial class VehicleView : ContentPage
     {
         /// <summary>
-        /// Defines the toggleViewButton
-        /// </summary>
-        ToolbarItem toggleViewButton = new ToolbarItem();
-
-        /// <summary>
         /// Defines the _canvas_width
         /// </summary>
         int _canvas_width;
