@@ -370,10 +370,10 @@ namespace GarroVia.Core.Views
                             }
 
                             //Draw Positions
-                            int pSize = (int)(tireWidth * 15 / 100);
+                            int pSize = tireWidth * 15 / 100;
 
                             string tireTag = tire?.Position.ToString() ?? "";
-                            int tireTagY = (az * tireHeight) + (int)((tireHeight * 35) / 100);
+                            int tireTagY = (az * tireHeight) + ((tireHeight * 35) / 100);
                             // The text offset is only approximate, taken as a quarter of size
                             // times length rather than a measured width. Changing the text size
                             // changes the centring.
@@ -382,20 +382,20 @@ namespace GarroVia.Core.Views
                             // blackFill is shared, so its TextSize must be set again before each
                             // DrawText call.
                             blackFill.TextSize = pSize;
-                            canvas.DrawText(tireTag.ToString(),
+                            canvas.DrawText(tireTag,
                                 centerX - (tireTagLeft / 4),
                                 tireTagY,
                                 blackFill);
 
                             //Draw Serial Numbers
-                            int sSize = (int)(tireWidth * 10 / 100);
+                            int sSize = tireWidth * 10 / 100;
 
                             string serial = "None";
                             if (tire?.CurrentLocation != null)
                             {
                                 serial = GetTyre(tire.CurrentLocation.Id)?.Serial ?? "None";
                             }
-                            int serialTagY = tireTagY + (int)((tireHeight * 10) / 100);
+                            int serialTagY = tireTagY + ((tireHeight * 10) / 100);
                             int serialLeft = serial.Length * sSize;
 
                             blackFill.TextSize = sSize;
