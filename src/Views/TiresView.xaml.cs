@@ -32,9 +32,9 @@ namespace GarroVia.Core.Views
         {
             var vm = BindingContext as TiresViewModel;
 
-            TyreOverview performance = e.Item as TyreOverview;
+            TyreOverview tyre = e.Item as TyreOverview;
             // Get the index of the item being bound
-            int index = vm.DisplayTyres.IndexOf(performance);
+            int index = vm.DisplayTyres.IndexOf(tyre);
             // Loads the next page only when the last item in DisplayTyres appears; if the item is
             // not in the list, IndexOf gives -1, which matches only when the list is empty.
             if (vm.DisplayTyres.Count - 1 == index)

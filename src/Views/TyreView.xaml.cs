@@ -83,8 +83,8 @@ namespace GarroVia.Core.Views
         {
             // The tapped button's BindingContext is the observation of its row, not the page's
             // view model.
-            var vm = (TyreObservation)((Button)sender).BindingContext;
-            (BindingContext as TyreViewModel).OnSelectObservation?.Execute(vm);
+            var observation = (TyreObservation)((Button)sender).BindingContext;
+            (BindingContext as TyreViewModel).OnSelectObservation?.Execute(observation);
         }
 
         /// <summary>

@@ -30,9 +30,9 @@ namespace GarroVia.Core.Views
 
             // Loads the next page only when the appearing cell is the last item; IndexOf returns
             // -1 for an item not in the list, so those never trigger paging.
-            var x = vm.DisplayVehicles.IndexOf(item);
+            var index = vm.DisplayVehicles.IndexOf(item);
 
-            if ((vm.DisplayVehicles.Count - 1) == x)
+            if ((vm.DisplayVehicles.Count - 1) == index)
                 await vm.LoadNext();
 
         }
