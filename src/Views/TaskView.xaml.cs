@@ -350,7 +350,7 @@ namespace GarroVia.Core.Views
 
         private static object LoadProcessLogTemplate() => new ProcessLogCellTemplate().LoadDataTemplate();
 
-        private sealed partial class ProcessLogCellTemplate {
+        private sealed class ProcessLogCellTemplate {
 
             internal object LoadDataTemplate() {
                 var grid = new Grid();
