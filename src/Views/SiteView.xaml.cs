@@ -1,14 +1,16 @@
-namespace GarroVia.Core.Views {
-    
-    
-    [global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
-    public partial class SiteView : global::Xamarin.Forms.ContentPage {
-        
-        
-        public SiteView() {
-            this.InitializeComponent();
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace GarroVia.Core.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class SiteView : ContentPage
+    {
+        public SiteView()
+        {
+            InitializeComponent();
         }
-        
+
         /// <summary>
         /// Refreshes on every appearance, so the summary reloads after returning from another page.
         /// </summary>
