@@ -342,12 +342,12 @@ namespace GarroVia.Core.Views
                             int tiresl = left + (tl * tireWidth) + tiresx;
                             int tiresr = left + ((tl + 1) * tireWidth) - tiresx;
 
-                            int tiresb = (az * tireHeight) + tirePadding;
-                            int tirest = ((az + 1) * tireHeight) - tirePadding;
+                            int tirest = (az * tireHeight) + tirePadding;
+                            int tiresb = ((az + 1) * tireHeight) - tirePadding;
 
                             int centerX = left + (tl * tireWidth) + (tireWidth / 2);
 
-                            SKRect wheelRect = new SKRect(tiresl, tiresb, tiresr, tirest);
+                            SKRect wheelRect = new SKRect(tiresl, tirest, tiresr, tiresb);
                             // Every tyre cell is recorded, including those with a null tyre, so
                             // touch hit-testing matches exactly what was drawn. The tap command
                             // can therefore receive null.
