@@ -26,7 +26,7 @@ namespace GarroVia.Core.Views
             lvTyres.ItemAppearing += LvVehicles_ItemAppearing;
             lvSites.ItemAppearing += LvVehicles_ItemAppearing;
             lvSpares.ItemAppearing += LvVehicles_ItemAppearing;
-            lvTyres.ItemTemplate = CreateInspectionItemTemplate();
+            lvTyres.ItemTemplate = CreateTyreItemTemplate();
             lvSites.ItemTemplate = CreateSiteItemTemplate();
             lvSpares.ItemTemplate = CreateVehicleItemTemplate();
             lvObservationTasks.ItemTemplate = new DataTemplate(new ObservationTaskCellTemplate(this).LoadDataTemplate);
@@ -117,7 +117,7 @@ namespace GarroVia.Core.Views
             }
         }
 
-        private static DataTemplate CreateInspectionItemTemplate()
+        private static DataTemplate CreateTyreItemTemplate()
         {
             // The factory runs once per realised cell, so every row gets its own labels and
             // bindings. Reusing controls across calls would place one view in several parents.
