@@ -1,4 +1,5 @@
 using FFImageLoading.Forms;
+using FontAwesome;
 using GarroVia.Core.Controls;
 using GarroVia.Core.ViewModels;
 using Newtonsoft.Json.Linq;
@@ -18,8 +19,6 @@ namespace GarroVia.Core.Views
         {
             InitializeComponent();
 
-            var x = BindingContext;
-
             SlideMenu = _filtersView;
 
             MessagingCenter.Subscribe<InspectionViewModel>(this, "Filter", (sender) => Filter());
@@ -27,10 +26,10 @@ namespace GarroVia.Core.Views
             lvTyres.ItemAppearing += LvVehicles_ItemAppearing;
             lvSites.ItemAppearing += LvVehicles_ItemAppearing;
             lvSpares.ItemAppearing += LvVehicles_ItemAppearing;
-            lvTyres.ItemTemplate = CreateInspectionItemTemplate();
+            lvTyres.ItemTemplate = CreateTyreItemTemplate();
             lvSites.ItemTemplate = CreateSiteItemTemplate();
             lvSpares.ItemTemplate = CreateVehicleItemTemplate();
-            lvObservationTasks.ItemTemplate = new DataTemplate(new aw(this).LoadDataTemplate);
+            lvObservationTasks.ItemTemplate = new DataTemplate(new ObservationTaskCellTemplate(this).LoadDataTemplate);
         }
 
         protected override void OnDisappearing()
@@ -118,7 +117,7 @@ namespace GarroVia.Core.Views
             }
         }
 
-        private static DataTemplate CreateInspectionItemTemplate()
+        private static DataTemplate CreateTyreItemTemplate()
         {
             // The factory runs once per realised cell, so every row gets its own labels and
             // bindings. Reusing controls across calls would place one view in several parents.
@@ -345,11 +344,10 @@ namespace GarroVia.Core.Views
             return null;
         }
 
-        private sealed partial class aw
+        private sealed class ObservationTaskCellTemplate
         {
             readonly InspectionView root;
-            readonly object[] parentValues;
-            internal aw(InspectionView root) { this.root = root; parentValues = new object[] { root }; }
+            internal ObservationTaskCellTemplate(InspectionView root) { this.root = root; }
 
             internal object LoadDataTemplate()
             {
@@ -396,7 +394,7 @@ namespace GarroVia.Core.Views
                     BackgroundColor = Color.Transparent,
                     FontFamily = "FA-S",
                     HorizontalOptions = LayoutOptions.End,
-                    Text = "\uF00D",
+                    Text = FontAwesomeIcons.Times,
                     TextColor = Color.Black,
                     WidthRequest = 50d
                 };
@@ -421,14 +419,11 @@ namespace GarroVia.Core.Views
 
             private IValueConverter FindConverter(string key)
             {
-                // Resources are searched nearest parent first, then the application; the first
-                // match wins. If no level holds the key, null is returned and the binding runs
+                // The page's resources are searched first, then the application's; the first
+                // match wins. If neither holds the key, null is returned and the binding runs
                 // without a converter.
-                foreach (var parent in parentValues.OfType<VisualElement>())
-                {
-                    if (parent.Resources != null && parent.Resources.TryGetValue(key, out var value))
-                        return (IValueConverter)value;
-                }
+                if (root.Resources != null && root.Resources.TryGetValue(key, out var value))
+                    return (IValueConverter)value;
 
                 object appValue = null;
                 Application.Current?.Resources?.TryGetValue(key, out appValue);

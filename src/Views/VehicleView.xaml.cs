@@ -22,11 +22,6 @@ namespace GarroVia.Core.Views
     public partial class VehicleView : ContentPage
     {
         /// <summary>
-        /// Defines the toggleViewButton
-        /// </summary>
-        ToolbarItem toggleViewButton = new ToolbarItem();
-
-        /// <summary>
         /// Defines the _canvas_width
         /// </summary>
         int _canvas_width;
@@ -347,12 +342,12 @@ namespace GarroVia.Core.Views
                             int tiresl = left + (tl * tireWidth) + tiresx;
                             int tiresr = left + ((tl + 1) * tireWidth) - tiresx;
 
-                            int tiresb = (az * tireHeight) + tirePadding;
-                            int tirest = ((az + 1) * tireHeight) - tirePadding;
+                            int tirest = (az * tireHeight) + tirePadding;
+                            int tiresb = ((az + 1) * tireHeight) - tirePadding;
 
                             int centerX = left + (tl * tireWidth) + (tireWidth / 2);
 
-                            SKRect wheelRect = new SKRect(tiresl, tiresb, tiresr, tirest);
+                            SKRect wheelRect = new SKRect(tiresl, tirest, tiresr, tiresb);
                             // Every tyre cell is recorded, including those with a null tyre, so
                             // touch hit-testing matches exactly what was drawn. The tap command
                             // can therefore receive null.
@@ -375,10 +370,10 @@ namespace GarroVia.Core.Views
                             }
 
                             //Draw Positions
-                            int pSize = (int)(tireWidth * 15 / 100);
+                            int pSize = tireWidth * 15 / 100;
 
                             string tireTag = tire?.Position.ToString() ?? "";
-                            int tireTagY = (az * tireHeight) + (int)((tireHeight * 35) / 100);
+                            int tireTagY = (az * tireHeight) + ((tireHeight * 35) / 100);
                             // The text offset is only approximate, taken as a quarter of size
                             // times length rather than a measured width. Changing the text size
                             // changes the centring.
@@ -387,20 +382,20 @@ namespace GarroVia.Core.Views
                             // blackFill is shared, so its TextSize must be set again before each
                             // DrawText call.
                             blackFill.TextSize = pSize;
-                            canvas.DrawText(tireTag.ToString(),
+                            canvas.DrawText(tireTag,
                                 centerX - (tireTagLeft / 4),
                                 tireTagY,
                                 blackFill);
 
                             //Draw Serial Numbers
-                            int sSize = (int)(tireWidth * 10 / 100);
+                            int sSize = tireWidth * 10 / 100;
 
                             string serial = "None";
                             if (tire?.CurrentLocation != null)
                             {
                                 serial = GetTyre(tire.CurrentLocation.Id)?.Serial ?? "None";
                             }
-                            int serialTagY = tireTagY + (int)((tireHeight * 10) / 100);
+                            int serialTagY = tireTagY + ((tireHeight * 10) / 100);
                             int serialLeft = serial.Length * sSize;
 
                             blackFill.TextSize = sSize;
