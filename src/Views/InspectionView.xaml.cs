@@ -422,12 +422,7 @@ namespace GarroVia.Core.Views
                 // The page's resources are searched first, then the application's; the first
                 // match wins. If neither holds the key, null is returned and the binding runs
                 // without a converter.
-                if (root.Resources != null && root.Resources.TryGetValue(key, out var value))
-                    return (IValueConverter)value;
-
-                object appValue = null;
-                Application.Current?.Resources?.TryGetValue(key, out appValue);
-                return (IValueConverter)appValue;
+                return (IValueConverter)root.FindResource(key);
             }
         }
     }
